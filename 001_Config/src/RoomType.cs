@@ -1,0 +1,43 @@
+namespace Config
+{
+    /// <summary>
+    /// Values are used as the thousands part of a skill scene code, so reordering breaks those
+    /// codes.
+    /// </summary>
+    public enum RoomType
+    {
+        /// <summary>
+        /// 客房
+        /// </summary>
+        GuestRoom = 1,
+        /// <summary>
+        /// 餐厅
+        /// </summary>
+        DiningRoom,
+        /// <summary>
+        /// 大厅
+        /// </summary>
+        HallRoom,
+        /// <summary>
+        /// 停车场
+        /// </summary>
+        ParkingRoom,
+        /// <summary>
+        /// 供电设施
+        /// </summary>
+        PowerRoom,
+        /// <summary>
+        /// 清洁用具
+        /// </summary>
+        CleanRoom,
+
+        /// <summary>
+        /// Numbered 7 onwards; append new rooms at the end.
+        /// </summary>
+        SpringRoom,
+        BarRoom,
+        EntertainingRoom,
+        MuseumRoom,
+        MassageRoom,
+    }
+}

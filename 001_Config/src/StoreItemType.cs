@@ -1,0 +1,17 @@
+namespace Config
+{
+    /// <summary>
+    /// Values come from config; Pet and PetFood make an entry use gems.
+    /// </summary>
+    public enum StoreItemType
+    {
+        Gems = 1,
+        Coin,
+        Manager,
+        FirstCharge,
+        TimePackage,
+        Map,
+        PetFood,
+        Pet,
+    }
+}

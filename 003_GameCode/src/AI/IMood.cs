@@ -1,0 +1,10 @@
+namespace GameCode.AI
+{
+    /// <summary>
+    /// Receives a mood value as an int.
+    /// </summary>
+    public interface IMood
+    {
+        void SetMood(int mood);
+    }
+}

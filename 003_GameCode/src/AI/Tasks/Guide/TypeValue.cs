@@ -1,0 +1,38 @@
+using System;
+using UnityEngine;
+
+namespace GameCode.AI.Tasks.Guide
+{
+    /// <summary>
+    /// An argument typed in the editor as text and converted on use, because the task fields cannot
+    /// hold arbitrary objects.
+    /// </summary>
+    [Serializable]
+    public class TypeValue
+    {
+        public TypeCode typeCode;
+        public string value;
+
+        /// <summary>
+        /// Only Int32, String, Single and Boolean are supported; any other type code throws.
+        /// Parsing follows the current culture, so "1.5" may fail where the decimal mark is a
+        /// comma.
+        /// </summary>
+        public object GetValue()
+        {
+            switch (typeCode)
+            {
+                case TypeCode.Int32:
+                    return int.Parse(value);
+                case TypeCode.String:
+                    return value;
+                case TypeCode.Single:
+                    return float.Parse(value);
+                case TypeCode.Boolean:
+                    return bool.Parse(value);
+            }
+
+            throw new Exception("Blow up in fantastic ways!");
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GameCode
+{
+    /// <summary>
+    /// Called while lighting changes.
+    /// </summary>
+    public interface ILighter
+    {
+        void LightChanging();
+    }
+}

@@ -1,0 +1,11 @@
+using GameCode.Data;
+
+namespace GameCode
+{
+    public interface IWaitPeople
+    {
+        bool InSameGroup(IWaitPeople people);
+
+        GuestData GuestData { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GameCode
+{
+    public enum LoadingStatus
+    {
+        Idle,
+        Loading,
+        Error,
+        Pause,
+    }
+}

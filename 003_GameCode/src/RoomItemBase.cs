@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace GameCode {
+	/// <summary>
+	/// Empty base type for room items.
+	/// </summary>
+	public class RoomItemBase {
+	}
+}

@@ -1,0 +1,12 @@
+namespace GameCode
+{
+    /// <summary>
+    /// Where in a room something stands.
+    /// </summary>
+    public enum RoomPlaceType
+    {
+        Center,
+        Enter,
+        Outer,
+    }
+}

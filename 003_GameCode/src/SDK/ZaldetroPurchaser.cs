@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Config;
+using Core;
+using GameCode.Data;
+using UnityEngine;
+using Utility = UnityEngine.Purchasing.Utility;
+
+namespace GameCode.SDK
+{
+    public class ZaldetroPurchaser : Purchaser
+    {
+        readonly List<ZaldetroProduct> _products;
+        bool _gameStarted;
+        System.Threading.Tasks.TaskCompletionSource<bool> _purchaseCompletion;
+
+        public class ZaldetroProduct : PurchaseProduct
+        {
+            public Zaldetro.Api.ZaldetroPaymentInfo paymentInfo;
+
+            public override string Id => paymentInfo.item;
+
+            public override string GetLocalizedPrice() => "¥" + (float.Parse(paymentInfo.price) / 100f);
+
+            public override bool IsValid => paymentInfo != null;
+        }
+
+        public ZaldetroPurchaser()
+        {
+            _products = new List<ZaldetroProduct>();
+
+            Zaldetro.Api.ZaldetroPaymentDelegate.setPaymentDelegate(PaymentDelegate);
+            Zaldetro.Api.ZaldetroPaymentDelegate.setMissOrderDelegate(MissOrderDelegate);
+            Zaldetro.Api.ZaldetroPaymentDelegate.setProductListDelegate(ProductListDelegate);
+            Zaldetro.Api.ZaldetroPayment.GetProductList();
+        }
+
+        public override void Start()
+        {
+            _gameStarted = true;
+
+            if (_products.Count > 0)
+            {
+                Zaldetro.Api.ZaldetroPayment.QuaryMissOrder();
+            }
+        }
+
+        private void MissOrderDelegate(Zaldetro.Api.ZaldetroOrderInfo orderinfos)
+        {
+            Debug.Log("Zaldetro----MissOrderDelegate:-----" + orderinfos?.orderId);
+
+            if (orderinfos != null)
+            {
+                PaymentDelegate(Zaldetro.Api.ZaldetroConstants.PaymentEvent.PAYMENT_SUCCESS, orderinfos);
+            }
+        }
+
+        private void PaymentDelegate(Zaldetro.Api.ZaldetroConstants.PaymentEvent paymentEvent,
+            Zaldetro.Api.ZaldetroOrderInfo orderinfo)
+        {
+            Debug.Log($"Zaldetro------PaymentDelegate--paymentEvent:-----" + paymentEvent + " " + orderinfo.orderId);
+
+            switch (paymentEvent)
+            {
+                case Zaldetro.Api.ZaldetroConstants.PaymentEvent.PAYMENT_SUCCESS:
+                    Debug.Log("⽀付成功");
+                    var product = _products.First(x => x.paymentInfo.item == orderinfo.item);
+                    PurchasingManager.instance.AddPurchasedItem(product);
+                    PurchaseData.AddPurchase(orderinfo.item);
+                    PurchasingManager.instance.OnPurchaseComplete?.OnNext(true);
+                    _purchaseCompletion?.SetResult(true);
+                    break;
+                case Zaldetro.Api.ZaldetroConstants.PaymentEvent.PAYMENT_CANCEL:
+                    Debug.Log("⽀付取消");
+                    PurchasingManager.instance.OnPurchaseComplete?.OnNext(false);
+                    _purchaseCompletion?.SetResult(false);
+                    break;
+                case Zaldetro.Api.ZaldetroConstants.PaymentEvent.PAYMENT_ERROR:
+                    Debug.Log("⽀付失败");
+                    PurchasingManager.instance.OnPurchaseComplete?.OnNext(false);
+                    _purchaseCompletion?.SetResult(false);
+                    break;
+                default:
+                    _purchaseCompletion?.SetResult(false);
+                    break;
+            }
+        }
+
+        private void ProductListDelegate(List<Zaldetro.Api.ZaldetroPaymentInfo> list)
+        {
+            Debug.Log("Zaldetro------ProductListDelegate:-----" + (list.Count > 0 ? list[0].name : string.Empty));
+
+            _products.Clear();
+            foreach (var vp in list)
+            {
+                _products.Add(new ZaldetroProduct() {paymentInfo = vp});
+            }
+
+            if (_gameStarted)
+            {
+                Zaldetro.Api.ZaldetroPayment.QuaryMissOrder();
+            }
+
+            Initialized = true;
+        }
+
+        public override PurchaseProduct[] GetAllProducts()
+        {
+            return _products.Cast<PurchaseProduct>().ToArray();
+        }
+
+        public override void RestorePurchases(Action<bool> onComplete)
+        {
+        }
+
+        public override void RestorePurchases()
+        {
+        }
+
+        public override System.Threading.Tasks.Task<bool> StartPurchase(PurchaseProduct product)
+        {
+            _purchaseCompletion = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            Zaldetro.Api.ZaldetroPayment.CallPay((product as ZaldetroProduct).paymentInfo);
+            return _purchaseCompletion.Task;
+        }
+    }
+}

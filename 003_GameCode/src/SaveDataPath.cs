@@ -1,0 +1,11 @@
+namespace GameCode
+{
+    /// <summary>
+    /// Root for managed save data.
+    /// </summary>
+    public enum SaveDataPath
+    {
+        Player,
+        Hotel,
+    }
+}

@@ -1,0 +1,218 @@
+using System;
+using Core;
+using DG.Tweening;
+using UniRx;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Localization;
+using UnityEngine.UI;
+
+namespace GameCode.UI
+{
+    /// <summary>
+    /// Main-screen entry for the current or next activity. It shows that activity's hotel icon,
+    /// title and countdown, and can fold sideways.
+    /// </summary>
+    public class UIActivityButton : MonoBehaviour
+    {
+        public Text title;
+        public Image hotelIcon;
+        public Text timeLabel;
+        public Text timeLeft;
+        public Button button;
+        public LocalizedString enter;
+        public Button fold;
+        private UIStateHelper _state;
+        private string _foldStatus;
+        private const string Fold = "Fold";
+        private const string Unfold = "Unfold";
+        private IDisposable _activityTimeWatcher;
+        private ReactiveSecond _timeSecond;
+        private TimeSpan _lastTime;
+
+        private void Awake()
+        {
+            this._timeSecond = new ReactiveSecond();
+            this._state = this.GetComponent<UIStateHelper>();
+            this.button.onClick.AddListener(new UnityAction(this.OnClickButton));
+            this.fold.onClick.AddListener(new UnityAction(this.OnClickFold));
+        }
+
+        /// <summary>
+        /// Subscriptions are tied to the GameObject and end when it is destroyed. Each OnOpen call
+        /// adds another pair.
+        /// </summary>
+        public void OnOpen()
+        {
+            this.UpdateHotelIcon();
+            // Always opens unfolded, without animation.
+            this.SetFoldButtonStatus("Unfold", true);
+            this._timeSecond.second.Subscribe<int>(new Action<int>(this.OnTimeChange))
+                .AddTo<IDisposable>(this.gameObject);
+            ClassSingleton<ActivityManager>.instance.ActivityUpdate
+                .Subscribe<ActivityManager>(new System.Action<ActivityManager>(this.OnActivityUpdate))
+                .AddTo<IDisposable>(this.gameObject);
+        }
+
+        private void OnClickFold()
+        {
+            switch (this._foldStatus)
+            {
+                case "Fold":
+                    this.SetFoldButtonStatus("Unfold");
+                    break;
+                case "Unfold":
+                    this.SetFoldButtonStatus("Fold");
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Fold mirrors the arrow and moves the panel left and the icon to x 40. Unfold moves both
+        /// back to 0 and -80. Moves are 0.2 s tweens unless immediate.
+        /// </summary>
+        private void SetFoldButtonStatus(string status, bool immediate = false)
+        {
+            RectTransform component1 = this.GetComponent<RectTransform>();
+            Image component2 = this.fold.GetComponent<Image>();
+            RectTransform rectTransform = this.hotelIcon.rectTransform;
+            switch (status)
+            {
+                case "Fold":
+                    component2.transform.localScale = new Vector3(-1f, 1f, 1f);
+                    if (immediate)
+                    {
+                        component1.anchoredPosition = new Vector2(-component1.sizeDelta.x,
+                            component1.anchoredPosition.y);
+                        rectTransform.anchoredPosition = new Vector2(40f, rectTransform.anchoredPosition.y);
+                        break;
+                    }
+
+                    double num1 = (double) -component1.sizeDelta.x / 2.0;
+                    component1.DOAnchorPosX((float) num1, 0.2f);
+                    rectTransform.DOAnchorPosX(40f, 0.2f);
+                    break;
+                case "Unfold":
+                    component2.transform.localScale = new Vector3(1f, 1f, 1f);
+                    if (immediate)
+                    {
+                        component1.anchoredPosition = new Vector2(0.0f, component1.anchoredPosition.y);
+                        rectTransform.anchoredPosition = new Vector2(-80f, rectTransform.anchoredPosition.y);
+                        break;
+                    }
+
+                    component1.DOAnchorPosX(0.0f, 0.2f);
+                    rectTransform.DOAnchorPosX(-80f, 0.2f);
+                    break;
+            }
+
+            // The status is recorded even when unrecognised, and OnClickFold switches on it next
+            // time.
+            this._foldStatus = status;
+            this._state.SetState(status);
+        }
+
+        private void OnEnable()
+        {
+        }
+
+        private void OnDisable()
+        {
+        }
+
+        private void UpdateHotelIcon()
+        {
+            if (ClassSingleton<ActivityManager>.instance.HasActivity)
+                UITool.SetHotelIconImage(this.hotelIcon, ClassSingleton<ActivityManager>.instance.CurrActivity.Value.config
+                    .mapId);
+            else
+            {
+                if (!ClassSingleton<ActivityManager>.instance.HasNextActivity)
+                    return;
+                UITool.SetHotelIconImage(this.hotelIcon, ClassSingleton<ActivityManager>.instance.NextActivity.Value.config
+                    .mapId);
+            }
+        }
+
+        /// <summary>
+        /// Activity timers feed _timeSecond, and OnTimeChange renders from there.
+        /// </summary>
+        private void SetTimeSecond(int second) => this._timeSecond.SetTime(second);
+
+        private void OnTimeChange(int second)
+        {
+            TimeSpan timeSpan = Tools.Seconds2Format2(second);
+            // Skips the text update when the formatted span equals the last one shown.
+            if (this._lastTime == timeSpan)
+                return;
+            this.timeLeft.text = Tools.Seconds2Localized2(timeSpan);
+            this._lastTime = timeSpan;
+        }
+
+        /// <summary>
+        /// Entering is offered only during a running activity whose map is not the current hotel.
+        /// Confirming starts that hotel at once.
+        /// </summary>
+        private void OnClickButton()
+        {
+            if (!ClassSingleton<ActivityManager>.instance.HasActivity)
+                return;
+            int enterMapId = ClassSingleton<ActivityManager>.instance.CurrActivity.Value.config.mapId;
+            if (enterMapId == Data.HotelData.HotelId)
+                return;
+            UIMessage.ShowAsDouble(
+                (Action<UIMessage>) (message =>
+                {
+                    UITool.GetLocalizedText("UIMain", "Activity/Enter",
+                        (Action<string>) (s => message.SetMessage(s)));
+                    UITool.OnLocalizedText(this.enter,
+                        (Action<string>) (s => message.SetOkButtonTitle(s)));
+                }), (Action) (() => Singleton<Game>.instance.StartHotelRightNow(enterMapId, true)), (Action) null);
+        }
+
+        private void OnActivityUpdate(ActivityManager activity)
+        {
+            // Disposes the previous watcher first so only one countdown drives the label.
+            IDisposable activityTimeWatcher = this._activityTimeWatcher;
+            if (activityTimeWatcher != null)
+                activityTimeWatcher.Dispose();
+            if (activity.HasActivity)
+            {
+                if (activity.CurrActivity.Value.IsCurrHotel())
+                    this.button.interactable = false;
+                else
+                    this.button.interactable = true;
+                UITool.SetLocalizedString(this.title, "UIMain", "Activity/Current");
+                UITool.SetLocalizedString(this.timeLabel, "UIMain", "Activity/TimeLeft");
+                this._activityTimeWatcher = activity.CurrActivity.Value.timeLeft.second
+                    .Subscribe<int>(new Action<int>(this.SetTimeSecond));
+            }
+            else if (activity.HasNextActivity)
+            {
+                if (activity.NextActivity.Value.StarLack)
+                {
+                    // Lacking stars hides the button and skips the activation at the end.
+                    Utility.SetActiveIf(this.gameObject, false);
+                    return;
+                }
+
+                // Counts down to the opening only when the next activity is not open yet;
+                // otherwise no countdown is attached.
+                if (activity.NextActivity.Value.NotNow)
+                {
+                    UITool.SetLocalizedString(this.timeLabel, "UIMain", "Activity/TimeOpen");
+                    this._activityTimeWatcher = activity.NextActivity.Value.time.second
+                        .Subscribe<int>(new Action<int>(this.SetTimeSecond));
+                }
+
+                // The next activity cannot be entered yet.
+                this.button.interactable = false;
+                UITool.SetLocalizedString(this.title, "UIMain", "Activity/Next");
+            }
+
+            // Also reached with neither a current nor a next activity, which leaves the button
+            // shown with its earlier texts.
+            Utility.SetActiveIf(this.gameObject, true);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Core
+{
+    public interface IPool
+    {
+        /// <summary>
+        /// Destroys every object the pool holds.
+        /// </summary>
+        void DestroyAll();
+    }
+}

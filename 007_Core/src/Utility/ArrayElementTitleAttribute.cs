@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace Utility
+{
+    /// <summary>
+    /// 自定义PropertyAttribute子类
+    /// </summary>
+    public class ArrayElementTitleAttribute : PropertyAttribute
+    {
+        public string varName;
+        public ArrayElementTitleAttribute(string varName)
+        {
+            this.varName = varName;
+        }
+    }
+}
