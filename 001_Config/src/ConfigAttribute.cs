@@ -2,6 +2,7 @@ using System;
 
 namespace Config
 {
+  [AttributeUsage(AttributeTargets.Class)]
   public class ConfigAttribute:Attribute
   {
     public bool preload;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Utility
+namespace Core
 {
     /// <summary>
     /// 自定义PropertyAttribute子类

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Utility
+namespace Core
 {
     /// <summary>
     /// 协程
