@@ -79,10 +79,7 @@ namespace UnityEngine
             m_Components.Add(component);
             foreach (var required in componentType.GetCustomAttributes<RequireComponent>(true))
             {
-                foreach (var t in new[] { required.m_Type0, required.m_Type1, required.m_Type2 })
-                {
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
-                }
+                if (GetComponent(required.m_Type0) == null) AddComponent(required.m_Type0);
             }
             Player.OnComponentAdded(component);
             return component;
