@@ -56,6 +56,7 @@ namespace UnityEngine.StandIn
             s_QuitRequested = false;
             HasQuit = false;
             s_FixedTime = 0;
+            FrameStep = 1f / 60f;
             ActiveSceneName = "Main";
             Time.Reset();
         }

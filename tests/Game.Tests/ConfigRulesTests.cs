@@ -1,0 +1,58 @@
+using Config;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ConfigRulesTests
+    {
+        [Fact]
+        public void PlayerItem_parses_one_item_or_a_wrapped_array_and_refuses_bad_json()
+        {
+            var item = PlayerItem.Parse("{\"type\":1,\"num\":250,\"id\":0}");
+            Assert.Equal((PlayerItemType)1, item.type);
+            Assert.Equal(250f, item.num);
+
+            var items = PlayerItem.ParseArray("{\"items\":[{\"type\":2,\"num\":5},{\"type\":1,\"num\":100}]}");
+            Assert.Equal(2, items.Length);
+            Assert.Equal(100f, items[1].num);
+            Assert.Empty(PlayerItem.ParseArray("{}"));
+            Assert.Null(PlayerItem.Parse("{not json"));
+        }
+
+        [Fact]
+        public void AmountX_scales_a_price_item_once()
+        {
+            var coins = new PlayerItem { type = PlayerItemType.Coin, num = 10 };
+            coins.AmountX(3);
+            coins.AmountX(3);
+            Assert.Equal(30f, coins.num);
+            var copy = coins.Copy();
+            copy.AmountX(2);
+            Assert.Equal(60f, copy.num);
+        }
+
+        [Fact]
+        public void RandomWeight_picks_in_proportion_to_the_weights()
+        {
+            World.Start(seed: 7);
+            var weights = new[] { new MinMaxWeight { weight = 1, min = 1, max = 1 }, new MinMaxWeight { weight = 3, min = 2, max = 2 } };
+            var second = 0;
+            for (var i = 0; i < 2000; i++)
+            {
+                if (ConfigSource<ConfigGame.Data>.RandomWeight(weights).min == 2) second++;
+            }
+            Assert.InRange(second, 1350, 1650);
+        }
+
+        [Fact]
+        public void ConfigVariable_reads_its_columns_by_index()
+        {
+            var row = new ConfigVariable.Data { id = 14, data1 = "3", data2 = "2.5", data5 = "" };
+            Assert.Equal(3, row.AsInt(1));
+            Assert.Equal(2.5f, row.AsFloat(2));
+            Assert.Equal(0, row.AsInt(5));
+            Assert.Equal(0, row.AsInt(6));
+            Assert.Throws<System.FormatException>(() => row.AsInt(2));
+        }
+    }
+}

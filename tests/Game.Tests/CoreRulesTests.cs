@@ -1,0 +1,70 @@
+using Core;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class CoreRulesTests
+    {
+        private class Entry : IDictListEntry<int>
+        {
+            public int DictKey { get; set; }
+        }
+
+        [Fact]
+        public void PickArray_picks_first_in_sequence_wrapping_or_at_random_within_bounds()
+        {
+            World.Start();
+            var one = new PickArray<int> { type = PickArray<int>.PickType.One, array = new[] { 7, 8 } };
+            Assert.Equal(new[] { 7, 7 }, new[] { one.Pick(), one.Pick() });
+            var seq = new PickArray<int> { type = PickArray<int>.PickType.Seq, array = new[] { 1, 2, 3 } };
+            Assert.Equal(new[] { 1, 2, 3, 1 }, new[] { seq.Pick(), seq.Pick(), seq.Pick(), seq.Pick() });
+            var random = new PickArray<int> { type = PickArray<int>.PickType.Random, array = new[] { 4, 5 } };
+            for (var i = 0; i < 50; i++) Assert.Contains(random.Pick(), random.array);
+            Assert.Equal(0, new PickArray<int> { type = PickArray<int>.PickType.Seq, array = new int[0] }.Pick());
+        }
+
+        [Fact]
+        public void DictList_keeps_order_and_lookup_together()
+        {
+            var a = new Entry { DictKey = 1 };
+            var b = new Entry { DictKey = 2 };
+            var list = new DictList<Entry>(new[] { a, b });
+            Assert.Same(b, list.Find(2));
+            list.UnionWith(a);
+            Assert.Equal(2, list.list.Count);
+            list.Remove(a);
+            Assert.Null(list.Find(1));
+            Assert.Equal(new[] { b }, list.list);
+            Assert.Throws<System.ArgumentException>(() => list.Add(new Entry { DictKey = 2 }));
+        }
+
+        [Fact]
+        public void Timers_fire_on_time_and_carry_the_overshoot()
+        {
+            World.Start();
+            var cd = new DeltaTimeCd(1f);
+            Assert.False(cd.Update(0.6f));
+            Assert.True(cd.Update(0.6f));
+            Assert.Equal(0.2f, cd.timer, 3);
+            Assert.True(new DeltaTimeCd(0f).Update(0f));
+
+            var inCd = new TimeCd(1f);
+            Assert.False(inCd.IsInCd());
+            inCd.StartCd();
+            Player.FrameStep = 0.5f;
+            Player.RunFrames(1);
+            Assert.True(inCd.IsInCd());
+            Player.RunFrames(2);
+            Assert.False(inCd.IsInCd());
+
+            var cooldown = new Cooldown { length = 2 };
+            var fired = 0;
+            cooldown.onReady += () => fired++;
+            Assert.False(cooldown.JustReady());
+            Assert.True(cooldown.JustReady());
+            Assert.True(cooldown.Update());
+            Assert.Equal(1, fired);
+        }
+    }
+}
