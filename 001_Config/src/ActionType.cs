@@ -27,5 +27,10 @@ namespace Config
         Play = 3004,
         Visit = 3005,
         Massage = 3006,
+
+        /// <summary>
+        /// No current action.
+        /// </summary>
+        None = 0,
     }
 }

@@ -121,5 +121,22 @@ namespace Config
         /// Out of sequence; checked by IgnoreOnBuild.
         /// </summary>
         Static = 100,
+
+        /// <summary>
+        /// Named by RoomItem only (icons, usable items, doors); no config row has them, so they
+        /// sit in a block of their own.
+        /// </summary>
+        UnderParkingLot = 90001,
+        ParkingOpen = 90002,
+        UnderMoneyPot = 90003,
+        MoneyPot11 = 90004,
+        spacecraft = 90005,
+        treadmill = 90006,
+        largeOrgan = 90007,
+        BarberChair = 90008,
+        RoomBroadcast = 90009,
+        karaoke = 90010,
+        door1 = 90011,
+        door2 = 90012,
     }
 }

@@ -37,5 +37,10 @@ namespace Config
 
         BagItemEnd = 199999,
         #endregion
+
+        /// <summary>
+        /// 背包物品: a bag item found by its id (see IsBagItemType).
+        /// </summary>
+        Baggage = 0,
     }
 }

@@ -39,5 +39,18 @@ namespace Config
         EntertainingRoom,
         MuseumRoom,
         MassageRoom,
+        /// <summary>
+        /// Checked by the first-hotel log events only; no config room has this type.
+        /// </summary>
+        AdTower,
+
+        /// <summary>
+        /// One past the room types above; sizes the per-type room list.
+        /// </summary>
+        Max,
+        /// <summary>
+        /// No room, such as the start of a guest's route.
+        /// </summary>
+        None = 0,
     }
 }

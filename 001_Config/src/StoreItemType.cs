@@ -13,5 +13,13 @@ namespace Config
         Map,
         PetFood,
         Pet,
+        /// <summary>
+        /// Product kinds named by UnityIapPurchaser only; no config row has them.
+        /// </summary>
+        Skin,
+        Sticker,
+        Coupon,
+        Bundle,
+        Subscription,
     }
 }

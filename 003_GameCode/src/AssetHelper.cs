@@ -27,7 +27,7 @@ namespace GameCode
         /// </summary>
         public static string PlayerItemIcon(PlayerItem item)
         {
-            if (item.type == PlayerItemType.Post)
+            if (item.type == PlayerItemType.Manager)
             {
                 var postConfig = ConfigSource<ConfigOperator, ConfigOperator.Data>.FindOfId(item.id);
                 return OperatorIcon(postConfig?.path);
@@ -125,7 +125,7 @@ namespace GameCode
         {
             if (level <= 2)
             {
-                return RoomIcon(RoomType.Guest);
+                return RoomIcon(RoomType.GuestRoom);
             }
             
             int ri = 1, gl = level;

@@ -195,7 +195,7 @@ namespace GameCode
     }
     
     /// <summary>
-    /// Status moves UnSpawned, Spawning, Spawned, Destroyed; AfterSpawn relies on that enum
+    /// Status moves None, Spawning, Spawned, Destroyed; AfterSpawn relies on that enum
     /// ordering.
     /// </summary>
     public class AsyncSpawnObject<T> where T : UnityEngine.Object
@@ -255,11 +255,11 @@ namespace GameCode
         }
 
         /// <summary>
-        /// Only succeeds from UnSpawned, so a spawn can be claimed once.
+        /// Only succeeds from None, so a spawn can be claimed once.
         /// </summary>
         public bool StartSpawn()
         {
-            if (status != SpawnStatus.UnSpawned)
+            if (status != SpawnStatus.None)
             {
                 return false;
             }

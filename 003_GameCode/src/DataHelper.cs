@@ -48,7 +48,7 @@ namespace GameCode
                     UI.UITool.ShowUIStringToast("ReceiveSuccessfully", true);
                 }
 
-                if (data.Config.category == QuestCategory.MainLine)
+                if (data.Config.category == QuestCategory.Main)
                 {
                     Data.HotelData.Quest.UpdateMainQuest();
                 }
@@ -62,7 +62,7 @@ namespace GameCode
         public static bool EnoughCoin(float value, bool throwException = false) => EnoughCost(PlayerItemType.Coin, value,
             throwException);
 
-        public static bool EnoughGems(float value, bool throwException = false) => EnoughCost(PlayerItemType.Gem, value,
+        public static bool EnoughGems(float value, bool throwException = false) => EnoughCost(PlayerItemType.Gems, value,
             throwException);
 
         public static bool EnoughCost(PlayerItemType rt, float value, bool throwException = false)
@@ -76,7 +76,7 @@ namespace GameCode
                     if (!b1 & throwException)
                         throw LocalizationManager.NewException("NoMoreGold");
                     return b1;
-                case PlayerItemType.Gem:
+                case PlayerItemType.Gems:
                     // Gem counts are integers, so a fractional price is truncated here. For
                     // example, 2.9 is checked as 2.
                     bool b2 = Data.PlayerData.Data.EnoughGems((int)value);
@@ -118,10 +118,10 @@ namespace GameCode
                     Data.HotelData.Data.AddMoney(num, save);
                     Data.HotelData.Data.lastMoneySource = 0;
                     return true;
-                case PlayerItemType.Gem:
+                case PlayerItemType.Gems:
                     Data.PlayerData.Data.AddGems((int)num, save);
                     return true;
-                case PlayerItemType.Operator:
+                case PlayerItemType.Manager:
                     return Data.PlayerData.Data.AddNewOperator(id, save);
                 default:
                     return false;
@@ -141,7 +141,7 @@ namespace GameCode
                     {
                         onChange?.Invoke();
                     });
-                case PlayerItemType.Gem:
+                case PlayerItemType.Gems:
                     return Data.PlayerData.Data.Gems.RGems.Subscribe(d => { onChange?.Invoke(); });
                 default:
                     return null;
@@ -258,10 +258,10 @@ namespace GameCode
         {
             try
             {
-                if (EnoughCost(PlayerItemType.Gem, price, true))
+                if (EnoughCost(PlayerItemType.Gems, price, true))
                 {
                     Data.PetData.Add(id);
-                    AddPlayerItem(PlayerItemType.Gem, - price);
+                    AddPlayerItem(PlayerItemType.Gems, - price);
                     UI.UITool.ShowUIStringToast("Store/PurchaseSuccess", true);
                     return true;
                 }
@@ -281,15 +281,15 @@ namespace GameCode
         {
             try
             {
-                if (EnoughCost(PlayerItemType.Gem, config.price, true))
+                if (EnoughCost(PlayerItemType.Gems, config.price, true))
                 {
                     switch (config.itemType)
                     {
-                        case StoreItemType.Consumable:
+                        case StoreItemType.PetFood:
                             // An amount of zero or less is treated as one item.
                             Data.PlayerData.Data.AddItem(config.itemId, config.amount <= 0 ? 1 : config.amount);
                             break;
-                        case StoreItemType.Staff:
+                        case StoreItemType.Manager:
                             Data.PlayerData.Data.AddNewOperator(config.itemId, true);
                             break;
                         case StoreItemType.Pet:
@@ -297,7 +297,7 @@ namespace GameCode
                             break;
                     }
                     // Gems are deducted even for an item type with no case above.
-                    AddPlayerItem(PlayerItemType.Gem, - config.price);
+                    AddPlayerItem(PlayerItemType.Gems, - config.price);
                     UI.UITool.ShowUIStringToast("Store/PurchaseSuccess", true);
                     return true;
                 }

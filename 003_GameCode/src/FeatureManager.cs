@@ -31,8 +31,8 @@ namespace GameCode
 
         public bool IsToyEnable()
         {
-            // Toys need a Boss map in addition to the tutorial condition.
-            return HotelData.Data.MapType == MapType.Boss && 
+            // Toys need a Standard map in addition to the tutorial condition.
+            return HotelData.Data.MapType == MapType.Standard && 
                    (PlayerData.Data.IsTutorialCompleted("Guide_Toy") || GuideSystem.CurrentIs("Guide_Toy"));
         }
 

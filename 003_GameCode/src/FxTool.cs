@@ -12,7 +12,7 @@ namespace GameCode
         {
             SoundManager.instance.PlaySfx("Sfx_Gold");
             //播放金币爆炸
-            var fxActor = PoolManager.instance.SpawnFx("jinbibaozha01", null, PoolOverType.OverRecovery);
+            var fxActor = PoolManager.instance.SpawnFx("jinbibaozha01", null, PoolOverType.Cycle);
             // SpawnFx may return null if the prefab is missing, which would throw here.
             var actorTransform = fxActor.transform;
             actorTransform.SetParent(parent, false);

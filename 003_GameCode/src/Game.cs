@@ -1057,7 +1057,7 @@ namespace GameCode
             {
                 // The camera snaps to the Hall room's centre, so every built map is expected to
                 // have a Hall.
-                CameraController.instance.FreeFollow(ClassSingleton<RoomManager>.instance.FindOfType(RoomType.Hall).AreaCenter, immediate: true);
+                CameraController.instance.FreeFollow(ClassSingleton<RoomManager>.instance.FindOfType(RoomType.HallRoom).AreaCenter, immediate: true);
                 ClassSingleton<RoomManager>.instance.OnInitialized();
             };
         }

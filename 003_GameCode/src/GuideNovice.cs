@@ -36,13 +36,13 @@ namespace GameCode
 
         public Vector2 GetDiningTablePos()
         {
-            return RoomManager.Instance.FindOfType(RoomType.Dining, 0).FindRoomItemOfType(ItemType.DiningTable).transform
+            return RoomManager.Instance.FindOfType(RoomType.DiningRoom, 0).FindRoomItemOfType(ItemType.DiningTable).transform
                 .position;
         }
 
         public Vector2 GetDiningCookPos()
         {
-            return RoomManager.Instance.FindOfType(RoomType.Dining, 0).FindRoomItemOfType(ItemType.DiningCook).transform.position;
+            return RoomManager.Instance.FindOfType(RoomType.DiningRoom, 0).FindRoomItemOfType(ItemType.DiningCook).transform.position;
         }
 
         public Vector2 GetCloseButtonPos => UIController<UIRoom>.Instance.transform.Find("Panel/Close Button").position;
@@ -87,15 +87,15 @@ namespace GameCode
             {
                 var ctrl = (UIRoom)UIManager.instance.FindCtrl("UIBedroom");
                 // The flag order is the reverse of GetUnlockTableButtonPos.
-                var free = ctrl.FindGridItemOfType(ItemType.BedroomToilet, true);
+                var free = ctrl.FindGridItemOfType(ItemType.Toilet, true);
                 if (free) return free.transform.position;
-                return ctrl.FindGridItemOfType(ItemType.BedroomToilet, false).transform.position;
+                return ctrl.FindGridItemOfType(ItemType.Toilet, false).transform.position;
             }
         }
 
         public Vector2 GetToiletPos()
         {
-            return RoomManager.Instance.FindOfType(RoomType.Bedroom, 0).FindRoomItemOfType(ItemType.BedroomToilet).transform.position;
+            return RoomManager.Instance.FindOfType(RoomType.GuestRoom, 0).FindRoomItemOfType(ItemType.Toilet).transform.position;
         }
 
         public Vector2 GetGuestRoomLevelUpButtonPos =>
@@ -105,7 +105,7 @@ namespace GameCode
         {
             BehaviorTree.SetVariableValue("Guest", _checkedInGuest);
             var guestController = _checkedInGuest.GetComponent<GuestController>();
-            if (guestController.StartOutRoomAction(RoomType.Dining))
+            if (guestController.StartOutRoomAction(RoomType.DiningRoom))
             {
                 // Subscribes so the guide can hook the guest's next "GoRoom" tree as it starts.
                 guestController.behaviour.OnBehaviorStart += OnWaitForEat;
@@ -159,7 +159,7 @@ namespace GameCode
 
         public Vector2 GetRentPowerButtonPos()
         {
-            var power = RoomManager.instance.FindOfType<RoomPower>(RoomType.Power);
+            var power = RoomManager.instance.FindOfType<RoomPower>(RoomType.PowerRoom);
             return power.BubblePos;
         }
 

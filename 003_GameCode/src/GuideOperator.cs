@@ -14,7 +14,7 @@ namespace GameCode
         public void FindTutorialOperatorUISlot()
         {
             var ui = UIController<UIOperator>.Instance;
-            var data = ui.FindOperatorOfType(OperatorUnlockType.Story);
+            var data = ui.FindOperatorOfType(OperatorUnlockType.Tutorial);
             ui.FocusOnOperator(data);
             var s = ui.FindOperatorSlot(data);
             if (s != null)

@@ -86,7 +86,7 @@ namespace GameCode
             if (IsTutorialNotCompleted(id) && HotelData.IsFirstHotel)
             {
                 var roomManager = RoomManager.Instance;
-                var room = roomManager.FindOfType(RoomType.Parking);
+                var room = roomManager.FindOfType(RoomType.ParkingRoom);
 
                 if (room != null)
                 {   

@@ -9,6 +9,9 @@ namespace GameCode
         CheckIn = 101,
 
         /// <summary>退房</summary>
-        CheckOut = 102
+        CheckOut = 102,
+
+        /// <summary>普通服务</summary>
+        Common = 103
     }
 }

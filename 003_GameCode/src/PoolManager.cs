@@ -43,10 +43,10 @@ namespace GameCode
         /*生成FxActor*/
         public FxActor SpawnFxs(string fxName, Vector3 pos)
         {
-            // OverCreate pools start at 32 slots, for effects that may play many times at once.
-            return SpawnFx(fxName, pos, PoolOverType.OverCreate);
+            // Overflow pools start at 32 slots, for effects that may play many times at once.
+            return SpawnFx(fxName, pos, PoolOverType.Overflow);
         }
-        public FxActor SpawnFx(string fxName, Vector3? pos = null, PoolOverType spawnType = PoolOverType.OverRecovery)
+        public FxActor SpawnFx(string fxName, Vector3? pos = null, PoolOverType spawnType = PoolOverType.Cycle)
         {
             // Returns null when the name is empty or no FxActor prefab exists; callers must check.
             var actor = Spawn<FxActor>(fxName, pos, spawnType);
@@ -61,17 +61,17 @@ namespace GameCode
         }
         public T SpawnSingle<T>(string poolName, Vector3? pos = null) where T:Component
         {
-            return Spawn<T>(poolName, pos, PoolOverType.OverRecovery);
+            return Spawn<T>(poolName, pos, PoolOverType.Cycle);
         }
         public T SpawnMany<T>(string poolName, Vector3? pos = null) where T:Component
         {
-            return Spawn<T>(poolName, pos, PoolOverType.OverCreate);
+            return Spawn<T>(poolName, pos, PoolOverType.Overflow);
         }
         /// <summary>
         /// The pool is always typed as Component, so T must match what the first caller asked for;
         /// a later call with another T fails at the final cast.
         /// </summary>
-        public T Spawn<T>(string poolName, Vector3? pos = null, PoolOverType spawnType = PoolOverType.OverRecovery) where T:Component
+        public T Spawn<T>(string poolName, Vector3? pos = null, PoolOverType spawnType = PoolOverType.Cycle) where T:Component
         {
             if (string.IsNullOrEmpty(poolName))
             {
@@ -86,9 +86,9 @@ namespace GameCode
                 {
                     return null;
                 }
-                // Initial size only: 1 for OverRecovery, 32 for OverCreate. Later calls reuse the
+                // Initial size only: 1 for Cycle, 32 for Overflow. Later calls reuse the
                 // pool whatever mode they pass.
-                int size = (spawnType == PoolOverType.OverRecovery ? 1 : 32);
+                int size = (spawnType == PoolOverType.Cycle ? 1 : 32);
                 pool = new ComponentPool<Component>(prefab, size);
                 _pools[poolName] = pool;
             }
@@ -99,7 +99,7 @@ namespace GameCode
             v.overType = spawnType;
             return (T)v.Spawn(pos);
         }
-        public GameObject SpawnGameObject(string poolName, Vector3? pos = null, PoolOverType spawnType = PoolOverType.OverRecovery)
+        public GameObject SpawnGameObject(string poolName, Vector3? pos = null, PoolOverType spawnType = PoolOverType.Cycle)
         {
             if (string.IsNullOrEmpty(poolName))
             {
@@ -114,7 +114,7 @@ namespace GameCode
                 {
                     return null;
                 }
-                int size = (spawnType == PoolOverType.OverRecovery ? 1 : 32);
+                int size = (spawnType == PoolOverType.Cycle ? 1 : 32);
                 pool = new GameObjectPool(prefab, size);
                 _pools[poolName] = pool;
             }

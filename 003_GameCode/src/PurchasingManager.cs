@@ -66,7 +66,7 @@ namespace GameCode
 
             switch (type)
             {
-                case StoreItemType.Gem:
+                case StoreItemType.Gems:
                     var count = data.amount;
                     if (_currentPurchaseProduct != null && _currentPurchaseProduct == product)
                     {
@@ -74,7 +74,7 @@ namespace GameCode
                     }
                     PlayerData.Data.AddGems(count);
                     break;
-                case StoreItemType.Operator:
+                case StoreItemType.Manager:
                     PlayerData.Data.AddNewOperator(data.itemId);
                     break;
              }

@@ -76,32 +76,32 @@ namespace GameCode {
         /// <param name="config"></param>
         private void RegisterQuests(ConfigQuest.Data config) {
             switch (config.type) {
-                case QuestType.Room_Item_Quest:
+                case QuestType.Item:
                     // Every listener is registered against config, so CompleteQuest can remove all
                     // of them with UnRegisterAllByTarget(config).
                     ClassSingleton<Telecaster>.instance.Register<ItemData>(100, item => {
-                        // The filter runs when the event arrives, so an EventDaily quest only
+                        // The filter runs when the event arrives, so a Main quest only
                         // advances while it is the current step.
                         if (QuestFilter(config))
                             OnRoomItemLevelUpQuest(item, config);
                     }, config);
                     break;
-                case QuestType.Ads_Done_Quest:
+                case QuestType.Ad:
                     ClassSingleton<Telecaster>.instance.Register<AdsData>(Const.Ad.Ad_Watched_10101, item => { }, config);
                     break;
-                case QuestType.インテリア配置クエスト:
+                case QuestType.Room:
                     ClassSingleton<Telecaster>.instance.Register<RoomData>(101, rd => {
                         if (QuestFilter(config))
                             OnBuildRoomQuest(rd, config);
                     }, config);
                     break;
-                case QuestType.社員雇用クエスト:
+                case QuestType.Employee:
                     ClassSingleton<Telecaster>.instance.Register<EmployeeData>(10011, rd => {
                         if (QuestFilter(config))
                             OnHireEmployeeQuest(rd, config);
                     }, config);
                     break;
-                case QuestType.KlickCoin:
+                case QuestType.ClickCoin:
                     ClassSingleton<Telecaster>.instance.Register<Harvester>(harvester => {
                         if (QuestFilter(config))
                             OnClickCoinQuest(config);
@@ -109,8 +109,8 @@ namespace GameCode {
                     break;
                 case QuestType.CompleteListQuest:
                     ClassSingleton<Telecaster>.instance.Register<QuestData>(80002, quest => {
-                        // Only completions of Normal-category quests advance a list quest.
-                        if (QuestFilter(config) && quest.Config.category == QuestCategory.Normal)
+                        // Only completions of Free-category quests advance a list quest.
+                        if (QuestFilter(config) && quest.Config.category == QuestCategory.Free)
                             OnCompleteListQuest(config);
                     }, config);
                     break;
@@ -126,7 +126,7 @@ namespace GameCode {
         /// <param name="config"></param>
         private void CheckQuestCompletion(ConfigQuest.Data config) {
             switch (config.type) {
-                case QuestType.Room_Item_Quest:
+                case QuestType.Item:
                     // Scans existing items, because an item that met the condition before this
                     // step started sends no new event.
                     foreach (var rd in HotelData.Data.GetRooms(true)) { //查看已经解锁的设备是否有满足条件的
@@ -134,11 +134,11 @@ namespace GameCode {
                             OnRoomItemLevelUpQuest(item, config);
                     } 
                     break;
-                case QuestType.インテリア配置クエスト:
+                case QuestType.Room:
                     foreach (var rd in HotelData.Data.GetRooms(true))
                         OnBuildRoomQuest(rd, config);
                     break;
-                case QuestType.社員雇用クエスト:
+                case QuestType.Employee:
                     foreach (var rd in HotelData.Data.GetRooms(true))
                         foreach (var ed in rd.employees)
                             OnHireEmployeeQuest(ed, config);
@@ -147,8 +147,8 @@ namespace GameCode {
                 case QuestType.CompleteListQuest:
                     OnCompleteListQuest(config);
                     break;
-                case QuestType.KlickCoin:
-                case QuestType.Ads_Done_Quest:
+                case QuestType.ClickCoin:
+                case QuestType.Ad:
                     break;
                 default:
                     Dbg.ErrorT(this,$"RegisterQuests TypeNotDefine: {config.type}");
@@ -162,9 +162,9 @@ namespace GameCode {
         /// <param name="config"></param>
         /// <returns></returns>
         private bool QuestFilter(ConfigQuest.Data config) {
-            // && binds tighter than ||. Normal quests always pass, EventDaily quests pass only
+            // && binds tighter than ||. Free quests always pass, Main quests pass only
             // while they are the current step, and every other category never passes.
-            return config.category == QuestCategory.Normal || config.category == QuestCategory.EventDaily && HotelData.Quest.StepQuest.Value == config;
+            return config.category == QuestCategory.Free || config.category == QuestCategory.Main && HotelData.Quest.StepQuest.Value == config;
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace GameCode {
         public static (float, float) GetProgress(ConfigQuest.Data quest) {
             switch (quest.type) {
                 // 点击钱币任务进度
-                case QuestType.KlickCoin:
+                case QuestType.ClickCoin:
                     // The counter is capped at the target in OnClickCoinQuest, so progress never
                     // exceeds num.
                     return (ClassSingleton<QuestSystem>.Instance._coinClicker, quest.GetTarget<ClickCoinQuestTarget>().num);
@@ -282,12 +282,12 @@ namespace GameCode {
                 case QuestType.CompleteListQuest: {
                     // Only End quests count toward progress, while completion also counts Complete
                     // quests. The bar can therefore show less than what triggered completion.
-                    var doneCount = HotelQuest.Count(QuestStatus.End, QuestCategory.Normal);
+                    var doneCount = HotelQuest.Count(QuestStatus.End, QuestCategory.Free);
                     var listCount = quest.GetTarget<CompleteListQuestTarget>().num;
                     return (Mathf.Min(listCount, doneCount), listCount);
                 }
                 // 购买房间
-                case QuestType.インテリア配置クエスト: {
+                case QuestType.Room: {
                     var doneCount = 0;
                     var target = quest.GetTarget<BuildRoomQuestTarget>();
                     foreach (var id in target.id)
@@ -295,14 +295,14 @@ namespace GameCode {
                     return (doneCount, target.id.Length);
                 }
                 // 招募员工 
-                case QuestType.社員雇用クエスト: {
+                case QuestType.Employee: {
                     var doneCount = 0;
                     var target = quest.GetTarget<EmployeeQuestTarget>();
                     foreach (var id in target.id)
                         doneCount += HotelData.Data.GetRooms(true).Count(r => r.FindEmployee(id) != null);
                     return (doneCount, target.id.Length);
                 }
-                case QuestType.Room_Item_Quest: {
+                case QuestType.Item: {
                     var targetItem = quest.GetTarget<ItemLevelUpQuestTarget>();
                     try {
                         if (targetItem.RequestNum && targetItem.RequestLevel) {
@@ -444,7 +444,7 @@ namespace GameCode {
         /// <param name="thisQuest"></param>
         private void OnCompleteListQuest(ConfigQuest.Data thisQuest) {
             var target = thisQuest.GetTarget<CompleteListQuestTarget>();
-            if (HotelQuest.Count(QuestStatus.Complete, QuestCategory.Normal) + HotelQuest.Count(QuestStatus.End, QuestCategory.Normal) >= target.num) {
+            if (HotelQuest.Count(QuestStatus.Complete, QuestCategory.Free) + HotelQuest.Count(QuestStatus.End, QuestCategory.Free) >= target.num) {
                 CompleteQuest(thisQuest);
             }
         }
@@ -459,7 +459,7 @@ namespace GameCode {
             // Only the Idle to Complete transition acts, so repeated triggers do nothing.
             if (quest.status == QuestStatus.Idle) {
                 quest.status = QuestStatus.Complete;
-                if(quest.Config.category == QuestCategory.Normal) {
+                if(quest.Config.category == QuestCategory.Free) {
                     HotelData.Quest.UpdateQuestsVisibility();
                 }
                 quest.Save(true);
@@ -467,7 +467,7 @@ namespace GameCode {
                 // quest's listeners.
                 ClassSingleton<Telecaster>.instance.SendT(80002, quest);
                 ClassSingleton<Telecaster>.instance.UnRegisterAllByTarget(config);
-                if(config.category == QuestCategory.EventDaily) {
+                if(config.category == QuestCategory.Main) {
                     ClassSingleton<SdkLoader>.instance.LogEvent("Complete_Quest_" + config.id);
                 }
             }
@@ -532,7 +532,7 @@ namespace GameCode {
         /// </summary>
         /// <param name="data"></param>
         public void OnStartQuest(ConfigQuest.Data data) {
-            if (data.type == QuestType.KlickCoin) {
+            if (data.type == QuestType.ClickCoin) {
                 _clickCoinQuest = data;
                 // Unity's object truthiness: the guest is spawned only when none is alive.
                 if (!_springQuestGuest) {

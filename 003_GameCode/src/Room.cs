@@ -216,9 +216,9 @@ namespace GameCode
 
         public void _OnOrderStateChange(Order order)
         {
-            // Aborted orders skip the recount. The abort path removes them from the queue itself,
+            // Canceled orders skip the recount. The abort path removes them from the queue itself,
             // and the count is taken again on the next state change.
-            if (order.status != OrderStatus.Aborted)
+            if (order.status != OrderStatus.Canceled)
                 CalcOrderServeCount();
             OnOrderStateChange(order);
         }
@@ -646,6 +646,7 @@ namespace GameCode
             NoWorker = 1, //工人不足
             CloseTime = 2, //时间原因
             NoPlace = 3, //无供使用的道具
+            OpenNow = 0, //正常营业
         }
 
         private bool IsLoading { get; set; }
@@ -1067,7 +1068,7 @@ namespace GameCode
             return roomData.CalcPowerCost();
         }
 
-        public bool IsHourGain => RoomType == RoomType.Shop || RoomType == RoomType.Cafe;
+        public bool IsHourGain => RoomType == RoomType.ParkingRoom || RoomType == RoomType.GuestRoom;
 
         public bool IsTimesGain => IsServeRoom;
 

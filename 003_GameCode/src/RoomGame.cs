@@ -34,7 +34,7 @@ namespace GameCode
 
         public override ItemType[] GetUsableItemTypes()
         {
-            return new[] { ItemType.MAX_COUNT_POP, ItemType.NOVEL_AUTHOR };
+            return new[] { ItemType.Bowling, ItemType.Billiard };
         }
 
         /// <summary>

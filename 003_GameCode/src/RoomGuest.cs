@@ -80,7 +80,7 @@ namespace GameCode
                 {
                     ActionType type = roomItem.ItemType.ToActionType();
                     // Move and bed actions are left out; only the other usable item actions count.
-                    if (type != ActionType.MOVE && type != ActionType.BED)
+                    if (type != ActionType.Idle && type != ActionType.Sleep)
                     {
                         _itemActions.Add(type);
                     }

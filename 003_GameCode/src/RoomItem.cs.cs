@@ -310,11 +310,11 @@ namespace GameCode
         {
             get
             {
-                if (ItemType == ItemType.ParkingLot)
+                if (ItemType == ItemType.ParkingSlot)
                 {
-                    // Parking lots use the start level's config id as their icon. ParkCar01 is the
+                    // Parking lots use the start level's config id as their icon. ParkingSlot is the
                     // fallback when there is no start level.
-                    return ItemConfig.StartLevel()?.id ?? (int)ItemType.ParkCar01;
+                    return ItemConfig.StartLevel()?.id ?? (int)ItemType.ParkingSlot;
                 }
 
                 if (ItemType == ItemType.UnderParkingLot)
@@ -331,7 +331,7 @@ namespace GameCode
 
         public bool IsStatic
         {
-            get { return ItemType == ItemType.EmptyPlot; }
+            get { return ItemType == ItemType.Static; }
         }
 
         /// <summary>
@@ -664,7 +664,7 @@ namespace GameCode
             }
             selectedItem = this;
 
-            if (ItemType == ItemType.Parking)
+            if (ItemType == ItemType.ParkingSlot)
             {
                 SelectParkingSlot();
                 return;

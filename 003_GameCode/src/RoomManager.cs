@@ -211,7 +211,7 @@ namespace GameCode
         /// </summary>
         private bool SpeedCleanEnabled()
         {
-            var room = FindOfType(RoomType.CleanCenter);
+            var room = FindOfType(RoomType.CleanRoom);
             if (room == null)
             {
                 return true;
@@ -337,7 +337,7 @@ namespace GameCode
             {
                 income *= hour;
                 var realAdd = HotelData.Data.AddMoney(income);
-                UITool.PopProfitHint(RoomType.Parking, (float) realAdd);
+                UITool.PopProfitHint(RoomType.ParkingRoom, (float) realAdd);
                 return true;
             }
 

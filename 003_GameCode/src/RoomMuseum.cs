@@ -30,7 +30,7 @@ namespace GameCode
 
         public override ItemType[] GetUsableItemTypes()
         {
-            return new[] { ItemType.Museum, ItemType.ComicBook };
+            return new[] { ItemType.None, ItemType.IntroBoard };
         }
 
         /// <summary>

@@ -269,7 +269,7 @@ namespace GameCode
             base.OnBuildRoom();
             foreach (var itemData in roomData.items)
             {
-                if (itemData.ItemType == ItemType.ParkingLots)
+                if (itemData.ItemType == ItemType.ParkingSlot)
                 {
                     // 停车场是pos定位
                     RoomItem item = FindRoomItemOfLocateId(itemData.locateId);
@@ -307,7 +307,7 @@ namespace GameCode
 
         public override void OnAfterItemLevelUp(RoomItem item)
         {
-            if (item.ItemType == ItemType.ParkingLots)
+            if (item.ItemType == ItemType.ParkingSlot)
             {
                 // Right after a level-up, the new level equals the locateId of the slot that has
                 // just unlocked.

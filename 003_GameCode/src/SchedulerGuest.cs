@@ -51,7 +51,7 @@ namespace GameCode
         {
             GuestRoomActionsFilter(acts, actions);
             // If filtering leaves nothing, the guest falls back to idling.
-            var actType = acts.Count <= 0 ? ActionType.GuestRoom_Idle : Utility.Random(acts);
+            var actType = acts.Count <= 0 ? ActionType.Idle : Utility.Random(acts);
             return FindGuestRoomAction(actType);
         }
 
@@ -81,7 +81,7 @@ namespace GameCode
 
         public GuestInRoomAction FindSleepAction()
         {
-            var act = FindGuestRoomAction(ActionType.GuestRoom_GotoSleep);
+            var act = FindGuestRoomAction(ActionType.Sleep);
             if(act == null)
                 this.ErrorT("FindSleepAction");
             return act;
@@ -109,9 +109,9 @@ namespace GameCode
 
         private BehaviorDesigner.Runtime.ExternalBehaviorTree GetGuestRoomBehaviour(ActionType type)
         {
-            if (type == ActionType.GuestRoom_Idle)
+            if (type == ActionType.Idle)
                 return ClassSingleton<AssetManager>.instance.GetFromTypeGroup<BehaviorDesigner.Runtime.ExternalBehaviorTree>("Idle");
-            if (type == ActionType.GuestRoom_GotoSleep)
+            if (type == ActionType.Sleep)
                 return ClassSingleton<AssetManager>.instance.GetFromTypeGroup<BehaviorDesigner.Runtime.ExternalBehaviorTree>("GotoSleep");
             // Every type other than idle and sleep shares the generic item-use behaviour tree.
             return ClassSingleton<AssetManager>.instance.GetFromTypeGroup<BehaviorDesigner.Runtime.ExternalBehaviorTree>("UseGuestRoomItemAction");
@@ -155,7 +155,7 @@ namespace GameCode
 
         public BehaviorDesigner.Runtime.ExternalBehaviorTree GetBehaviour()
         {
-            if (roomType == RoomType.MainLobby)
+            if (roomType == RoomType.GuestRoom)
             {
                 return ClassSingleton<AssetManager>.instance.GetFromTypeGroup<BehaviorDesigner.Runtime.ExternalBehaviorTree>("GoGuestRoom");
             }

@@ -67,7 +67,7 @@ namespace GameCode
         {
 	        if (GuideSystem.CurrentIs("Guide_Sponsor"))
 		        return true;
-	        if (Data.Deployer.instance.HasSkill(Config.SkillType.Cabinet))
+	        if (Data.Deployer.instance.HasSkill(Config.SkillType.SkipSponsorAd))
 		        return true;
 	        return UI.UITool.IsAdReady("expert_bonus");
         }
@@ -172,7 +172,7 @@ namespace GameCode
         bool SkipSponsorVideo()
         {
 	        // 万能员工看视频自动到账
-	        return Data.Deployer.instance.HasSkill(Config.SkillType.Cabinet) || GuideSystem.CurrentIs("Guide_Sponsor");
+	        return Data.Deployer.instance.HasSkill(Config.SkillType.SkipSponsorAd) || GuideSystem.CurrentIs("Guide_Sponsor");
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace GameCode
 			        UI.UIController<UI.UIMain>.Instance.ShowSponsorNight(false);
 			        if (show)
 			        {
-				        if (Data.Deployer.instance.HasSkill(Config.SkillType.Cabinet))
+				        if (Data.Deployer.instance.HasSkill(Config.SkillType.SkipSponsorAd))
 				        {
 					        OnNightVideoSuccess();
 				        }
@@ -215,7 +215,7 @@ namespace GameCode
 			        UI.UIController<UI.UIMain>.Instance.ShowSponsorClean(false);
 			        if (show)
 			        {
-				        if (Data.Deployer.instance.HasSkill(Config.SkillType.Cabinet))
+				        if (Data.Deployer.instance.HasSkill(Config.SkillType.SkipSponsorAd))
 				        {
 					        OnCleanVideoSuccess();
 				        }

@@ -293,28 +293,28 @@ namespace GameCode
         #region RoomType
 
         /// <summary>
-        /// Unlisted actions map to Sleep rooms.
+        /// Unlisted actions map to guest rooms.
         /// </summary>
         public static RoomType ToRoomType(this ActionType actionType)
         {
             switch (actionType)
             {
-                case ActionType.Restroom:
-                    return RoomType.Bathroom;
-                case ActionType.Dining:
-                    return RoomType.Dining;
-                case ActionType.Room:
-                    return RoomType.Sleep;
-                case ActionType.SuiteGame:
-                    return RoomType.BilliardsRoom;
-                case ActionType.PartyRoom2:
-                    return RoomType.Karaoke;
-                case ActionType.Deck:
-                    return RoomType.BoardRoom;
-                case ActionType.PartyRoom3:
-                    return RoomType.SoccerRoom;
+                case ActionType.Spring:
+                    return RoomType.SpringRoom;
+                case ActionType.Eat:
+                    return RoomType.DiningRoom;
+                case ActionType.BackRoom:
+                    return RoomType.GuestRoom;
+                case ActionType.Play:
+                    return RoomType.EntertainingRoom;
+                case ActionType.Visit:
+                    return RoomType.MuseumRoom;
+                case ActionType.Drink:
+                    return RoomType.BarRoom;
+                case ActionType.Massage:
+                    return RoomType.MassageRoom;
                 default:
-                    return RoomType.Sleep;
+                    return RoomType.GuestRoom;
             }
         }
 
@@ -322,71 +322,66 @@ namespace GameCode
         {
             switch (roomType)
             {
-                case RoomType.Bathroom:
-                    return ActionType.Restroom;
-                case RoomType.Dining:
-                    return ActionType.Dining;
-                case RoomType.Sleep:
-                    return ActionType.Room;
-                case RoomType.BilliardsRoom:
-                    return ActionType.SuiteGame;
-                case RoomType.Karaoke:
-                    return ActionType.PartyRoom2;
-                case RoomType.BoardRoom:
-                    return ActionType.Deck;
-                case RoomType.SoccerRoom:
-                    return ActionType.PartyRoom3;
+                case RoomType.SpringRoom:
+                    return ActionType.Spring;
+                case RoomType.DiningRoom:
+                    return ActionType.Eat;
+                case RoomType.GuestRoom:
+                    return ActionType.BackRoom;
+                case RoomType.EntertainingRoom:
+                    return ActionType.Play;
+                case RoomType.MuseumRoom:
+                    return ActionType.Visit;
+                case RoomType.BarRoom:
+                    return ActionType.Drink;
+                case RoomType.MassageRoom:
+                    return ActionType.Massage;
             }
 
-            return ActionType.Default;
+            return ActionType.Idle;
         }
 
         public static ActionType ToActionType(this ItemType itemType)
         {
-            // Range checks rely on the ItemType enum order: Building_1 up to Tower_1 eat, Inn_1 up
-            // to Function_1 visit.
-            if (itemType >= ItemType.Building_1 && itemType < ItemType.Tower_1)
-                return ActionType.Dining;
-            if (itemType >= ItemType.Inn_1 && itemType < ItemType.Function_1)
-                return ActionType.PartyRoom2;
+            // Range checks rely on the ItemType enum order: DiningTable up to FrontTable eat,
+            // IntroBoard up to MassageChair visit.
+            if (itemType >= ItemType.DiningTable && itemType < ItemType.FrontTable)
+                return ActionType.Eat;
+            if (itemType >= ItemType.IntroBoard && itemType < ItemType.MassageChair)
+                return ActionType.Visit;
             switch (itemType)
             {
                 case ItemType.Toilet:
-                    return ActionType.Toilet;
-                case ItemType.Bed_1:
-                    return ActionType.Room1;
-                case ItemType.Bed_2:
-                    return ActionType.Room2;
-                case ItemType.Bed_3:
-                    return ActionType.Room3;
-                case ItemType.Chair:
-                    return ActionType.AiWait;
-                case ItemType.SuiteRoom_10:
-                    return ActionType.SuiteGame;
-                case ItemType.Table:
-                    return ActionType.Dining;
-                case ItemType.Sofa_1:
-                    return ActionType.PartyRoom3;
+                    return ActionType.Shit;
+                case ItemType.Bed:
+                    return ActionType.Sleep;
+                case ItemType.DeckChair:
+                    return ActionType.Sleep;
+                case ItemType.Billiard:
+                    return ActionType.Play;
+                case ItemType.WineTable:
+                    return ActionType.Eat;
+                case ItemType.MassageChair:
+                    return ActionType.Massage;
             }
 
-            return ActionType.Default;
+            return ActionType.Idle;
         }
 
         public static AgentAnimType ToAnimType(this ActionType actionType)
         {
             switch (actionType)
             {
-                case ActionType.SuiteGame:
+                case ActionType.Play:
                     return AgentAnimType.Play;
-                case ActionType.PartyRoom2:
+                case ActionType.Visit:
                     return AgentAnimType.Visit;
-                case ActionType.Dining:
+                case ActionType.Eat:
                     return AgentAnimType.Eat;
-                // AiWait and PartyRoom3 both play the Sleep animation; every unlisted action
-                // idles.
-                case ActionType.AiWait:
+                // Sleep and Massage both play the Sleep animation; every unlisted action idles.
+                case ActionType.Sleep:
                     return AgentAnimType.Sleep;
-                case ActionType.PartyRoom3:
+                case ActionType.Massage:
                     return AgentAnimType.Sleep;
             }
 

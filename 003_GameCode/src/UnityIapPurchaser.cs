@@ -66,10 +66,10 @@ namespace GameCode
         {
             switch (data.itemType)
             {
-               case StoreItemType.Gem:
+               case StoreItemType.Gems:
                    builder.AddProduct(data.storeId,ProductType.Consumable,null,new PayoutDefinition(PayoutType.Currency,data.itemType.ToString(),data.amount));
                     break;
-               case StoreItemType.Operator:
+               case StoreItemType.Manager:
                    builder.AddProduct(data.storeId,ProductType.NonConsumable,null,new PayoutDefinition(PayoutType.Other,data.itemType.ToString(),data.itemId));
                     break;
                case StoreItemType.Skin:

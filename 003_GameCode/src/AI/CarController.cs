@@ -145,7 +145,7 @@ namespace GameCode.AI
         /// </summary>
         private void OnCarLeave()
         {
-            var parking = (RoomParking)Core.ClassSingleton<RoomManager>.instance.FindOfType(RoomType.Parking);
+            var parking = (RoomParking)Core.ClassSingleton<RoomManager>.instance.FindOfType(RoomType.ParkingRoom);
             var slot = parking.FindOfLocateId(CarData.locateId);
             // Without a slot matching this car's locateId the car keeps its current tree and never
             // leaves.
@@ -184,7 +184,7 @@ namespace GameCode.AI
             behaviour.ExternalBehavior = Core.ClassSingleton<AssetManager>.instance
                 .GetFromTypeGroup<ExternalBehaviorTree>("CarToHotel");
             behaviour.SetVariableValue("Car", gameObject);
-            var parking = (RoomParking)Core.ClassSingleton<RoomManager>.instance.FindOfType(RoomType.Parking);
+            var parking = (RoomParking)Core.ClassSingleton<RoomManager>.instance.FindOfType(RoomType.ParkingRoom);
             behaviour.SetVariableValue("ParkingLot", parking);
             ((SharedVector2) behaviour.GetVariable("ETC Enter Point")).Value = parking.etcEnterPoint.position;
             // A zero max wait time for WaitOrder in the arrival tree.

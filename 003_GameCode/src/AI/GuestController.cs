@@ -247,7 +247,7 @@ namespace GameCode.AI
                     return;
                 }
 
-                var lobby = RoomManager.instance.FindOfType(RoomType.Lobby);
+                var lobby = RoomManager.instance.FindOfType(RoomType.HallRoom);
                 // Every failure path (order failed, lobby closed, wait failed) still checks the
                 // group out, so a failed checkout never leaves the group registered in the hotel.
                 GotoRoomThenWaitOrder(lobby, LeaveHotel, _ => LeaveWithoutChecking(), LeaveWithoutChecking
@@ -309,7 +309,7 @@ namespace GameCode.AI
 
         bool GoBackRoomAction()
         {
-            return StartOutRoomAction(RoomType.BackRoom);
+            return StartOutRoomAction(RoomType.GuestRoom);
         }
 
         public bool StartOutRoomAction(RoomType roomType)
@@ -454,7 +454,7 @@ namespace GameCode.AI
         public void StartWalk2CheckIn()
         {
             model.ShowHandbag(true);
-            var lobby = RoomManager.instance.FindOfType(RoomType.Lobby);
+            var lobby = RoomManager.instance.FindOfType(RoomType.HallRoom);
             // A failed check-in order makes the guest leave sad; a closed lobby or a failed wait
             // makes the guest leave silently.
             GotoRoomThenWaitOrder(lobby, OnCheckInSuccess, _ =>
@@ -756,7 +756,7 @@ namespace GameCode.AI
 
         void OnSpringEnter()
         {
-            var spring = (RoomSpring)RoomManager.instance.FindNearestOfType(RoomType.Spring);
+            var spring = (RoomSpring)RoomManager.instance.FindNearestOfType(RoomType.SpringRoom);
             if (spring == null)
             {
                 NextOutRoomAction();
@@ -781,27 +781,27 @@ namespace GameCode.AI
 
         void OnMassageEnter()
         {
-            OnRoomEnter(RoomType.Massage);
+            OnRoomEnter(RoomType.MassageRoom);
         }
 
         void OnEatEnter()
         {
-            OnRoomEnter(RoomType.Restaurant);
+            OnRoomEnter(RoomType.DiningRoom);
         }
 
         void OnDrinkEnter()
         {
-            OnRoomEnter(RoomType.Bar);
+            OnRoomEnter(RoomType.BarRoom);
         }
 
         void OnVisitEnter()
         {
-            OnRoomEnter(RoomType.Exhibition);
+            OnRoomEnter(RoomType.MuseumRoom);
         }
 
         void OnPlayEnter()
         {
-            OnRoomEnter(RoomType.GameRoom);
+            OnRoomEnter(RoomType.EntertainingRoom);
         }
 
         void CallServerAction(Room room)
@@ -937,7 +937,7 @@ namespace GameCode.AI
                 // Sleep counts are refreshed both when sleep starts and after it ends.
                 HotelManager.instance.UpdateGuestSleep();
             };
-            behaviour.FindTask<UseRoomItem>().SetItemTypes(ItemType.Sleep);
+            behaviour.FindTask<UseRoomItem>().SetItemTypes(ItemType.Bed);
             // The model wakes from the sleep look however the sleep tree ends.
             behaviour.OnEndOnce(_ => { model.NormalState(); });
             behaviour.EnableBehavior();
@@ -969,7 +969,7 @@ namespace GameCode.AI
 
         void OnShitEnter()
         {
-            SetGuestRoomItemAction(ItemType.Bathroom, AgentAnimType.Shit);
+            SetGuestRoomItemAction(ItemType.Toilet, AgentAnimType.Shit);
         }
 
         void OnShowerEnter()
@@ -977,7 +977,7 @@ namespace GameCode.AI
             // The water model is set before the tree starts; OnShowerExit restores the normal
             // model.
             model.WaterState();
-            SetGuestRoomItemAction(ItemType.Shower, AgentAnimType.Shower);
+            SetGuestRoomItemAction(ItemType.Bathtub, AgentAnimType.Shower);
         }
 
         void OnShowerExit()
@@ -987,7 +987,7 @@ namespace GameCode.AI
 
         void OnWashEnter()
         {
-            SetGuestRoomItemAction(ItemType.Wash, AgentAnimType.Wash);
+            SetGuestRoomItemAction(ItemType.Basin, AgentAnimType.Wash);
         }
 
         void OnIdleEnter()

@@ -45,10 +45,10 @@ namespace GameCode.Data
             {
                 switch (operatorData.Config.type)
                 {
-                    case Config.OperatorType.Waitress:
+                    case Config.OperatorType.Standard:
                         RestoreDeployment(operatorData);
                         break;
-                    case Config.OperatorType.Manager:
+                    case Config.OperatorType.Special:
                         DeploySpecialOperator(operatorData);
                         break;
                 }

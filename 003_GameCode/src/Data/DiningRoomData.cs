@@ -14,8 +14,8 @@ namespace GameCode.Data
         {
             ActionType actionType =
                 IsInDuty(currTime)
-                ? ActionType.WaiterService
-                : ActionType.WaiterSleeping;
+                ? ActionType.Work
+                : ActionType.Rest;
 
             foreach (var employee in employees)
                 employee.status = (int)actionType;

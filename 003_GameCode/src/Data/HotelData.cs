@@ -270,7 +270,7 @@ namespace GameCode.Data {
 
 
         public void BuildHotelRooms(RoomType roomType, List<RoomData> rooms) {
-            if (roomType == RoomType.Guest) {
+            if (roomType == RoomType.GuestRoom) {
                 _guestRoom = new HotelGuestRoom(rooms);
                 // Guest rooms are sorted once here; rooms added later are not re-sorted.
                 _guestRoom.Sort();
@@ -793,7 +793,7 @@ namespace GameCode.Data {
         public int GetTotalPowerSupply() {
             try {
                 var power = 0;
-                foreach (var data in FindRoomsOfType(RoomType.Power)) {
+                foreach (var data in FindRoomsOfType(RoomType.PowerRoom)) {
                     if (!data.unlocked) continue;
                     power += (int)data.CalcPowerSupply();
                 }
@@ -988,7 +988,7 @@ namespace GameCode.Data {
 
         public float GetParkingHourGain() {
             float income = 0;
-            foreach (var data in FindRoomsOfType(RoomType.Parking)) {
+            foreach (var data in FindRoomsOfType(RoomType.ParkingRoom)) {
                 income += data.CalcServiceIncome();
             }
 
@@ -1042,8 +1042,8 @@ namespace GameCode.Data {
 
         public float CalcMaxOfflineHour() {
             var maxHour = ConfigVariable.MaxOfflineHours();
-            if (Deployer.instance.GetSkillOp(SkillType.OfflineTime) is { } opData) {
-                maxHour *= opData.GetSkillValue(SkillType.OfflineTime);
+            if (Deployer.instance.GetSkillOp(SkillType.AddOfflineTime) is { } opData) {
+                maxHour *= opData.GetSkillValue(SkillType.AddOfflineTime);
             }
 
             return maxHour;

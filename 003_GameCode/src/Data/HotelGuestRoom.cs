@@ -12,7 +12,7 @@ namespace GameCode.Data
     {
         public HotelGuestRoom(List<RoomData> rooms) : base(rooms)
         {
-            roomType = RoomType.Guest;
+            roomType = RoomType.GuestRoom;
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace GameCode.Data
         private void OrderQuest()
         {
             var excel = ConfigSource<ConfigQuest, ConfigQuest.Data>.FindAll().OrderBy(q => q.priority).ToArray();
-            _orderedQuest = excel.Where(q => q.hotelId == HotelData.HotelId && q.category == QuestCategory.Side)
+            _orderedQuest = excel.Where(q => q.hotelId == HotelData.HotelId && q.category == QuestCategory.Free)
                 .ToList();
             _mainQuests = excel.Where(q => q.hotelId == HotelData.HotelId && q.category == QuestCategory.Main)
                 .ToList();

@@ -70,16 +70,16 @@ namespace GameCode.Data
         }
 
         /// <summary>
-        /// The configured hours are multiplied by the IdleHours skill factor when that skill
+        /// The configured hours are multiplied by the AddOfflineTime skill factor when that skill
         /// exists. For example, 8 h × 1.5 gives 12 h.
         /// </summary>
         public static float CalcMaxOfflineHour()
         {
             var maxOfflineHour = ConfigVariable.MaxOfflineHours();
-            var hydro   = Deployer.instance.GetSkillOp(SkillType.IdleHours);
+            var hydro   = Deployer.instance.GetSkillOp(SkillType.AddOfflineTime);
             if (hydro != null)
             {
-                var factor = hydro.GetSkillValue(SkillType.IdleHours);
+                var factor = hydro.GetSkillValue(SkillType.AddOfflineTime);
                 maxOfflineHour *= factor;
             }
 

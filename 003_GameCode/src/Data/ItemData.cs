@@ -46,7 +46,7 @@ namespace GameCode.Data
         private IDisposable _rentSubscriber;
 
         public bool MaxLevel => Config.IsMaxLevel;
-        public bool Rentable => Config.costType == PlayerItemType.Rentable;
+        public bool Rentable => Config.costType == PlayerItemType.Gems;
 
         public ConfigItem.Data MaxLevelConfig => Config.GetMaxLevel;
 
@@ -140,14 +140,14 @@ namespace GameCode.Data
         }
 
         /// <summary>
-        /// Power needs recomputing only when the power cost changes, or when an income-increment
+        /// Power needs recomputing only when the power cost changes, or when a Power-gain
         /// item's gain changes. A null next level gives false.
         /// </summary>
         private bool IsPowerChange(ConfigItem.Data next)
         {
             if (next == null) return false;
             
-            if(Config.gainType == GainType.IncomeIncrement
+            if(Config.gainType == GainType.Power
                 && Mathf.Approximately(Config.gain, next.gain) == false)
                 return true;
             
@@ -159,7 +159,7 @@ namespace GameCode.Data
 
         /// <summary>
         /// The cost and the power change are read from the current level before OnLevelUp replaces
-        /// Config. The charge and the FloorCoin check that follow read the new level's cost type.
+        /// Config. The charge and the Coin check that follow read the new level's cost type.
         /// </summary>
         public void LevelUp(ConfigItem.Data next)
         {
@@ -175,7 +175,7 @@ namespace GameCode.Data
             DataHelper.AddPlayerItem(Config.costType, -costValue);
 
             // add to hotel cost
-            if (Config.costType == PlayerItemType.FloorCoin)
+            if (Config.costType == PlayerItemType.Coin)
             {
                 HotelData.Data.AddPlayerCost(onceLevelCost);
             }
@@ -196,7 +196,7 @@ namespace GameCode.Data
 
             DataHelper.AddPlayerItem(prevConfig.costType, -costValue);
 
-            if (Config.costType == PlayerItemType.FloorCoin)
+            if (Config.costType == PlayerItemType.Coin)
             {
                 HotelData.Data.AddPlayerCost(onceLevelCost);
             }
@@ -255,12 +255,12 @@ namespace GameCode.Data
         }
 
         /// <summary>
-        /// Only FloorCoin costs pass through the room's cost reducer.
+        /// Only Coin costs pass through the room's cost reducer.
         /// </summary>
         public float GetLevelUpCost(ConfigItem.Data data)
         {
             float cost = data.levelUpCost;
-            if (data.costType == PlayerItemType.FloorCoin)
+            if (data.costType == PlayerItemType.Coin)
                 RoomData.itemLevelCostReducer.Value(ref cost);
 
             return cost;

@@ -341,10 +341,10 @@ namespace GameCode.Data
         {
             return type switch
             {
-                SkillType.Manage => Manage,
-                SkillType.Efficiency => Efficiency,
-                SkillType.Finance => Finance,
-                SkillType.Strategy => Strategy,
+                SkillType.SalaryReduce => Manage,
+                SkillType.ServiceTimeReduce => Efficiency,
+                SkillType.CoinBonus => Finance,
+                SkillType.ItemLevelCostReduce => Strategy,
                 _ => 0f
             };
         }
@@ -408,7 +408,7 @@ namespace GameCode.Data
         public bool IsDeployed => FindDeployData() != null;
         public bool IsTraining => PlayerData.Data.School.IsTraining(this);
 
-        public bool IsTrainable => !IsDeployed && !IsTraining && Config.type == OperatorType.Waitress;
+        public bool IsTrainable => !IsDeployed && !IsTraining && Config.type == OperatorType.Standard;
 
         public SchoolSlotData FindTrainSlot()
         {

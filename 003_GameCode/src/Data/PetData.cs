@@ -238,11 +238,11 @@ namespace GameCode.Data
             if (IsSkillTimeout()) return 0;
             switch (type)
             {
-                case SkillType.SceneCoin:
+                case SkillType.CoinBonus:
                     return GetSkillValue * ConfigVariable.GetPetCoinBooster() / 100;
-                case SkillType.SceneSalary:
+                case SkillType.SalaryReduce:
                     return GetSkillValue * ConfigVariable.GetPetSalaryReduce() / 100;
-                case SkillType.SceneServiceTime:
+                case SkillType.ServiceTimeReduce:
                     return GetSkillValue * ConfigVariable.GetPetServiceTimeReduce() / 100;
                 default:
                     return 0;
@@ -688,7 +688,7 @@ namespace GameCode.Data
             {
                 // Diamonds returned depend on the pet's phase at release.
                 var count = ConfigVariable.GetPetRelease(data.phase);
-                DataHelper.AddPlayerItem(PlayerItemType.Diamond, count);
+                DataHelper.AddPlayerItem(PlayerItemType.Gems, count);
                 data.Remove();
                 data.SendOnChange(PetDataEventType.Remove);
             }

@@ -301,7 +301,7 @@ namespace GameCode.Data
                 OperatorData operatorData = OperatorData.CreateNew(operatorId);
 
                 //特殊情况判断
-                if (operatorData.Config.type == OperatorType.Boss)
+                if (operatorData.Config.type == OperatorType.Special)
                     ClassSingleton<Deployer>.instance.DeploySpecialOperator(operatorData);
 
                 Operators.Add(operatorData);
@@ -463,7 +463,7 @@ namespace GameCode.Data
         [ES3Serializable] public int brokenTimes;
 
         [ES3NonSerializable]
-        public int GetDoubles => leftDoubleTime > 0 || ClassSingleton<Deployer>.instance.HasSkill(SkillType.DoubleTime) ? DoubleData.times : 1;
+        public int GetDoubles => leftDoubleTime > 0 || ClassSingleton<Deployer>.instance.HasSkill(SkillType.DoubleEarn) ? DoubleData.times : 1;
 
         [ES3NonSerializable]
         public float GetDoubleTimeValue => leftDoubleTime / DoubleData.maxTime;

@@ -34,21 +34,21 @@ namespace GameCode.Data {
     public class SalaryReducer : RoomOperatorSkill {
         protected override float OnValue(ISkillCaster od, float value) {
             // The negated skill value gives a delta that lowers the value, e.g. 0.2 takes 20% off.
-            value *= -od.GetSkillValues(roomTypeId, SkillType.ReduceSalary);
+            value *= -od.GetSkillValues(roomTypeId, SkillType.SalaryReduce);
             return value;
         }
 
     }
     public class CoinBooster : RoomOperatorSkill {
         protected override float OnValue(ISkillCaster od, float value) {
-            value *= od.GetSkillValues(roomTypeId, SkillType.CoinBoost);
+            value *= od.GetSkillValues(roomTypeId, SkillType.CoinBonus);
             return value;
         }
 
     }
     public class ServiceTimeReducer : RoomOperatorSkill {
         protected override float OnValue(ISkillCaster od, float value) {
-            value *= -od.GetSkillValues(roomTypeId, SkillType.ReduceServiceTime);
+            value *= -od.GetSkillValues(roomTypeId, SkillType.ServiceTimeReduce);
             return value;
         }
 
@@ -57,7 +57,7 @@ namespace GameCode.Data {
 
     public class ItemLevelUpCostReducer : RoomOperatorSkill {
         protected override float OnValue(ISkillCaster od, float value) {
-            value *= -od.GetSkillValues(roomTypeId, SkillType.ItemUpgradeCostDiscount);
+            value *= -od.GetSkillValues(roomTypeId, SkillType.ItemLevelCostReduce);
             return value;
         }
     }

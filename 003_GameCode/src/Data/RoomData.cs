@@ -57,7 +57,7 @@ namespace GameCode.Data {
         /// </summary>
         public virtual int TypeId => (int) RoomType * 1000;
         
-        public bool IsGuestRoom => RoomType == RoomType.Guest;
+        public bool IsGuestRoom => RoomType == RoomType.GuestRoom;
         public bool IsServeRoom => RoomType.IsService();
 
         public string RoomNumber {
@@ -296,7 +296,7 @@ namespace GameCode.Data {
         // 每小时的收益
         public virtual float CalcServiceIncome() {
             float totalServiceIncome = 0;
-            totalServiceIncome += CalcItemsGain(GainType.Gold);
+            totalServiceIncome += CalcItemsGain(GainType.Money);
 
             totalServiceIncome += Config.gain;
 
@@ -311,14 +311,14 @@ namespace GameCode.Data {
         
         public virtual float CalcStatsIncome() {
             switch (RoomType) {
-                case RoomType.Theater:
+                case RoomType.HallRoom:
                     float timeBoost = CalcTicketTimeBoost() / Config.ticketTime;
                     // Fixed formula: a boost equal to half the ticket time gives 126 + 0.5*200 =
                     // 226.
                     return 126 + timeBoost * 100 * 2;
-                case RoomType.Arcade:
-                case RoomType.KTV:
-                case RoomType.EatClub:
+                case RoomType.EntertainingRoom:
+                case RoomType.BarRoom:
+                case RoomType.DiningRoom:
                     return CalcStatsIncomeForService();
                 default:
                     // Hourly income times 24 gives the daily figure.
@@ -365,7 +365,7 @@ namespace GameCode.Data {
 
         public virtual float CalcTicketIncome() {
             float totalTicketIncome = 0;
-            totalTicketIncome += CalcItemsGain(GainType.Ticket);
+            totalTicketIncome += CalcItemsGain(GainType.TicketMoney);
 
             totalTicketIncome += Config.tickets;
 
@@ -377,7 +377,7 @@ namespace GameCode.Data {
             float value = Config.ticketTime;
             value -= CalcTicketTimeBoost();
             // 电影院不能减
-            if (RoomType != RoomType.Cinema) {
+            if (RoomType != RoomType.HallRoom) {
                 serviceTimeReducer.Value(ref value);
             }
 
@@ -394,13 +394,13 @@ namespace GameCode.Data {
 
         public float CalcTicketTimeBoost() {
             float totalTicketTimeBoost = 0;
-            totalTicketTimeBoost += CalcItemsGain(GainType.TicketTimeBoost);
+            totalTicketTimeBoost += CalcItemsGain(GainType.TicketTime);
             return totalTicketTimeBoost;
         }
 
         public float CalcServeTimeBoost() {
             float value = 0;
-            value += CalcItemsGain(GainType.ServiceTimeBoost);
+            value += CalcItemsGain(GainType.Time);
             return value;
         }
 
@@ -480,9 +480,9 @@ namespace GameCode.Data {
 
         public bool IsMaximum(bool includePremium = false) {
             foreach (var item in items) {
-                // Premium-cost items are ignored unless includePremium is set. An empty room
+                // Gems-cost items are ignored unless includePremium is set. An empty room
                 // counts as maxed.
-                if (item.Config.costType != PlayerItemType.Premium || includePremium) {
+                if (item.Config.costType != PlayerItemType.Gems || includePremium) {
                     if (!item.MaxLevel)
                         return false;
                 }

@@ -295,7 +295,7 @@ namespace GameCode.Data
         }
 
         /// <summary>
-        /// Base gain from config, plus the bag item bonus only when it is a SchoolExtra item whose
+        /// Base gain from config, plus the bag item bonus only when it is a TrainImprover item whose
         /// effect type matches the trained stat.
         /// </summary>
         public int GetImprove()
@@ -304,7 +304,7 @@ namespace GameCode.Data
             if (itemId != 0)
             {
                 var cbg = ConfigBagItem.FindOfId(itemId);
-                if (cbg != null && (int)cbg.itemType == (int)PlayerItemType.SchoolExtra && (int)stats == cbg.effectType)
+                if (cbg != null && (int)cbg.itemType == (int)PlayerItemType.TrainImprover && (int)stats == cbg.effectType)
                 {
                     value += (int)cbg.effectValue;
                 }

@@ -20,7 +20,7 @@ namespace GameCode.Data {
 
         public override float CalcTicketIncome() {
             float totalTicketIncome = 0;
-            totalTicketIncome += CalcItemsGain(GainType.Ticket);
+            totalTicketIncome += CalcItemsGain(GainType.TicketMoney);
 
             totalTicketIncome += Config.tickets;
             // Ticket income grows with the number of employees and skips the coin booster, e.g. 0

@@ -201,7 +201,7 @@ namespace GameCode.SDK
             {
                 Telecaster.instance.Register<RoomData>((int)RoomEvent.Unlock, rd =>
                 {
-                    int roomCountByType = RoomManager.instance.CountUnlockedOfType(RoomType.ShortStay);
+                    int roomCountByType = RoomManager.instance.CountUnlockedOfType(RoomType.GuestRoom);
                     // Each call logs only when the count equals its target, so
                     // "UnlockGuestRoom_1001_Count_3" is sent when the third short-stay room
                     // unlocks.
@@ -214,13 +214,13 @@ namespace GameCode.SDK
                 {
                     switch (item.ItemType)
                     {
-                        case ItemType.ShowerLeveUpEntity:
+                        case ItemType.Fountain:
                             LogItemLevelUpEvent(item.level, 4, "LevelUpFountain_1001");
                             break;
-                        case ItemType.Service2:
+                        case ItemType.Engine:
                             LogItemLevelUpEvent(item.level, 2, "LevelUpEngine_1001");
                             break;
-                        case ItemType.Service3:
+                        case ItemType.Battery:
                             // Battery level 1 is logged only once an ad tower room exists.
                             if (HotelData.Data.FindRoomOfType(RoomType.AdTower) != null)
                             {
@@ -228,7 +228,7 @@ namespace GameCode.SDK
                             }
 
                             break;
-                        case ItemType.RestRoomLevelUpEntity:
+                        case ItemType.Bed:
                             int size = item.RoomData.Config.size;
                             if (size == 1)
                             {
@@ -249,7 +249,7 @@ namespace GameCode.SDK
                         LogEvent("DiningRoomMaximum_1001");
                     }
                  
-                    if (item.RoomData.RoomType == RoomType.SpaRoom && item.RoomData.IsMaximum())
+                    if (item.RoomData.RoomType == RoomType.SpringRoom && item.RoomData.IsMaximum())
                     {
                         LogEvent("SpringRoomMaximum_1001");
                     }

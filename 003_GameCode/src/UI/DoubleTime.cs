@@ -25,8 +25,8 @@ namespace GameCode.UI
 
         public void UpdateButtonStatus()
         {
-            // The button is hidden while the Gold skill is active.
-            button.gameObject.SetActive(!ClassSingleton<Deployer>.instance.HasSkill(Config.SkillType.Gold));
+            // The button is hidden while the DoubleEarn skill is active.
+            button.gameObject.SetActive(!ClassSingleton<Deployer>.instance.HasSkill(Config.SkillType.DoubleEarn));
         }
 
         private void ActiveTimeText(bool active)

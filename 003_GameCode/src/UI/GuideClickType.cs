@@ -14,5 +14,7 @@ namespace GameCode.UI
         EventTrigger = 4,
         /// <summary>单点击</summary>
         PointerClick = 8,
+        /// <summary>任意: Button, EventTrigger and PointerClick in turn</summary>
+        Any = 16,
     }
 }

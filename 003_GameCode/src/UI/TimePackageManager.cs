@@ -106,7 +106,7 @@ namespace GameCode.UI
                 if (timeLeft > TimeSpan.Zero)
                 {
                     ConfigStore.Data config = ConfigStore.FindOfStoreId(Id);
-                    if (config != null && config.itemType == StoreItemType.LimitTimePack)
+                    if (config != null && config.itemType == StoreItemType.TimePackage)
                     {
                         return config;
                     }

@@ -110,7 +110,7 @@ public class UIAdvertisement : MonoBehaviour
 	public void SelectInternet(bool open)
 	{
 		if (open)
-			SelectAd(Config.AdType.Internet);
+			SelectAd(Config.AdType.Network);
 	}
 
 	public void SelectTag(Toggle t) => _currTag = t;

@@ -130,7 +130,7 @@ public class UIBuildPageItem : MonoBehaviour
 		UITool.SetRoomIconImage(icon, SampleRoom.Config);
 		count.text = $"{cur}/{max}";
 		var room = Rooms[0];
-		if (room.RoomType == RoomType.Guest)
+		if (room.RoomType == RoomType.GuestRoom)
 		{
 			UITool.SetRoomNameOfLevel(roomName, room.Config.level);
 		}
@@ -163,7 +163,7 @@ public class UIBuildPageItem : MonoBehaviour
 			{
 				var data = ConfigRoom.FindOfId(next.roomId, true);
 				powerCost.text = data.power.ToString();
-				UITool.SetPrice(_price, PlayerItemType.Gold, data.buildPrice);
+				UITool.SetPrice(_price, PlayerItemType.Coin, data.buildPrice);
 				// CanBuildRoom reports failure by throwing HException; its key picks the
 				// power-cost state to show.
 				try

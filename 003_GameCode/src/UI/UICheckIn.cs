@@ -70,11 +70,11 @@ namespace GameCode.UI
             // Only cash and diamonds get a fly-to-pocket effect.
             switch (playerItem.type)
             {
-                case Config.PlayerItemType.cash:
+                case Config.PlayerItemType.Coin:
                     UITool.CoinCollectFx((Vector2) slot.transform.position,
                         UIController<UIMain>.Instance.pocket);
                     break;
-                case Config.PlayerItemType.diamond:
+                case Config.PlayerItemType.Gems:
                     UITool.GemsCollectFx((Vector2) slot.transform.position,
                         UIController<UIMain>.Instance.pocket);
                     break;

@@ -217,7 +217,7 @@ public class UIHotelManage : UIController<UIHotelManage>
 		foreach (var item in roomGroup)
 		{
 			// Guest rooms get one row per level; every other type gets one row for all its rooms.
-			if (item.type == RoomType.Guest)
+			if (item.type == RoomType.GuestRoom)
 			{
 				var guestRoomLevelGroup = item.rooms
 				                              .GroupBy(r => r.Config.level, r => r,
@@ -411,6 +411,6 @@ public class UIHotelManage : UIController<UIHotelManage>
 
 	public Vector2 FocusOnBuildHallRoomDeployButton()
 	{
-		return FocusOnBuildButton(RoomType.Hall).deployButton.transform.position;
+		return FocusOnBuildButton(RoomType.HallRoom).deployButton.transform.position;
 	}
 }

@@ -106,7 +106,7 @@ public class UIHotelManageStats : MonoBehaviour
 	public void ListServeRoomsStatus()
 	{
 		statsItemPool.pool.RecycleAll();
-		var all = Data.HotelData.Data.AllRooms.Where(r => r.RoomType != RoomType.Guest && r.unlocked).ToArray();
+		var all = Data.HotelData.Data.AllRooms.Where(r => r.RoomType != RoomType.GuestRoom && r.unlocked).ToArray();
 		var best = FindBestRoom(all);
 		foreach (var room in all)
 		{

@@ -22,7 +22,7 @@ namespace GameCode.UI
 
         protected override void OnAwake()
         {
-            _mapConfigs = ConfigMap.FindAllOf(MapType.Hotel);
+            _mapConfigs = ConfigMap.FindAllOf(MapType.Standard);
             // Pool sized once to the hotel count; OnOpen reuses it, so configs loaded here are
             // assumed fixed for the session.
             itemPool.Init(_mapConfigs.Length);

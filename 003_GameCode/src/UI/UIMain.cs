@@ -476,7 +476,7 @@ namespace GameCode.UI
         /// </summary>
         private void OnStarsChangeCheckNewHotelDots(int stars)
         {
-            var allHotelConfigs = ConfigMap.FindAllOf(MapType.Hotel).ToArray();
+            var allHotelConfigs = ConfigMap.FindAllOf(MapType.Standard).ToArray();
             (int current, int total) = HotelData.CountingStars(allHotelConfigs);
             foreach (var config in allHotelConfigs)
             {

@@ -45,12 +45,12 @@ namespace GameCode.UI
         /// <summary>
         /// 状态值为打开的相关状态
         /// </summary>
-        public bool IsOpenStatus => status.Value >= UIStatus.BeginOpen && status.Value <= UIStatus.Opening;
+        public bool IsOpenStatus => status.Value >= UIStatus.BeginOpen && status.Value <= UIStatus.Opened;
 
         /// <summary>
         /// 打开动画完成后则返回true
         /// </summary>
-        public bool Opened => IsActive() && status.Value >= UIStatus.Opening;
+        public bool Opened => IsActive() && status.Value >= UIStatus.Opened;
 
         /// <summary>
         /// 是否第一次打开UI,用于过场动画等

@@ -102,7 +102,7 @@ namespace GameCode.UI
             }
 
             // Assistant operators have no detail page here.
-            if (data.Config.type == OperatorType.ASSISTANT)
+            if (data.Config.type == OperatorType.Dummy)
             {
                 return;
             }

@@ -196,7 +196,7 @@ namespace GameCode.UI
 
             var skillPara = Operator.GetSkillValue(index);
             string valueStr;
-            if (skillCfg.type == Config.SkillType.ResourceRefresh)
+            if (skillCfg.type == Config.SkillType.AddOfflineTime)
             {
                 var maxOffline = Config.ConfigVariable.MaxOfflineHours();
                 // The skill value is a fraction of the max offline hours, truncated to whole
@@ -287,7 +287,7 @@ namespace GameCode.UI
                     {
                         UIMessage.ShowAsDouble(message =>
                         {
-                            message.AsPaymentMessage(Config.PlayerItemType.Gem, cost, nameof(UIOperator), "School/SkipTrainingTime");
+                            message.AsPaymentMessage(Config.PlayerItemType.Gems, cost, nameof(UIOperator), "School/SkipTrainingTime");
                         },
                         () =>
                         {

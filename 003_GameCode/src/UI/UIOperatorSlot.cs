@@ -145,11 +145,11 @@ namespace GameCode.UI
             condition.text = config.unlockCondition;
             
             operatorModel.SetColor(Color.white);
-            if (config.type == global::Config.OperatorType.STU)
+            if (config.type == global::Config.OperatorType.Standard)
             {
                 _state.SetState("Locked");
             }
-            else if (config.unlockType == global::Config.OperatorUnlockType.ManagerAcquired)
+            else if (config.unlockType == global::Config.OperatorUnlockType.Activity)
             {
                 // Manager-reward operators stay dark unless a current activity offers them as a
                 // prize; then they show as locked in white.

@@ -155,7 +155,7 @@ namespace GameCode.UI
                 return;
             }
 
-            if (PlayerData.Data.Count(PlayerItemType.FELINE_FOOD) <= 0)
+            if (PlayerData.Data.Count(PlayerItemType.PetFood) <= 0)
             {
                 UITool.ShowLocalizedToast("UIOperator", "Pet/NoMoreFood");
                 return;
@@ -163,7 +163,7 @@ namespace GameCode.UI
 
             // The id comes from the first matching item in the player's bag. The bowl picture
             // updates through the Food change event, not here.
-            PetData.AddFood(PlayerData.Data.FindItem(PlayerItemType.FELINE_FOOD).id);
+            PetData.AddFood(PlayerData.Data.FindItem(PlayerItemType.PetFood).id);
         }
 
         private UIOperator Owner { get; set; }
@@ -526,7 +526,7 @@ namespace GameCode.UI
                     {
                         UIMessage.ShowAsDouble(message =>
                         {
-                            message.AsPaymentMessage(PlayerItemType.GEMS, cost, "UIOperator", "Pet/SkipTeachTime");
+                            message.AsPaymentMessage(PlayerItemType.Gems, cost, "UIOperator", "Pet/SkipTeachTime");
                         }, () =>
                         {
                             // State changes and the gem deduction happen only after the server
@@ -579,7 +579,7 @@ namespace GameCode.UI
                 {
                     UIMessage.ShowAsDouble(message =>
                     {
-                        message.AsPaymentMessage(PlayerItemType.GEMS, cost, "UIOperator", "School/SkipTrainingTime");
+                        message.AsPaymentMessage(PlayerItemType.Gems, cost, "UIOperator", "School/SkipTrainingTime");
                     }, () =>
                     {
                         // Unlike teaching and identifying, this skip calls no PetData complete
@@ -714,7 +714,7 @@ namespace GameCode.UI
                     {
                         UIMessage.ShowAsDouble(message =>
                         {
-                            message.AsPaymentMessage(PlayerItemType.GEMS, cost, "UIOperator", "Pet/SkipIdentifyTime");
+                            message.AsPaymentMessage(PlayerItemType.Gems, cost, "UIOperator", "Pet/SkipIdentifyTime");
                         }, () =>
                         {
                             MsgHelper.Send("SkipPetIdentifyTime", _ =>

@@ -62,7 +62,7 @@ namespace GameCode.UI
 
             foreach (var room in RoomManager.instance.Rooms)
             {
-                if (room.RoomType == RoomType.Bedroom) SpawnItem().SetItem(room);
+                if (room.RoomType == RoomType.GuestRoom) SpawnItem().SetItem(room);
             }
         }
 
@@ -72,8 +72,8 @@ namespace GameCode.UI
 
             foreach (var room in RoomManager.instance.Rooms)
             {
-                // Service list takes every room that is neither a bedroom nor Ele.
-                if (room.RoomType != RoomType.Bedroom && room.RoomType != RoomType.Ele) SpawnItem().SetItem(room);
+                // Service list takes every room that is neither a bedroom nor a power room.
+                if (room.RoomType != RoomType.GuestRoom && room.RoomType != RoomType.PowerRoom) SpawnItem().SetItem(room);
             }
         }
 

@@ -88,7 +88,7 @@ namespace GameCode.UI
                 return false;
             switch (data.type)
             {
-                case QuestType.QTE_ItemLevelUp:
+                case QuestType.Item:
                 {
                     var target = data.GetTarget<ItemLevelUpQuestTarget>();
                     
@@ -149,7 +149,7 @@ namespace GameCode.UI
                     UITool.ShowLocalizedToast("UIQuest", "NewRoom");
                     return false;
                 }
-                case QuestType.QTE_EmployeeUnlock:
+                case QuestType.Employee:
                 {
                     int employeeId = FindFirstEmployeeId(data.GetTarget<EmployeeQuestTarget>().id);
                     if (employeeId == -1)
@@ -166,7 +166,7 @@ namespace GameCode.UI
 
                     return false;
                 }
-                case QuestType.QTE_RoomLevelUp:
+                case QuestType.Room:
                 {
                     var target = data.GetTarget<BuildRoomQuestTarget>();
                     
@@ -182,12 +182,12 @@ namespace GameCode.UI
                     
                     return true;
                 }
-                case QuestType.QTE_WatchAd:
+                case QuestType.Ad:
                 {
                     UIHotelManage.OpenAd(manage => { });
                     return true;
                 }
-                case QuestType.QTE_OpenUIMain:
+                case QuestType.CompleteListQuest:
                 {
                     // Opening the quest list again while it is already open is avoided.
                     if (!UIQuest.IsUIOpen)
@@ -196,7 +196,7 @@ namespace GameCode.UI
                     }
                     return true;
                 }
-                case QuestType.QTE_OpenUIHotel:
+                case QuestType.ClickCoin:
                 {
                     Singleton<CameraController>.instance.FreeFollow(Room<RoomSpring>.Instance.AreaCenter);
                     return true;

@@ -87,15 +87,15 @@ namespace GameCode.UI
         public void AsRoom(Room room)
         {
             Room = room;
-            // Ele rooms skip both the UI state change and the header refresh.
+            // Power rooms skip both the UI state change and the header refresh.
             switch (Room.RoomType)
             {
-                case RoomType.Bedroom:
+                case RoomType.GuestRoom:
                     headInfo.UpdateInfo(Room);
                     break;
-                case RoomType.Ele:
+                case RoomType.PowerRoom:
                     break;
-                case RoomType.Parking:
+                case RoomType.ParkingRoom:
                     SetUIState("Parking");
                     headInfo.UpdateInfo(Room);
                     break;

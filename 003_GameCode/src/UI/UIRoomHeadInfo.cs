@@ -59,7 +59,7 @@ namespace GameCode.UI
                 Tools.SetParentActive(serviceTime, false);
             }
 
-            if (room.RoomType == RoomType.Clean)
+            if (room.RoomType == RoomType.CleanRoom)
             {
                 var sum = room.roomData.TotalOpenTime();
                 // Divides total open time by rst; when rst is 0 the float result is infinity or

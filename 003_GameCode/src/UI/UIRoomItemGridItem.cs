@@ -43,7 +43,7 @@ namespace GameCode.UI
             {
                 selectImage.sprite = selectedSprite;
                 // Only diamond-cost items get the selected icon tint.
-                if (Item.ItemConfig.costType == PlayerItemType.Diamond)
+                if (Item.ItemConfig.costType == PlayerItemType.Gems)
                 {
                     itemIcon.color = selectedItemIconColor;
                 }

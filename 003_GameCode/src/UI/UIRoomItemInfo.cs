@@ -174,7 +174,7 @@ namespace GameCode.UI
         private void UpdateItemInfo(RoomItem item)
         {   
             UITool.SetRoomItemIconImage(icon, item.ItemIconType);
-            icon.color = item.ItemConfig.costType == PlayerItemType.Diamond ? _itemIconColor : Color.white;
+            icon.color = item.ItemConfig.costType == PlayerItemType.Gems ? _itemIconColor : Color.white;
             level.text = item.ItemData.level.ToString();
             itemName.text = item.ItemConfig.name;
             desc.text = item.ItemConfig.desc;
@@ -198,7 +198,7 @@ namespace GameCode.UI
                 _powerCostUp = powerCost - next.powerCost;
             }
 
-            if (item.Owner.RoomType == RoomType.Ele)
+            if (item.Owner.RoomType == RoomType.PowerRoom)
             {
                 power.text = GetGainString(item.ItemConfig.gain, gainUp, GainType.Power);
             }
@@ -207,17 +207,17 @@ namespace GameCode.UI
                 power.text       = GetGainString(powerCost, _powerCostUp, GainType.Power, "", true);
             }
 
-            if (type == GainType.Moneys || type == GainType.PerMoneys)
+            if (type == GainType.Money || type == GainType.TicketMoney)
             {
                 if (item.Owner.IsHourGain)
                 {
                     // Hour-gain values are per hour, so 24 scales them to a day, e.g. 5 becomes
                     // 120.
-                    money.text = GetGainString(gain * 24, gainUp * 24, GainType.Moneys, "");
+                    money.text = GetGainString(gain * 24, gainUp * 24, GainType.Money, "");
                 }
                 else if (item.Owner.IsTimesGain)
                 {
-                    money.text = GetGainString(gain, gainUp, GainType.Moneys, "");
+                    money.text = GetGainString(gain, gainUp, GainType.Money, "");
                 }
                 else
                 {
@@ -231,7 +231,7 @@ namespace GameCode.UI
                 Tools.SetParentActive(money, false);
             }
 
-            if (type == GainType.Time || type == GainType.PerTime)
+            if (type == GainType.Time || type == GainType.TicketTime)
             {
                 time.SetLocalizedString("UIString", "Second", s => GetGainString(Tools.ToRealTime(gain), Tools.ToRealTime(gainUp), GainType.Time, s));
                 Tools.SetParentActive(time, true);

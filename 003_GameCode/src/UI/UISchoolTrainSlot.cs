@@ -84,14 +84,14 @@ namespace GameCode.UI
         {
             // Only a locked slot that is unlocked with gems can be bought here; other unlock types
             // are ignored.
-            if (Slot != null || Config.unlockType != SchoolUnlockType.Gem)
+            if (Slot != null || Config.unlockType != SchoolUnlockType.Gems)
                 return;
             int cost = (int)Config.unlockValue;
             if (!UITool.EnoughGems(cost))
                 return;
             UIMessage.ShowAsDouble(message =>
             {
-                message.AsPaymentMessage(PlayerItemType.Gem, (float)cost, "UIOperator", "School/UnlockSlot");
+                message.AsPaymentMessage(PlayerItemType.Gems, (float)cost, "UIOperator", "School/UnlockSlot");
             }, () =>
             {
                 // Gems are taken only after the player confirms, and the slot returned by

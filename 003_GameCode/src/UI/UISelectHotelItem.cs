@@ -67,9 +67,9 @@ namespace GameCode.UI
         {
             _state = GetComponent<UIStateHelper>();
             starPool.prefab = GetStarPrefab;
-            // Eight stars preallocated; AutoCreate lets the pool grow if more are requested.
+            // Eight stars preallocated; Overflow lets the pool grow if more are requested.
             starPool.Init(8);
-            starPool.pool.overType = PoolOverType.AutoCreate;
+            starPool.pool.overType = PoolOverType.Overflow;
             startHotel.onClick.AddListener(OnClickStartHotel);
             var button = unlockPrice.GetComponentInParent<Button>();
             button.onClick.AddListener(OnClickUnlockPay);

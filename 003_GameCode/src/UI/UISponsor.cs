@@ -33,9 +33,9 @@ namespace  GameCode.UI
 
         private void UpdateVideoButtonText()
         {
-            // With the Intern skill the button reads "receive" instead of "watch video"; the click
+            // With the SkipSponsorAd skill the button reads "receive" instead of "watch video"; the click
             // path is the same either way.
-            if (Deployer.instance.HasSkill(SkillType.Intern))
+            if (Deployer.instance.HasSkill(SkillType.SkipSponsorAd))
             {
                 UITool.SetLocalizedString(video, receiveString);
             }

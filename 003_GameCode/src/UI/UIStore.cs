@@ -44,7 +44,7 @@ namespace GameCode.UI
 
             // Read once per open, so OnPurchaseSuccess can rerender the list after the first
             // diamond purchase.
-            _noPurchaseBefore = !PurchaseData.HasPurchased(StoreItemType.Diamond);
+            _noPurchaseBefore = !PurchaseData.HasPurchased(StoreItemType.Gems);
 
             ShowProductsList();
         }
@@ -61,13 +61,13 @@ namespace GameCode.UI
             {
                 if (FeatureManager.instance.IsPetEnable())
                 {
-                    if (item.itemType == StoreItemType.PetDiamond || item.itemType == StoreItemType.PetGold)
+                    if (item.itemType == StoreItemType.Pet || item.itemType == StoreItemType.PetFood)
                     {
                         return true;
                     }
                 }
 
-                if (item.itemType == StoreItemType.Diamond)
+                if (item.itemType == StoreItemType.Gems)
                 {
                     return true;
                 }
@@ -83,7 +83,7 @@ namespace GameCode.UI
             {
                 if (FeatureManager.instance.IsPetEnable())
                 {
-                    if (item.itemType == StoreItemType.PetDiamond || item.itemType == StoreItemType.PetGold)
+                    if (item.itemType == StoreItemType.Pet || item.itemType == StoreItemType.PetFood)
                     {
                         // Pet items are built from config alone; diamond items come from
                         // PurchasingManager by storeId.
@@ -92,7 +92,7 @@ namespace GameCode.UI
                     }
                 }
 
-                if (item.itemType == StoreItemType.Diamond)
+                if (item.itemType == StoreItemType.Gems)
                 {
                     _products.Add(PurchasingManager.instance.GetProduct(item.storeId));
                 }
@@ -113,7 +113,7 @@ namespace GameCode.UI
                 SdkLoader.instance.LogEvent("FirstChargePurchase");
             }
 
-            if (_noPurchaseBefore && product.Config.itemType == StoreItemType.Diamond)
+            if (_noPurchaseBefore && product.Config.itemType == StoreItemType.Gems)
             {
                 _noPurchaseBefore = false;
                 ShowProductsList();

@@ -46,7 +46,7 @@ namespace GameCode.UI
             }
             else
             {
-                UITool.SetPrice(price, PlayerItemType.Money, product.GetLocalizedPrice());
+                UITool.SetPrice(price, PlayerItemType.Dollar, product.GetLocalizedPrice());
             }
         }
 
@@ -72,7 +72,7 @@ namespace GameCode.UI
                     AssetHelper.PetFood(global::Config.ConfigBagItem.FindOfId(Config.itemId).res));
             }
 
-            if (Config.itemType == StoreItemType.TotemRock)
+            if (Config.itemType == StoreItemType.Pet)
             {
                 UITool.SetImageSprite(
                     icon,

@@ -106,7 +106,7 @@ namespace GameCode.UI
         {
             string path;
 
-            if (rt == RoomType.客房)
+            if (rt == RoomType.GuestRoom)
             {
                 path = AssetHelper.GuestRoomIcon((int) rl);
             }
@@ -188,9 +188,9 @@ namespace GameCode.UI
         {
             switch (rt)
             {
-                case PlayerItemType.金币:
+                case PlayerItemType.Coin:
                     return value.ToCurrencyStringC0();
-                case PlayerItemType.钻石:
+                case PlayerItemType.Gems:
                     return value.ToGemString();
                 default:
                     return value.ToString();
@@ -305,7 +305,7 @@ namespace GameCode.UI
 
         public static void GetRoomName(RoomType rt, RoomLevel rl, Action<string> onName)
         {
-            if (rt == RoomType.客房)
+            if (rt == RoomType.GuestRoom)
             {
                 GetLocalizedText("UIRoom", rl.ToString()).OnSuccess<string>(n => { onName?.Invoke(n); });
             }
@@ -400,13 +400,13 @@ namespace GameCode.UI
         {
             switch (type)
             {
-                case GainType.NewBuildingMoneyAdd:
-                case GainType.GuestAddMoney:
+                case GainType.Money:
+                case GainType.TicketMoney:
                     return value.ToCurrencyString();
-                case GainType.GuestTime:
-                case GainType.DecorationDuration:
+                case GainType.TicketTime:
+                case GainType.Time:
                     return value.ToTimeString();
-                case GainType.RoomPower:
+                case GainType.Power:
                     return ((int) value).ToPowerString();
                 default:
                     return value.ToString("f0");
@@ -446,7 +446,7 @@ namespace GameCode.UI
 
         public static bool EnoughGems(float value)
         {
-            return EnoughCost(PlayerItemType.钻石, value);
+            return EnoughCost(PlayerItemType.Gems, value);
         }
 
         public static ReactiveSecond SubscribeCountdown(this Text text, float time, ReactiveSecond rs,
@@ -558,11 +558,11 @@ namespace GameCode.UI
 
             switch (room.RoomType)
             {
-                case RoomType.客房:
+                case RoomType.GuestRoom:
                     data.name = "UIBedroom";
                     UIManager.instance.OpenUI(data);
                     break;
-                case RoomType.配电房:
+                case RoomType.PowerRoom:
                     data.name = "UIPowerRoom";
                     UIManager.instance.OpenUI(data);
                     break;

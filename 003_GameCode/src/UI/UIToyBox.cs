@@ -200,7 +200,7 @@ namespace GameCode.UI
             }
 
             Toggle selectToggle = null;
-            var maps = ConfigMap.FindAllOf(MapType.Normal);
+            var maps = ConfigMap.FindAllOf(MapType.Standard);
             hotelSelectors.Init(maps.Length);
             for (var i = 0; i < maps.Length; i++)
             {

@@ -27,9 +27,9 @@ namespace GameCode.UI
             gameObject.SetActive(show);
             if (show)
             {
-                // Loops over the enum range from ATT to LUK, so the stat values must stay
+                // Loops over the enum range from Finance to Manage, so the stat values must stay
                 // contiguous; each button is found by the stat's name.
-                for (int i = (int) OpStatsType.ATT; i <= (int) OpStatsType.LUK; i++)
+                for (int i = (int) OpStatsType.Finance; i <= (int) OpStatsType.Manage; i++)
                 {
                     OpStatsType type = (OpStatsType) i;
                     var stats = list.Find(type.ToString());

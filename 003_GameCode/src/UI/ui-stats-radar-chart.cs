@@ -58,15 +58,15 @@ namespace GameCode.UI
             int i = 1;
             // Each point lies on its axis at size times the normalized stat, so a stat of 0.5 with
             // size 145 sits 72.5 units from the centre.
-            var att = Quaternion.Euler(0,0, -angleIncrement * 0) * Vector3.up * (radarChartSize * Data.GetStatsAmountNormalized(OpStatsType.ATT));
+            var att = Quaternion.Euler(0,0, -angleIncrement * 0) * Vector3.up * (radarChartSize * Data.GetStatsAmountNormalized(OpStatsType.Finance));
             int a = i++;
-            var agi = Quaternion.Euler(0,0, -angleIncrement * 1) * Vector3.up * (radarChartSize * Data.GetStatsAmountNormalized(OpStatsType.AGI));
+            var agi = Quaternion.Euler(0,0, -angleIncrement * 1) * Vector3.up * (radarChartSize * Data.GetStatsAmountNormalized(OpStatsType.Efficiency));
             int b = i++;
-            var intel = Quaternion.Euler(0,0, -angleIncrement * 2) * Vector3.up * (radarChartSize * Data.GetStatsAmountNormalized(OpStatsType.INT));
+            var intel = Quaternion.Euler(0,0, -angleIncrement * 2) * Vector3.up * (radarChartSize * Data.GetStatsAmountNormalized(OpStatsType.Iq));
             int c = i++;
-            var hp = Quaternion.Euler(0,0, -angleIncrement * 3) * Vector3.up * (radarChartSize * Data.GetStatsAmountNormalized(OpStatsType.HP));
+            var hp = Quaternion.Euler(0,0, -angleIncrement * 3) * Vector3.up * (radarChartSize * Data.GetStatsAmountNormalized(OpStatsType.Strategy));
             int d = i++;
-            var luk = Quaternion.Euler(0,0, -angleIncrement * 4) * Vector3.up * (radarChartSize * Data.GetStatsAmountNormalized(OpStatsType.LUK));
+            var luk = Quaternion.Euler(0,0, -angleIncrement * 4) * Vector3.up * (radarChartSize * Data.GetStatsAmountNormalized(OpStatsType.Manage));
             int e = i++;
 
             vertices[0] = Vector3.zero;
@@ -84,7 +84,7 @@ namespace GameCode.UI
             uv[e] = Vector2.one;
 
             // Five triangles fan out from the centre vertex; the last one closes the shape by
-            // joining LUK back to ATT, which is why there are 15 indices.
+            // joining Manage back to Finance, which is why there are 15 indices.
             int j = 0;
             triangles[j++] = 0;
             triangles[j++] = a;

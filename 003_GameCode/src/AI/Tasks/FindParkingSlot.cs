@@ -16,7 +16,7 @@ namespace GameCode.AI.Tasks
         /// <summary>
         /// Always uses the first parking room.
         /// </summary>
-        public override void OnStart() => _parking = (RoomParking) ClassSingleton<RoomManager>.instance.FindOfType(RoomType.Parking, 0);
+        public override void OnStart() => _parking = (RoomParking) ClassSingleton<RoomManager>.instance.FindOfType(RoomType.ParkingRoom, 0);
 
         public override TaskStatus OnUpdate()
         {

@@ -77,7 +77,7 @@ namespace GameCode.AI.Tasks
             _safeTimer += deltaTime;
 
             // 订单进度更新放在别的组件中进行
-            if (t.status == OrderStatus.Todo)
+            if (t.status == OrderStatus.Idle)
             {
                 _waitTime += useGameDeltaTime ? TimeSystem.deltaTime : deltaTime;
                 

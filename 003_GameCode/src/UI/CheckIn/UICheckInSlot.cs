@@ -55,11 +55,11 @@ namespace GameCode.UI.CheckIn
                 var bg = ConfigBagItem.FindOfId(item.id);
                 icon.SetImageSprite(AssetHelper.PlayerItemIcon(bg.res));
             }
-            else if (type == PlayerItemType.金币)
+            else if (type == PlayerItemType.Coin)
             {
                 icon.SetImageSprite(AssetHelper.UIAtlas("CheckInCoin"));
             }
-            else if(type == PlayerItemType.钻石)
+            else if(type == PlayerItemType.Gems)
             {
                 icon.SetImageSprite(item.num >= 100 ? AssetHelper.UIAtlas("SGems_3") : AssetHelper.UIAtlas("SGems_2"));
             }
