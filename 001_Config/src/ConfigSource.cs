@@ -28,6 +28,17 @@ namespace Config
         float GetWeight { get; }
     }
 
+    public static class WeightExtension
+    {
+        /// <summary>
+        /// Extension form of ConfigSource&lt;TData&gt;.RandomWeight, which does not use TData.
+        /// </summary>
+        public static T RandomWeight<T>(this T[] weights) where T : IWeight
+        {
+            return ConfigSource<IConfigData>.RandomWeight(weights);
+        }
+    }
+
     public class ConfigSource : ScriptableObject
     {
     }

@@ -2,9 +2,7 @@ using System;
 using System.Reflection;
 using Config;
 using Core;
-using GameCode.Config;
 using GameCode.Data;
-using GameCode.Services;
 using GameCode.UI;
 using UniRx;
 
@@ -127,7 +125,7 @@ namespace GameCode
             if (CheckAd()) return;
             // Registered with config as the target, so CompleteAchievement can remove it through
             // UnRegisterAllByTarget.
-            ClassSingleton<Telecaster>.instance.Register<AdsData>((int)TelecastId.QuestReceiveAd, o => CheckAd(), config);
+            ClassSingleton<Telecaster>.instance.Register<AdsData>(Msg.StartAd, o => CheckAd(), config);
         }
         
         /// <summary>

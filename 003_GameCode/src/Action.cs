@@ -1,4 +1,5 @@
 using Core;
+using GameCode.AI;
 using UnityEngine;
 
 namespace GameCode

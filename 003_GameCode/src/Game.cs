@@ -18,7 +18,6 @@ using GameCode.UI;
 using IsoSorting;
 using Pathfinding;
 using TMPro;
-using UI.Collection;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Localization.Settings;
@@ -34,7 +33,6 @@ using UnityEngine.Purchasing;
 
 using Object = UnityEngine.Object;
 using BehaviorDesigner.Runtime.Tasks;
-using Core.Extension;
 using UniRx;
 
 namespace GameCode

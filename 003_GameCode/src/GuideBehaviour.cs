@@ -34,7 +34,7 @@ namespace GameCode
         public virtual void OnBegin()
         {
             TimeSystem.instance.Active = false;
-            ActorEngine.instance.Pause();
+            ActorEngine.instance.Pause(true);
             HotelManager.instance.SetActive(false);
         }
 

@@ -118,7 +118,7 @@ namespace GameCode
         {
             // Firing with no state ends the current state first, so dialogue cleanup restores time
             // before OnEnd runs.
-            _state.FireState();
+            _state.Break();
             UIController<UINovice>.Instance.Destroy();
             _behaviour.OnEnd();
             behaviorTree.DisableBehavior();

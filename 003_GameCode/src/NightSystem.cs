@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Core;
-using Event;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Tilemaps;

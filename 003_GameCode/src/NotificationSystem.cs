@@ -1,9 +1,7 @@
 using System;
 using Cinemachine;
-using cfg;
 using Config;
 using Core;
-using GameCode.Com;
 using GameCode.UI;
 using UniRx;
 using UnityEngine;

@@ -79,7 +79,7 @@ namespace GameCode {
                 case QuestType.Room_Item_Quest:
                     // Every listener is registered against config, so CompleteQuest can remove all
                     // of them with UnRegisterAllByTarget(config).
-                    ClassSingleton<Telecaster>.instance.Register<ItemData>(100, item => {
+                    ClassSingleton<Telecaster>.instance.Register<ItemData>(Msg.RoomItemLevelUp, item => {
                         // The filter runs when the event arrives, so an EventDaily quest only
                         // advances while it is the current step.
                         if (QuestFilter(config))
@@ -87,16 +87,16 @@ namespace GameCode {
                     }, config);
                     break;
                 case QuestType.Ads_Done_Quest:
-                    ClassSingleton<Telecaster>.instance.Register<AdsData>(Const.Ad.Ad_Watched_10101, item => { }, config);
+                    ClassSingleton<Telecaster>.instance.Register<AdsData>(Msg.StartAd, item => { }, config);
                     break;
                 case QuestType.インテリア配置クエスト:
-                    ClassSingleton<Telecaster>.instance.Register<RoomData>(101, rd => {
+                    ClassSingleton<Telecaster>.instance.Register<RoomData>(Msg.RoomUnlock, rd => {
                         if (QuestFilter(config))
                             OnBuildRoomQuest(rd, config);
                     }, config);
                     break;
                 case QuestType.社員雇用クエスト:
-                    ClassSingleton<Telecaster>.instance.Register<EmployeeData>(10011, rd => {
+                    ClassSingleton<Telecaster>.instance.Register<EmployeeData>(Msg.HireEmployee, rd => {
                         if (QuestFilter(config))
                             OnHireEmployeeQuest(rd, config);
                     }, config);
@@ -108,7 +108,7 @@ namespace GameCode {
                     }, config);
                     break;
                 case QuestType.CompleteListQuest:
-                    ClassSingleton<Telecaster>.instance.Register<QuestData>(80002, quest => {
+                    ClassSingleton<Telecaster>.instance.Register<QuestData>(Msg.QuestCompleted, quest => {
                         // Only completions of Normal-category quests advance a list quest.
                         if (QuestFilter(config) && quest.Config.category == QuestCategory.Normal)
                             OnCompleteListQuest(config);
@@ -465,7 +465,7 @@ namespace GameCode {
                 quest.Save(true);
                 // The broadcast lets list quests recount, and unregistering afterwards stops this
                 // quest's listeners.
-                ClassSingleton<Telecaster>.instance.SendT(80002, quest);
+                ClassSingleton<Telecaster>.instance.SendT(Msg.QuestCompleted, quest);
                 ClassSingleton<Telecaster>.instance.UnRegisterAllByTarget(config);
                 if(config.category == QuestCategory.EventDaily) {
                     ClassSingleton<SdkLoader>.instance.LogEvent("Complete_Quest_" + config.id);

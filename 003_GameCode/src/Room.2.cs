@@ -1,7 +1,6 @@
 using System;
 using Cinemachine;
 using Core;
-using Core.UI;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using GameCode.Data;
@@ -9,11 +8,9 @@ using Config;
 using GameCode.AI;
 using Pathfinding;
 using Random = UnityEngine.Random;
-using Tuple = Core.Tuple;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
-using GameCode.Tutorial;
 using GameCode.UI;
 using TMPro;
 

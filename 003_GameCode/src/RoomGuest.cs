@@ -1,21 +1,17 @@
 using System;
 using System.Collections.Generic;
 using Core;
-using Core.UI;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using GameCode.Data;
 using Config;
-using Core.Component;
 using DG.Tweening;
 using GameCode.AI;
 using Pathfinding;
 using Random = UnityEngine.Random;
-using Tuple = Core.Tuple;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
-using GameCode.Tutorial;
 using GameCode.UI;
 using SDK;
 using TMPro;
@@ -171,7 +167,7 @@ namespace GameCode
         public override void OnBuildNewRoom()
         {
             base.OnBuildNewRoom();
-            Telecaster.instance.Send(TeleContent.GuestRoomNumberGet);
+            Telecaster.instance.Send(Msg.GuestRoomUpdate);
         }
 
         #region CleanRoom

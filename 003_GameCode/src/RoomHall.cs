@@ -1,7 +1,5 @@
 using Config;
 using Core;
-using Core.Component;
-using Core.UI;
 using GameCode.Data;
 using GameCode.UI;
 using UnityEngine;
@@ -33,13 +31,13 @@ namespace GameCode
         /// </summary>
         private void OnEnable()
         {
-            Telecaster.instance.Register(TeleContent.GuestRoomNumberGet, OnGuestRoomCheck);
+            Telecaster.instance.Register(Msg.GuestRoomUpdate, OnGuestRoomCheck);
         }
 
         private void OnDisable()
         {
             // The broadcaster may already be gone at shutdown, hence the null check.
-            Telecaster.instance?.UnRegister(TeleContent.GuestRoomNumberGet, OnGuestRoomCheck);
+            Telecaster.instance?.UnRegister(Msg.GuestRoomUpdate, OnGuestRoomCheck);
         }
 
         /// <summary>

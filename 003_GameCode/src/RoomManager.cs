@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cinemachine;
 using Core;
-using Core.Component;
 using Config;
 using GameCode.AI;
 using GameCode.Data;

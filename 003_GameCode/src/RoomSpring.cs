@@ -108,7 +108,7 @@ namespace GameCode
         {
             // Only pools that can take a guest join the draw; an empty result logs and returns
             // null.
-            var pool = pools.Where(o => o.CanIn()).ToArray();
+            var pool = pools.Where(o => o.CanIn(1)).ToArray();
             if (pool.Length == 0)
             {
                 Dbg.Error("温泉错误:没有可用的");

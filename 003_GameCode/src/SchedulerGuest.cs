@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using Config;
 using Core;
-using GameCode.Config;
 using GameCode.Data;
+using GameCode.AI;
 using UnityEngine;
 
 namespace GameCode

@@ -1,6 +1,7 @@
 using System;
 using GameCode.AI;
 using GameCode.Data;
+using IsoSorting;
 using UnityEngine;
 
 namespace GameCode

@@ -3,7 +3,6 @@ using Core;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using Effect = Enum.Effect;
 
 namespace GameCode
 {
@@ -66,7 +65,7 @@ namespace GameCode
             SetSfxOn(UI.GameSetting.FxOn);
             SetBgmOn(UI.GameSetting.BgmOn);
             
-            Telecaster.instance.Register<UI.GameSettingChangeData>(Effect.UI_Setting, OnSettingChange);
+            Telecaster.instance.Register<UI.GameSettingChangeData>(Msg.Setting, OnSettingChange);
         }
 
         private void OnSettingChange(UI.GameSettingChangeData data)

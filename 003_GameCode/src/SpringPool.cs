@@ -1,6 +1,5 @@
 using System;
 using Core;
-using Core.Extensions;
 using GameCode.AI.Tasks;
 using UnityEngine;
 

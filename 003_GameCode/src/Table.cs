@@ -7,19 +7,6 @@ using UnityEngine;
 namespace GameCode
 {
     // 桌面，装饰，座位
-    public interface ITable
-    {
-        bool IsMirror { get; }
-
-        Vector2 WorldPos(Vector2 localPos);
-
-        Vector2 LocalPos(Vector2 worldPos);
-
-        void OnSeatIn(Seat seat);
-
-        void OnSeatOut(Seat seat);
-    }
-
     public class Table<TSeat> : MonoBehaviour, ITable where TSeat : Seat
     {
         public List<TSeat> seats;

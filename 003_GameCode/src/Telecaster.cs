@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Core;
-using Core.StateMachine;
 using UniRx;
 using UnityEngine;
 

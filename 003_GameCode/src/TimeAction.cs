@@ -37,14 +37,4 @@ namespace GameCode
         public Action action;
         public object target;
     }
-    
-    /// <summary>
-    /// Negative so these bucket keys cannot equal a real time id.
-    /// </summary>
-    public enum TimeType
-    {
-        EveryMinute = -2,
-        EveryHour = -3,
-        EveryDay = -4
-    }
 }

@@ -8,6 +8,9 @@ namespace GameCode
         Second = -1,
         Minute = -2,
         Hour = -3,
-        Day = -4
+        Day = -4,
+        EveryMinute = Minute,
+        EveryHour = Hour,
+        EveryDay = Day
     }
 }

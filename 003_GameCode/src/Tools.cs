@@ -4,6 +4,7 @@ using BehaviorDesigner.Runtime.Tasks;
 using Config;
 using Core;
 using GameCode.AI;
+using UniRx;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -120,7 +121,7 @@ namespace GameCode
             return hStr + ":" + mStr + suffix;
         }
 
-        public static string GetHour24Suffix(int hour)
+        public static string GetHour24Suffix(this int hour)
         {
             return hour >= 12 ? "PM" : "AM";
         }
@@ -591,6 +592,74 @@ namespace GameCode
             if (task.IsCanceled)
                 return false;
             return task.IsCompleted;
+        }
+
+        /// <summary>
+        /// Runs action once the task has ended (done, faulted or cancelled) on the caller's
+        /// SynchronizationContext, i.e. the main thread. The returned task gives the task's result,
+        /// or fails when the task or the action failed.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<T> ContinueWithOnMT<T>(
+            this System.Threading.Tasks.Task<T> task, Action<System.Threading.Tasks.Task<T>> action)
+        {
+            await ((System.Threading.Tasks.Task) task).ConfigureAwait(
+                System.Threading.Tasks.ConfigureAwaitOptions.ContinueOnCapturedContext |
+                System.Threading.Tasks.ConfigureAwaitOptions.SuppressThrowing);
+            action(task);
+            return await task;
+        }
+
+        /// <summary>
+        /// Posts the call to the caller's SynchronizationContext, i.e. the main thread; without one
+        /// it runs at once.
+        /// </summary>
+        public static void InvokeOnMainThread<T>(this Action<T> action, T arg)
+        {
+            var context = System.Threading.SynchronizationContext.Current;
+            if (context == null)
+            {
+                action(arg);
+                return;
+            }
+
+            context.Post(_ => action(arg), null);
+        }
+
+        #endregion
+
+        #region Rx
+
+        /// <summary>
+        /// Subscribe without the call that ReactiveProperty makes at once with its current value;
+        /// only later changes reach onNext.
+        /// </summary>
+        public static IDisposable SubscribeSilent<T>(this ReactiveProperty<T> property, Action<T> onNext)
+        {
+            var first = true;
+            return property.Subscribe(value =>
+            {
+                if (first)
+                {
+                    first = false;
+                    return;
+                }
+
+                onNext(value);
+            });
+        }
+
+        #endregion
+
+        #region Log
+
+        /// <summary>
+        /// Logs string.Format(format, args) tagged with the type name, e.g. "Game: msg".
+        /// </summary>
+        [System.Diagnostics.Conditional("DBG_LOG")]
+        [System.Diagnostics.Conditional("DEBUG")]
+        public static void Debug(this string format, Type type, params object[] args)
+        {
+            Dbg.Log($"{type.Name}: {string.Format(format, args)}");
         }
 
         #endregion

@@ -170,7 +170,7 @@ namespace GameCode
                     return false;
                 if (StartPlaceToyPreview(preset.ToyData, preset))
                 {
-                    preset.PlaceBackMapTiles();
+                    preset.PlaceBackMapTiles(false);
                     return true;
                 }
             }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Config;
 using Core;
-using cfg;
 using GameCode.Data;
 using GameCode.SDK;
 using UnityEngine;

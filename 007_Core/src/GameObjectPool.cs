@@ -4,7 +4,7 @@ namespace Core
 {
     public class GameObjectPool : BasePool<GameObject>
     {
-        public GameObjectPool(GameObject prefab, int capacity) : base(prefab, capacity)
+        public GameObjectPool(GameObject prefab, int capacity = DefaultCapacity) : base(prefab, capacity)
         {
         }
 

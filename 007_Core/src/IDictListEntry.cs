@@ -7,4 +7,11 @@ namespace Core
 	{
 		TKey DictKey { get; }
 	}
+
+    /// <summary>
+    /// An entry keyed by int, the key that DictList&lt;TValue&gt; uses.
+    /// </summary>
+    public interface IDictListEntry : IDictListEntry<int>
+    {
+    }
 }

@@ -168,7 +168,7 @@ namespace Core
                 onComplete = GetMethod<Action> ("On" + methodIndex + "Complete", target),
             };
         }
-        public static void RegisterEnums<T> (SimpleState state, object target)
+        public static void RegisterEnums<T> (this SimpleState state, object target)
         {
             var states = RegisterEnums<T> (target);
             foreach (var i in states)
@@ -176,7 +176,7 @@ namespace Core
                 state.AddState (i);
             }
         }
-        public static SimpleState CreateStateEnums<T> (object target)
+        public static SimpleState CreateStateEnums<T> (this object target)
         {
             var state = RegisterEnums<T> (target).ToArray ();
             var o = new SimpleState (state.Length);

@@ -1,10 +1,8 @@
 using GameCode.AI.Tasks;
 using GameCode.Data;
-using GameCode.Sound;
 using System;
 using BehaviorDesigner.Runtime;
 using Config;
-using Core.Event;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

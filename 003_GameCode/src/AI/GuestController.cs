@@ -6,7 +6,6 @@ using Config;
 using Core;
 using DG.Tweening;
 using GameCode.AI.Tasks;
-using GameCode.Common;
 using GameCode.Data;
 using GameCode.UI;
 using IsoSorting;
@@ -116,7 +115,7 @@ namespace GameCode.AI
 
         protected override void RegisterStates()
         {
-            foreach (var type in StateExtension.RegisterEnums<ActionType>(this))
+            foreach (var type in Core.StateExtension.RegisterEnums<ActionType>(this))
             {
                 AddState(type);
             }

@@ -1,5 +1,4 @@
 using Core;
-using Server;
 
 namespace GameCode.AI
 {

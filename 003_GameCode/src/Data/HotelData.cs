@@ -4,8 +4,6 @@ using System.Linq;
 using Config;
 using Core;
 using ES3Types;
-using GameCode.Code.Core.Data;
-using GameCode.Data.Quest;
 using GameCode.UI;
 using UniRx;
 using UnityEngine;
@@ -185,7 +183,7 @@ namespace GameCode.Data {
             AddPlayerCost(price);
             CostMoney(price, false);
             room.SaveRoom(true, true);
-            Telecaster.instance.SendT(101, room);
+            Telecaster.instance.SendT(Msg.RoomUnlock, room);
         }
 
         public ConfigHotel.Data Config { get; private set; }
@@ -708,7 +706,7 @@ namespace GameCode.Data {
             CostMoney(config.price);
             UpdateGuestTraffic();
             this.Save();
-            Telecaster.instance.SendT(10101, adData);
+            Telecaster.instance.SendT(Msg.StartAd, adData);
         }
 
         public bool TryStopAd(int adId, out ConfigAd.Data config) {
@@ -948,7 +946,7 @@ namespace GameCode.Data {
         public void HireNewEmployee(RoomData room, EmployeeData employee) {
             CostMoney(employee.Config.hireCost);
             room.AddEmployee(employee);
-            Telecaster.instance.SendT(10011, employee);
+            Telecaster.instance.SendT(Msg.HireEmployee, employee);
         }
 
         public bool TryFireEmployee(RoomData roomData, out EmployeeData data) {
@@ -1025,7 +1023,7 @@ namespace GameCode.Data {
 
         public void UpdateGuestTraffic() {
             guestTraffic = CalcGuestTraffic();
-            Telecaster.instance.Send(12, this);
+            Telecaster.instance.Send(Msg.GuestTraffic, this);
         }
 
         #endregion

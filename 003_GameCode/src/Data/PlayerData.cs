@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Config;
 using Core;
-using EasySave;
 using UniRx;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using EasySave;
 using UniRx;
 
 namespace GameCode.Data

@@ -1,5 +1,4 @@
 using System;
-using EasySave;
 
 namespace GameCode.Data
 {

@@ -1,6 +1,5 @@
 using System;
 using Config;
-using EasySave;
 using UniRx;
 
 namespace GameCode.Data

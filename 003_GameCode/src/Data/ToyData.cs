@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Config;
-using EasySave;
 using UniRx;
 
 namespace GameCode.Data

@@ -4,7 +4,6 @@ using Core;
 using GameCode.Data;
 using GameCode.UI;
 using SDK;
-using UIEffect;
 using UnityEngine;
 
 namespace GameCode.SDK
@@ -51,7 +50,7 @@ namespace GameCode.SDK
             // itself once both fire in the same unlock.
             if (!TriggerUserLink() || !TriggerUserRating())
             {
-                Telecaster.instance.Register<RoomData>((int)RoomEvent.Unlock, UserUnlockRoom, "User");
+                Telecaster.instance.Register<RoomData>(Msg.RoomUnlock, UserUnlockRoom, "User");
             }
 
             RegisterLogEvents();
@@ -93,7 +92,7 @@ namespace GameCode.SDK
 
             if (flag1 && flag2)
             {
-                Telecaster.instance.UnRegisterOnNextFrame((int)RoomEvent.Unlock, "User");
+                Telecaster.instance.UnRegisterOnNextFrame(Msg.RoomUnlock, "User");
             }
         }
 
@@ -199,7 +198,7 @@ namespace GameCode.SDK
         {
             if (HotelData.IsFirstHotel)
             {
-                Telecaster.instance.Register<RoomData>((int)RoomEvent.Unlock, rd =>
+                Telecaster.instance.Register<RoomData>(Msg.RoomUnlock, rd =>
                 {
                     int roomCountByType = RoomManager.instance.CountUnlockedOfType(RoomType.ShortStay);
                     // Each call logs only when the count equals its target, so
@@ -210,7 +209,7 @@ namespace GameCode.SDK
                     LogEventNumber(roomCountByType, 5, "UnlockGuestRoom_1001", "Count");
                 }, "LogEvent");
 
-                Telecaster.instance.Register<ItemData>((int)ItemEvent.LevelUp, item =>
+                Telecaster.instance.Register<ItemData>(Msg.RoomItemLevelUp, item =>
                 {
                     switch (item.ItemType)
                     {
@@ -255,7 +254,7 @@ namespace GameCode.SDK
                     }
                 }, "LogEvent");
 
-                Telecaster.instance.Register<QuestData>((int)QuestEvent.End, ed =>
+                Telecaster.instance.Register<QuestData>(Msg.QuestCompleted, ed =>
                 {
                     if (HotelData.Quest.QuestLeft() == 0)
                     {

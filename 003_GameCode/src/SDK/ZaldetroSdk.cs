@@ -4,14 +4,11 @@ using System.Threading.Tasks;
 using BehaviorDesigner.Runtime;
 using Config;
 using Core;
-using Zaldetro.Api.UI;
 using Zaldetro.Api;
 using Zaldetro.Analytics;
 using GameCode.Data;
 using GameCode.UI;
-using GameCode.UI.Component;
 using SDK;
-using UIEffect;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -138,7 +135,7 @@ namespace GameCode.SDK
         
         public void StartRating(Action<bool> onResult)
         {
-            ZaldetroAdvert.OpenFeedback();
+            ZaldetroAdvert.OpenFeedback(null);
         }
 
         #region 地图

@@ -2,7 +2,6 @@ using System;
 using System.Linq.Expressions;
 using Core;
 using DG.Tweening;
-using UI;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,5 @@
 using Config;
 using GameCode.Data;
-using Soul;
-using UI;
 using UnityEngine;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;

@@ -85,7 +85,7 @@ namespace GameCode.UI
                 // cancelled purchase leaves it open.
                 if (task.IsSuccess() && task.Result)
                 {
-                    onPurchaseSuccess.Call();
+                    onPurchaseSuccess.Call(null);
                     Close();
                 }
             });

@@ -402,12 +402,12 @@ namespace GameCode.UI
         private void CreateRedDotChain()
         {
             var statusNode =
-                RedDotSystem.instance.AddNode("Build", "UIMain/StatsButton", null);
+                RedDotSystem.instance.AddNode("Build", "UIMain/StatsButton");
             statusNode.AddLeave(btnStats, new Vector2(2, -2));
             RedDotSystem.instance.AddNode("Build", "MBtnBuild", statusNode);
-            RedDotSystem.instance.AddNode("SelectHotel", "UIMain/SelectHotelButton", null)
+            RedDotSystem.instance.AddNode("SelectHotel", "UIMain/SelectHotelButton")
                 .AddLeave(btnSelect, new Vector2(2, -2));
-            RedDotSystem.instance.AddNode("Quest", "UIMain/QuestButton", null)
+            RedDotSystem.instance.AddNode("Quest", "UIMain/QuestButton")
                 .AddLeave(btnQuest, new Vector2(2, -2));
         }
 

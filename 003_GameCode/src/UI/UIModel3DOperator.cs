@@ -49,7 +49,7 @@ namespace GameCode.UI
 		public void Inactive()
 		{
 			Clear();
-			Show(active: false);
+			Show(false);
 		}
 
 		/// <summary>
@@ -112,12 +112,12 @@ namespace GameCode.UI
 		private void SetModelTexture(string address)
 		{
 			// Hidden until the texture arrives so the model never shows with the wrong material.
-			Show(active: false);
+			Show(false);
 			string path = AssetHelper.OperatorTexture(address);
 			ClassSingleton<AssetManager>.instance.GetAsync(path, delegate(Texture texture)
 			{
 				material.SetTexture("_MainTex", texture);
-				Show(active: true);
+				Show(true);
 				UpdateModel();
 			});
 		}

@@ -5,7 +5,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
-using Logger = Core.Logger;
 
 namespace GameCode.UI
 {

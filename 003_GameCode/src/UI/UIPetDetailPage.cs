@@ -393,7 +393,7 @@ namespace GameCode.UI
                 identifyButton.To(false);
                 // While the timer runs, the countdown calls this method again when it ends, which
                 // switches the label to the complete text.
-                if(!PetData.IsIdentifyComplete(out var time))
+                if(!PetData.IsIdentifyComplete(out TimeSpan time))
                 {
                     _identifyTime = UITool.SubscribeCountdown(identifyButton.Time, time.ToIntTotalSeconds(), _identifyTime, UpdateIdentifyButton);
                 }
@@ -420,7 +420,7 @@ namespace GameCode.UI
                 if (PetData.IsMindOpening())
                 {
                     trainingButton.To(false);
-                    if(!PetData.IsOpenMindComplete(out var time))
+                    if(!PetData.IsOpenMindComplete(out TimeSpan time))
                     {
                         // Teaching and training share _trainingTime, since only one of them can be
                         // in progress at a time.
@@ -441,7 +441,7 @@ namespace GameCode.UI
             if (PetData.IsTraining())
             {
                 trainingButton.To(false);
-                if (!PetData.IsTrainingComplete(out var time))
+                if (!PetData.IsTrainingComplete(out TimeSpan time))
                 {
                     _trainingTime = UITool.SubscribeCountdown(trainingButton.Time, time.ToIntTotalSeconds(), _trainingTime, UpdateTrainingButton);
                 }
@@ -520,7 +520,7 @@ namespace GameCode.UI
                         return true;
                     });
                 }
-                else if (!PetData.IsOpenMindComplete(out var cost))
+                else if (!PetData.IsOpenMindComplete(out int cost))
                 {
                     if (UITool.EnoughGems(cost))
                     {
@@ -573,7 +573,7 @@ namespace GameCode.UI
                     return true;
                 });
             }
-            else if (!PetData.IsTrainingComplete(out var cost))
+            else if (!PetData.IsTrainingComplete(out int cost))
             {
                 if (UITool.EnoughGems(cost))
                 {
@@ -708,7 +708,7 @@ namespace GameCode.UI
                     UpdateIdentifyButton();
                     UITool.ShowLocalizedToast("UIOperator", "Pet/IdentifyStart");
                 }
-                else if (!PetData.IsIdentifyComplete(out var cost))
+                else if (!PetData.IsIdentifyComplete(out int cost))
                 {
                     if (UITool.EnoughGems(cost))
                     {

@@ -86,10 +86,9 @@ namespace GameCode.UI
                 return;
             }
             // The skill's scene string is parsed into a room type and level for the room icon.
-            // Both keep their default values if parsing sets nothing.
             RoomType roomType = default;
             RoomLevel roomLevel = default;
-            ConfigSkill.Parse(Data.Skill.scene, ref roomType, ref roomLevel);
+            ConfigSkill.Parse(Data.Skill.scene, out roomType, out roomLevel);
             UITool.SetRoomIconImage(skillRoom, roomType, roomLevel);
             skillRoom.gameObject.SetActive(true);
         }

@@ -6,7 +6,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Tools = Core.Tools;
 
 namespace GameCode.UI
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using Core;
-using Logger = Core.Logger;
 using Config;
 using UnityEngine.Localization;
 

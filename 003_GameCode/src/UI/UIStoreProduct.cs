@@ -1,7 +1,5 @@
 using Config;
 using GameCode;
-using Soul;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

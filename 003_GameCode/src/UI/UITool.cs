@@ -42,7 +42,7 @@ namespace GameCode.UI
             observer.OnCompleted();
         }
 
-        public static IObservable<float> RollNumber(float from, float to, float time)
+        public static IObservable<float> RollNumber(this float from, float to, float time = 1f)
         {
             return Observable.FromCoroutine<float>(observer => NumberRolling(observer, from, to, time));
         }
@@ -375,7 +375,7 @@ namespace GameCode.UI
             }
         }
 
-        public static void ShowUIStringToast(String key, bool replace = true)
+        public static void ShowUIStringToast(this String key, bool replace = true)
         {
             ShowLocalizedToast("UIString", key, replace);
         }
@@ -534,7 +534,7 @@ namespace GameCode.UI
             return true;
         }
 
-        public static void OpenUIRoomWithService(Room room, Action<UIRoom> onComplete = null)
+        public static void OpenUIRoomWithService(this Room room, Action<UIRoom> onComplete = null)
         {
             OpenUIRoom(room, uiRoom =>
             {

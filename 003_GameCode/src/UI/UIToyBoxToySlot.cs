@@ -74,7 +74,7 @@ namespace GameCode.UI
 
         private void OnClickBuy()
         {
-            DataHelper.BuyToy(Config);
+            DataHelper.BuyToy(Config, 1);
         }
 
 

@@ -1,6 +1,7 @@
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using Cinemachine;
+using Config;
 using Core;
 using UniRx;
 using UnityEngine;

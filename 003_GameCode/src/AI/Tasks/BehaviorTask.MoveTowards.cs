@@ -1,8 +1,6 @@
 using System;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using Core.Math;
-using ET;
 using Pathfinding;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -1,6 +1,5 @@
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using ET;
 using UnityEngine;
 
 namespace GameCode.AI.Tasks

@@ -1,8 +1,6 @@
 using System;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using Core.Math;
-using ET;
 using UnityEngine;
 
 namespace GameCode.AI.Tasks

@@ -32,7 +32,7 @@ namespace GameCode.AI.Tasks
             {
                 _room = room.Value;
                 // Items are handed out in the shuffled order and loop back at the end.
-                _items = new PickArray<RoomItem> {type = RandomPickType.LoopInOrder};
+                _items = new PickArray<RoomItem> {type = PickArray<RoomItem>.PickType.Seq};
                 var itemsWithoutOccupied = _room.FindPresetItems();
                 itemsWithoutOccupied.RandomSort();
                 //不会处理占用

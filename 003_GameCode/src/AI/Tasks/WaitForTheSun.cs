@@ -29,7 +29,7 @@ namespace GameCode.AI.Tasks
 
         public override TaskStatus OnUpdate()
         {
-            if (checkRate.Update() && IsSunrise())
+            if (checkRate.Update(UnityEngine.Time.deltaTime) && IsSunrise())
             {
                 return TaskStatus.Success;
             }

@@ -9,11 +9,11 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.Serialization;
 using Object = UnityEngine.Object;
 using Core;
-using Core.Geom;
 using Config;
 using GameCode.AI.Tasks;
 using GameCode.Data;
 using GameCode.UI;
+using IsoSorting;
 
 namespace GameCode
 {

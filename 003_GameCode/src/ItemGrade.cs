@@ -1,0 +1,10 @@
+namespace GameCode
+{
+    /// <summary>
+    /// Number of users an item must still have room for.
+    /// </summary>
+    public enum ItemGrade
+    {
+        Happy = 1,
+    }
+}
