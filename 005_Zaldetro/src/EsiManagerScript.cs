@@ -75,16 +75,16 @@ public class EsiManagerScript : MonoBehaviour
     private void RewardVideoDelegate(ZaldetroConstants.AdEvent adEvent, bool rewarded) {
        
         switch(adEvent) {
-            case ZaldetroConstants.AdEvent.AdEventLoaded:   
+            case ZaldetroConstants.AdEvent.ADEVENT_CACHED:   
                 Debug.Log("unity: ad loaded");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventShowSuccess:
+            case ZaldetroConstants.AdEvent.ADEVENT_SHOW_SUCCESS:
                 Debug.Log("unity: ad shown");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventShowFail:
+            case ZaldetroConstants.AdEvent.ADEVENT_SHOW_FAIL:
                   Debug.Log("unity: play failed");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventClose:
+            case ZaldetroConstants.AdEvent.ADEVENT_DISMISS:
                   Debug.Log("unity: ad close"); 
                 break;
         }
@@ -109,16 +109,16 @@ public class EsiManagerScript : MonoBehaviour
     /// </summary>
     private void InterstitialDelegate(ZaldetroConstants.AdEvent adEvent) {
         switch(adEvent) {
-            case ZaldetroConstants.AdEvent.AdEventLoaded:   
+            case ZaldetroConstants.AdEvent.ADEVENT_CACHED:   
                 Debug.Log("unity: interstitial ad loaded");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventShowSuccess:
+            case ZaldetroConstants.AdEvent.ADEVENT_SHOW_SUCCESS:
                 Debug.Log("unity: interstitial ad shown");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventClose:
+            case ZaldetroConstants.AdEvent.ADEVENT_DISMISS:
                   Debug.Log("unity: interstitial ad close");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventLoadFail:
+            case ZaldetroConstants.AdEvent.ADEVENT_LOAD_FAIL:
                   Debug.Log("unity: interstitial ad load failed");
                 break;
         }
@@ -138,22 +138,22 @@ public class EsiManagerScript : MonoBehaviour
 
     public void NativeAdDelegate(ZaldetroConstants.AdEvent adEvent) {
         switch(adEvent) {
-            case ZaldetroConstants.AdEvent.AdEventLoaded:   
+            case ZaldetroConstants.AdEvent.ADEVENT_CACHED:   
                 Debug.Log("unity: native ad loaded");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventShowSuccess:
+            case ZaldetroConstants.AdEvent.ADEVENT_SHOW_SUCCESS:
                 Debug.Log("unity: native ad shown");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventClose:
+            case ZaldetroConstants.AdEvent.ADEVENT_DISMISS:
                   Debug.Log("unity: native ad close");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventLoadFail:
+            case ZaldetroConstants.AdEvent.ADEVENT_LOAD_FAIL:
                   Debug.Log("unity: native ad load failed");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventShowFail:
+            case ZaldetroConstants.AdEvent.ADEVENT_SHOW_FAIL:
                   Debug.Log("unity: native ad show failed");
                 break;
-            case ZaldetroConstants.AdEvent.AdEventClick:
+            case ZaldetroConstants.AdEvent.ADEVENT_CLICK:
                   Debug.Log("unity: native ad clicked");
                 break;
         }
@@ -225,7 +225,7 @@ public class EsiManagerScript : MonoBehaviour
     /// </summary>
     private void PaymentDelegate(ZaldetroConstants.PaymentEvent paymentEvent, ZaldetroOrderInfo orderInfo) {
         switch(paymentEvent) {
-            case ZaldetroConstants.PaymentEvent.PaymentSUCCESS:
+            case ZaldetroConstants.PaymentEvent.PAYMENT_SUCCESS:
                Debug.Log("unity: pay success " + orderInfo.item);
                 //检查订单和本地订单，成功可以关闭订单
                 for(int i =0; i< productList.Count; i++) {
@@ -235,10 +235,10 @@ public class EsiManagerScript : MonoBehaviour
                     }
                 }
                 break;
-            case ZaldetroConstants.PaymentEvent.PaymentCANCEL:
+            case ZaldetroConstants.PaymentEvent.PAYMENT_CANCEL:
                   Debug.Log("unity: 支付取消");
                 break;
-            case ZaldetroConstants.PaymentEvent.PaymentFAILED:
+            case ZaldetroConstants.PaymentEvent.PAYMENT_ERROR:
                   Debug.Log("unity: 支付失败");
                 break;
         }

@@ -5,7 +5,6 @@ using Config;
 using Core;
 using GameCode.Data;
 using UnityEngine;
-using Utility = UnityEngine.Purchasing.Utility;
 
 namespace GameCode.SDK
 {

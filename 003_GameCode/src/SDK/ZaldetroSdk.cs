@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using BehaviorDesigner.Runtime;
 using Config;
 using Core;
-using Zaldetro.Api.UI;
 using Zaldetro.Api;
 using Zaldetro.Analytics;
 using GameCode.Data;
