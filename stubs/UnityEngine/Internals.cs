@@ -294,7 +294,9 @@ namespace UnityEngine.StandIn
             }
             var valueType = value.GetType();
             if (valueType.IsPrimitive || valueType.IsEnum) return value;
-            var clone = valueType.IsValueType ? value : Activator.CreateInstance(valueType, true);
+            var clone = valueType.IsValueType ? value
+                : valueType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(valueType, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(valueType);
             if (!valueType.IsValueType) CopyFields(value, clone, map);
             return clone;
         }
