@@ -1,6 +1,7 @@
 // Stand-in for Unity's LocalizedString (older API: GetLocalizedString() returns a handle) and the LocalizeStringEvent component.
 using System;
 using System.Collections.Generic;
+using UnityEngine.Events;
 using UnityEngine.Localization.Events;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
@@ -48,19 +49,8 @@ namespace UnityEngine.Localization.Events
 {
     /// <summary>The event that LocalizeStringEvent raises with each localized string.</summary>
     [Serializable]
-    public class UnityEventString
+    public class UnityEventString : UnityEvent<string>
     {
-        [NonSerialized] private List<Action<string>> m_Listeners = new List<Action<string>>();
-
-        public void AddListener(Action<string> call) => (m_Listeners ??= new List<Action<string>>()).Add(call);
-
-        public void RemoveListener(Action<string> call) => m_Listeners?.Remove(call);
-
-        public void Invoke(string value)
-        {
-            if (m_Listeners == null) return;
-            foreach (var listener in m_Listeners.ToArray()) listener(value);
-        }
     }
 }
 
