@@ -168,7 +168,7 @@ namespace Core
                 onComplete = GetMethod<Action> ("On" + methodIndex + "Complete", target),
             };
         }
-        public static void RegisterEnums<T> (SimpleState state, object target)
+        public static void RegisterEnums<T> (this SimpleState state, object target)
         {
             var states = RegisterEnums<T> (target);
             foreach (var i in states)
