@@ -18,7 +18,6 @@ using GameCode.UI;
 using IsoSorting;
 using Pathfinding;
 using TMPro;
-using UI.Collection;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Localization.Settings;
@@ -34,7 +33,6 @@ using UnityEngine.Purchasing;
 
 using Object = UnityEngine.Object;
 using BehaviorDesigner.Runtime.Tasks;
-using Core.Extension;
 using UniRx;
 
 namespace GameCode
@@ -1057,7 +1055,7 @@ namespace GameCode
             {
                 // The camera snaps to the Hall room's centre, so every built map is expected to
                 // have a Hall.
-                CameraController.instance.FreeFollow(ClassSingleton<RoomManager>.instance.FindOfType(RoomType.Hall).AreaCenter, immediate: true);
+                CameraController.instance.FreeFollow(ClassSingleton<RoomManager>.instance.FindOfType(RoomType.HallRoom).AreaCenter, immediate: true);
                 ClassSingleton<RoomManager>.instance.OnInitialized();
             };
         }

@@ -86,7 +86,7 @@ namespace GameCode
             if (IsTutorialNotCompleted(id) && HotelData.IsFirstHotel)
             {
                 var roomManager = RoomManager.Instance;
-                var room = roomManager.FindOfType(RoomType.Parking);
+                var room = roomManager.FindOfType(RoomType.ParkingRoom);
 
                 if (room != null)
                 {   
@@ -252,7 +252,7 @@ namespace GameCode
             SaveGuide(controller.guideId);
             SaveSystem.Instance.SaveDirtyGameData();
             SdkLoader.Adapter.OnGuideCompleted(controller.guideId);
-            Telecaster.Instance.SendT(80001, controller);
+            Telecaster.Instance.SendT(Msg.GuideCompleted, controller);
             OnTutorial.OnNext(controller.guideId);
         }
     }

@@ -1,21 +1,17 @@
 using System;
 using System.Collections.Generic;
 using Core;
-using Core.UI;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using GameCode.Data;
 using Config;
-using Core.Component;
 using DG.Tweening;
 using GameCode.AI;
 using Pathfinding;
 using Random = UnityEngine.Random;
-using Tuple = Core.Tuple;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
-using GameCode.Tutorial;
 using GameCode.UI;
 using SDK;
 using TMPro;
@@ -80,7 +76,7 @@ namespace GameCode
                 {
                     ActionType type = roomItem.ItemType.ToActionType();
                     // Move and bed actions are left out; only the other usable item actions count.
-                    if (type != ActionType.MOVE && type != ActionType.BED)
+                    if (type != ActionType.Idle && type != ActionType.Sleep)
                     {
                         _itemActions.Add(type);
                     }
@@ -171,7 +167,7 @@ namespace GameCode
         public override void OnBuildNewRoom()
         {
             base.OnBuildNewRoom();
-            Telecaster.instance.Send(TeleContent.GuestRoomNumberGet);
+            Telecaster.instance.Send(Msg.GuestRoomUpdate);
         }
 
         #region CleanRoom

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cinemachine;
 using Core;
-using Core.Component;
 using Config;
 using GameCode.AI;
 using GameCode.Data;
@@ -211,7 +210,7 @@ namespace GameCode
         /// </summary>
         private bool SpeedCleanEnabled()
         {
-            var room = FindOfType(RoomType.CleanCenter);
+            var room = FindOfType(RoomType.CleanRoom);
             if (room == null)
             {
                 return true;
@@ -337,7 +336,7 @@ namespace GameCode
             {
                 income *= hour;
                 var realAdd = HotelData.Data.AddMoney(income);
-                UITool.PopProfitHint(RoomType.Parking, (float) realAdd);
+                UITool.PopProfitHint(RoomType.ParkingRoom, (float) realAdd);
                 return true;
             }
 

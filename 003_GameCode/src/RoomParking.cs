@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using Config;
 using Core;
-using Core.Component;
-using Core.UI;
-using Core.UI.ToastUI;
 using GameCode.AI;
 using GameCode.Data;
-using GameCode.Tutorial;
 using GameCode.UI;
 using UnityEngine;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -269,7 +265,7 @@ namespace GameCode
             base.OnBuildRoom();
             foreach (var itemData in roomData.items)
             {
-                if (itemData.ItemType == ItemType.ParkingLots)
+                if (itemData.ItemType == ItemType.ParkingSlot)
                 {
                     // 停车场是pos定位
                     RoomItem item = FindRoomItemOfLocateId(itemData.locateId);
@@ -307,7 +303,7 @@ namespace GameCode
 
         public override void OnAfterItemLevelUp(RoomItem item)
         {
-            if (item.ItemType == ItemType.ParkingLots)
+            if (item.ItemType == ItemType.ParkingSlot)
             {
                 // Right after a level-up, the new level equals the locateId of the slot that has
                 // just unlocked.

@@ -176,7 +176,7 @@ namespace Core
                 state.AddState (i);
             }
         }
-        public static SimpleState CreateStateEnums<T> (object target)
+        public static SimpleState CreateStateEnums<T> (this object target)
         {
             var state = RegisterEnums<T> (target).ToArray ();
             var o = new SimpleState (state.Length);

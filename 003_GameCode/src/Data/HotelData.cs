@@ -4,8 +4,6 @@ using System.Linq;
 using Config;
 using Core;
 using ES3Types;
-using GameCode.Code.Core.Data;
-using GameCode.Data.Quest;
 using GameCode.UI;
 using UniRx;
 using UnityEngine;
@@ -185,7 +183,7 @@ namespace GameCode.Data {
             AddPlayerCost(price);
             CostMoney(price, false);
             room.SaveRoom(true, true);
-            Telecaster.instance.SendT(101, room);
+            Telecaster.instance.SendT(Msg.RoomUnlock, room);
         }
 
         public ConfigHotel.Data Config { get; private set; }
@@ -270,7 +268,7 @@ namespace GameCode.Data {
 
 
         public void BuildHotelRooms(RoomType roomType, List<RoomData> rooms) {
-            if (roomType == RoomType.Guest) {
+            if (roomType == RoomType.GuestRoom) {
                 _guestRoom = new HotelGuestRoom(rooms);
                 // Guest rooms are sorted once here; rooms added later are not re-sorted.
                 _guestRoom.Sort();
@@ -708,7 +706,7 @@ namespace GameCode.Data {
             CostMoney(config.price);
             UpdateGuestTraffic();
             this.Save();
-            Telecaster.instance.SendT(10101, adData);
+            Telecaster.instance.SendT(Msg.StartAd, adData);
         }
 
         public bool TryStopAd(int adId, out ConfigAd.Data config) {
@@ -793,7 +791,7 @@ namespace GameCode.Data {
         public int GetTotalPowerSupply() {
             try {
                 var power = 0;
-                foreach (var data in FindRoomsOfType(RoomType.Power)) {
+                foreach (var data in FindRoomsOfType(RoomType.PowerRoom)) {
                     if (!data.unlocked) continue;
                     power += (int)data.CalcPowerSupply();
                 }
@@ -948,7 +946,7 @@ namespace GameCode.Data {
         public void HireNewEmployee(RoomData room, EmployeeData employee) {
             CostMoney(employee.Config.hireCost);
             room.AddEmployee(employee);
-            Telecaster.instance.SendT(10011, employee);
+            Telecaster.instance.SendT(Msg.HireEmployee, employee);
         }
 
         public bool TryFireEmployee(RoomData roomData, out EmployeeData data) {
@@ -988,7 +986,7 @@ namespace GameCode.Data {
 
         public float GetParkingHourGain() {
             float income = 0;
-            foreach (var data in FindRoomsOfType(RoomType.Parking)) {
+            foreach (var data in FindRoomsOfType(RoomType.ParkingRoom)) {
                 income += data.CalcServiceIncome();
             }
 
@@ -1025,7 +1023,7 @@ namespace GameCode.Data {
 
         public void UpdateGuestTraffic() {
             guestTraffic = CalcGuestTraffic();
-            Telecaster.instance.Send(12, this);
+            Telecaster.instance.Send(Msg.GuestTraffic, this);
         }
 
         #endregion
@@ -1042,8 +1040,8 @@ namespace GameCode.Data {
 
         public float CalcMaxOfflineHour() {
             var maxHour = ConfigVariable.MaxOfflineHours();
-            if (Deployer.instance.GetSkillOp(SkillType.OfflineTime) is { } opData) {
-                maxHour *= opData.GetSkillValue(SkillType.OfflineTime);
+            if (Deployer.instance.GetSkillOp(SkillType.AddOfflineTime) is { } opData) {
+                maxHour *= opData.GetSkillValue(SkillType.AddOfflineTime);
             }
 
             return maxHour;

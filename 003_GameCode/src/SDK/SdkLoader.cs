@@ -4,7 +4,6 @@ using Core;
 using GameCode.Data;
 using GameCode.UI;
 using SDK;
-using UIEffect;
 using UnityEngine;
 
 namespace GameCode.SDK
@@ -51,7 +50,7 @@ namespace GameCode.SDK
             // itself once both fire in the same unlock.
             if (!TriggerUserLink() || !TriggerUserRating())
             {
-                Telecaster.instance.Register<RoomData>((int)RoomEvent.Unlock, UserUnlockRoom, "User");
+                Telecaster.instance.Register<RoomData>(Msg.RoomUnlock, UserUnlockRoom, "User");
             }
 
             RegisterLogEvents();
@@ -93,7 +92,7 @@ namespace GameCode.SDK
 
             if (flag1 && flag2)
             {
-                Telecaster.instance.UnRegisterOnNextFrame((int)RoomEvent.Unlock, "User");
+                Telecaster.instance.UnRegisterOnNextFrame(Msg.RoomUnlock, "User");
             }
         }
 
@@ -199,9 +198,9 @@ namespace GameCode.SDK
         {
             if (HotelData.IsFirstHotel)
             {
-                Telecaster.instance.Register<RoomData>((int)RoomEvent.Unlock, rd =>
+                Telecaster.instance.Register<RoomData>(Msg.RoomUnlock, rd =>
                 {
-                    int roomCountByType = RoomManager.instance.CountUnlockedOfType(RoomType.ShortStay);
+                    int roomCountByType = RoomManager.instance.CountUnlockedOfType(RoomType.GuestRoom);
                     // Each call logs only when the count equals its target, so
                     // "UnlockGuestRoom_1001_Count_3" is sent when the third short-stay room
                     // unlocks.
@@ -210,17 +209,17 @@ namespace GameCode.SDK
                     LogEventNumber(roomCountByType, 5, "UnlockGuestRoom_1001", "Count");
                 }, "LogEvent");
 
-                Telecaster.instance.Register<ItemData>((int)ItemEvent.LevelUp, item =>
+                Telecaster.instance.Register<ItemData>(Msg.RoomItemLevelUp, item =>
                 {
                     switch (item.ItemType)
                     {
-                        case ItemType.ShowerLeveUpEntity:
+                        case ItemType.Fountain:
                             LogItemLevelUpEvent(item.level, 4, "LevelUpFountain_1001");
                             break;
-                        case ItemType.Service2:
+                        case ItemType.Engine:
                             LogItemLevelUpEvent(item.level, 2, "LevelUpEngine_1001");
                             break;
-                        case ItemType.Service3:
+                        case ItemType.Battery:
                             // Battery level 1 is logged only once an ad tower room exists.
                             if (HotelData.Data.FindRoomOfType(RoomType.AdTower) != null)
                             {
@@ -228,7 +227,7 @@ namespace GameCode.SDK
                             }
 
                             break;
-                        case ItemType.RestRoomLevelUpEntity:
+                        case ItemType.Bed:
                             int size = item.RoomData.Config.size;
                             if (size == 1)
                             {
@@ -249,13 +248,13 @@ namespace GameCode.SDK
                         LogEvent("DiningRoomMaximum_1001");
                     }
                  
-                    if (item.RoomData.RoomType == RoomType.SpaRoom && item.RoomData.IsMaximum())
+                    if (item.RoomData.RoomType == RoomType.SpringRoom && item.RoomData.IsMaximum())
                     {
                         LogEvent("SpringRoomMaximum_1001");
                     }
                 }, "LogEvent");
 
-                Telecaster.instance.Register<QuestData>((int)QuestEvent.End, ed =>
+                Telecaster.instance.Register<QuestData>(Msg.QuestCompleted, ed =>
                 {
                     if (HotelData.Quest.QuestLeft() == 0)
                     {

@@ -155,7 +155,7 @@ namespace GameCode.UI
                 return;
             }
 
-            if (PlayerData.Data.Count(PlayerItemType.FELINE_FOOD) <= 0)
+            if (PlayerData.Data.Count(PlayerItemType.PetFood) <= 0)
             {
                 UITool.ShowLocalizedToast("UIOperator", "Pet/NoMoreFood");
                 return;
@@ -163,7 +163,7 @@ namespace GameCode.UI
 
             // The id comes from the first matching item in the player's bag. The bowl picture
             // updates through the Food change event, not here.
-            PetData.AddFood(PlayerData.Data.FindItem(PlayerItemType.FELINE_FOOD).id);
+            PetData.AddFood(PlayerData.Data.FindItem(PlayerItemType.PetFood).id);
         }
 
         private UIOperator Owner { get; set; }
@@ -393,7 +393,7 @@ namespace GameCode.UI
                 identifyButton.To(false);
                 // While the timer runs, the countdown calls this method again when it ends, which
                 // switches the label to the complete text.
-                if(!PetData.IsIdentifyComplete(out var time))
+                if(!PetData.IsIdentifyComplete(out TimeSpan time))
                 {
                     _identifyTime = UITool.SubscribeCountdown(identifyButton.Time, time.ToIntTotalSeconds(), _identifyTime, UpdateIdentifyButton);
                 }
@@ -420,7 +420,7 @@ namespace GameCode.UI
                 if (PetData.IsMindOpening())
                 {
                     trainingButton.To(false);
-                    if(!PetData.IsOpenMindComplete(out var time))
+                    if(!PetData.IsOpenMindComplete(out TimeSpan time))
                     {
                         // Teaching and training share _trainingTime, since only one of them can be
                         // in progress at a time.
@@ -441,7 +441,7 @@ namespace GameCode.UI
             if (PetData.IsTraining())
             {
                 trainingButton.To(false);
-                if (!PetData.IsTrainingComplete(out var time))
+                if (!PetData.IsTrainingComplete(out TimeSpan time))
                 {
                     _trainingTime = UITool.SubscribeCountdown(trainingButton.Time, time.ToIntTotalSeconds(), _trainingTime, UpdateTrainingButton);
                 }
@@ -520,13 +520,13 @@ namespace GameCode.UI
                         return true;
                     });
                 }
-                else if (!PetData.IsOpenMindComplete(out var cost))
+                else if (!PetData.IsOpenMindComplete(out int cost))
                 {
                     if (UITool.EnoughGems(cost))
                     {
                         UIMessage.ShowAsDouble(message =>
                         {
-                            message.AsPaymentMessage(PlayerItemType.GEMS, cost, "UIOperator", "Pet/SkipTeachTime");
+                            message.AsPaymentMessage(PlayerItemType.Gems, cost, "UIOperator", "Pet/SkipTeachTime");
                         }, () =>
                         {
                             // State changes and the gem deduction happen only after the server
@@ -573,13 +573,13 @@ namespace GameCode.UI
                     return true;
                 });
             }
-            else if (!PetData.IsTrainingComplete(out var cost))
+            else if (!PetData.IsTrainingComplete(out int cost))
             {
                 if (UITool.EnoughGems(cost))
                 {
                     UIMessage.ShowAsDouble(message =>
                     {
-                        message.AsPaymentMessage(PlayerItemType.GEMS, cost, "UIOperator", "School/SkipTrainingTime");
+                        message.AsPaymentMessage(PlayerItemType.Gems, cost, "UIOperator", "School/SkipTrainingTime");
                     }, () =>
                     {
                         // Unlike teaching and identifying, this skip calls no PetData complete
@@ -708,13 +708,13 @@ namespace GameCode.UI
                     UpdateIdentifyButton();
                     UITool.ShowLocalizedToast("UIOperator", "Pet/IdentifyStart");
                 }
-                else if (!PetData.IsIdentifyComplete(out var cost))
+                else if (!PetData.IsIdentifyComplete(out int cost))
                 {
                     if (UITool.EnoughGems(cost))
                     {
                         UIMessage.ShowAsDouble(message =>
                         {
-                            message.AsPaymentMessage(PlayerItemType.GEMS, cost, "UIOperator", "Pet/SkipIdentifyTime");
+                            message.AsPaymentMessage(PlayerItemType.Gems, cost, "UIOperator", "Pet/SkipIdentifyTime");
                         }, () =>
                         {
                             MsgHelper.Send("SkipPetIdentifyTime", _ =>

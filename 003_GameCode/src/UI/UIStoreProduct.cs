@@ -1,7 +1,5 @@
 using Config;
 using GameCode;
-using Soul;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -46,7 +44,7 @@ namespace GameCode.UI
             }
             else
             {
-                UITool.SetPrice(price, PlayerItemType.Money, product.GetLocalizedPrice());
+                UITool.SetPrice(price, PlayerItemType.Dollar, product.GetLocalizedPrice());
             }
         }
 
@@ -72,7 +70,7 @@ namespace GameCode.UI
                     AssetHelper.PetFood(global::Config.ConfigBagItem.FindOfId(Config.itemId).res));
             }
 
-            if (Config.itemType == StoreItemType.TotemRock)
+            if (Config.itemType == StoreItemType.Pet)
             {
                 UITool.SetImageSprite(
                     icon,

@@ -42,7 +42,7 @@ namespace GameCode.UI
             observer.OnCompleted();
         }
 
-        public static IObservable<float> RollNumber(float from, float to, float time)
+        public static IObservable<float> RollNumber(this float from, float to, float time = 1f)
         {
             return Observable.FromCoroutine<float>(observer => NumberRolling(observer, from, to, time));
         }
@@ -106,7 +106,7 @@ namespace GameCode.UI
         {
             string path;
 
-            if (rt == RoomType.客房)
+            if (rt == RoomType.GuestRoom)
             {
                 path = AssetHelper.GuestRoomIcon((int) rl);
             }
@@ -188,9 +188,9 @@ namespace GameCode.UI
         {
             switch (rt)
             {
-                case PlayerItemType.金币:
+                case PlayerItemType.Coin:
                     return value.ToCurrencyStringC0();
-                case PlayerItemType.钻石:
+                case PlayerItemType.Gems:
                     return value.ToGemString();
                 default:
                     return value.ToString();
@@ -305,7 +305,7 @@ namespace GameCode.UI
 
         public static void GetRoomName(RoomType rt, RoomLevel rl, Action<string> onName)
         {
-            if (rt == RoomType.客房)
+            if (rt == RoomType.GuestRoom)
             {
                 GetLocalizedText("UIRoom", rl.ToString()).OnSuccess<string>(n => { onName?.Invoke(n); });
             }
@@ -375,7 +375,7 @@ namespace GameCode.UI
             }
         }
 
-        public static void ShowUIStringToast(String key, bool replace = true)
+        public static void ShowUIStringToast(this String key, bool replace = true)
         {
             ShowLocalizedToast("UIString", key, replace);
         }
@@ -400,13 +400,13 @@ namespace GameCode.UI
         {
             switch (type)
             {
-                case GainType.NewBuildingMoneyAdd:
-                case GainType.GuestAddMoney:
+                case GainType.Money:
+                case GainType.TicketMoney:
                     return value.ToCurrencyString();
-                case GainType.GuestTime:
-                case GainType.DecorationDuration:
+                case GainType.TicketTime:
+                case GainType.Time:
                     return value.ToTimeString();
-                case GainType.RoomPower:
+                case GainType.Power:
                     return ((int) value).ToPowerString();
                 default:
                     return value.ToString("f0");
@@ -446,7 +446,7 @@ namespace GameCode.UI
 
         public static bool EnoughGems(float value)
         {
-            return EnoughCost(PlayerItemType.钻石, value);
+            return EnoughCost(PlayerItemType.Gems, value);
         }
 
         public static ReactiveSecond SubscribeCountdown(this Text text, float time, ReactiveSecond rs,
@@ -534,7 +534,7 @@ namespace GameCode.UI
             return true;
         }
 
-        public static void OpenUIRoomWithService(Room room, Action<UIRoom> onComplete = null)
+        public static void OpenUIRoomWithService(this Room room, Action<UIRoom> onComplete = null)
         {
             OpenUIRoom(room, uiRoom =>
             {
@@ -558,11 +558,11 @@ namespace GameCode.UI
 
             switch (room.RoomType)
             {
-                case RoomType.客房:
+                case RoomType.GuestRoom:
                     data.name = "UIBedroom";
                     UIManager.instance.OpenUI(data);
                     break;
-                case RoomType.配电房:
+                case RoomType.PowerRoom:
                     data.name = "UIPowerRoom";
                     UIManager.instance.OpenUI(data);
                     break;
