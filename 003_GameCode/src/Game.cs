@@ -32,7 +32,6 @@ using UnityEngine.Purchasing;
 
 
 using Object = UnityEngine.Object;
-using BehaviorDesigner.Runtime.Tasks;
 using UniRx;
 
 namespace GameCode
@@ -1055,7 +1054,7 @@ namespace GameCode
             {
                 // The camera snaps to the Hall room's centre, so every built map is expected to
                 // have a Hall.
-                CameraController.instance.FreeFollow(ClassSingleton<RoomManager>.instance.FindOfType(RoomType.HallRoom).AreaCenter, immediate: true);
+                CameraController.instance.FreeFollow(ClassSingleton<RoomManager>.instance.FindOfType(RoomType.HallRoom).AreaCenter, jump: true);
                 ClassSingleton<RoomManager>.instance.OnInitialized();
             };
         }

@@ -97,7 +97,7 @@ namespace GameCode
             // The mode is overwritten on every call, so the last caller's choice applies to the
             // shared pool.
             v.overType = spawnType;
-            return (T)v.Spawn(pos);
+            return (T)v.Spawn(pos, null);
         }
         public GameObject SpawnGameObject(string poolName, Vector3? pos = null, PoolOverType spawnType = PoolOverType.Cycle)
         {

@@ -80,7 +80,7 @@ namespace GameCode
                    LocalizationManager.Second;
         }
 
-        public static string Seconds2Localized2(int seconds)
+        public static string Seconds2Localized2(this int seconds)
         {
             return Seconds2Localized2(Seconds2Format2(seconds));
         }
@@ -623,6 +623,14 @@ namespace GameCode
         #endregion
 
         #region Rx
+
+        /// <summary>
+        /// Subscribe with each value, the current one first, handed to onNext on the main thread.
+        /// </summary>
+        public static IDisposable SubscribeCTM<T>(this ReactiveProperty<T> property, Action<T> onNext)
+        {
+            return property.Subscribe(value => onNext.InvokeOnMainThread(value));
+        }
 
         /// <summary>
         /// Subscribe without the call that ReactiveProperty makes at once with its current value;

@@ -232,7 +232,7 @@ namespace GameCode
 
         #region 侦听与触发
 
-        public void SubscribeOnComplete(Action action)
+        public void SubscribeOnComplete(System.Action action)
         {
             var invoke = Tools.FindTask<Invoke>(behaviorTree, "OnComplete");
             if (invoke == null)

@@ -202,7 +202,7 @@ namespace GameCode.UI
                 case ConfigLuckyDraw.LuckyItem.Cash:
                     LuckyDrawData.Data.AddCash(data.quantity);
                     break;
-                case ConfigLuckyDraw.LuckyItem.Money:
+                case ConfigLuckyDraw.LuckyItem.Coin:
                     HotelData.Data.AddMoney(data.quantity);
                     break;
                 case ConfigLuckyDraw.LuckyItem.Gems:

@@ -105,7 +105,7 @@ namespace GameCode.UI
             // The text shifts right by 34 when the left guide speaks and left by 34 when the guest
             // speaks, keeping it clear of the speaker's model.
             dialogueContent.rectTransform.anchoredPosition =
-                dialogueContent.rectTransform.anchoredPosition.Set(34);
+                dialogueContent.rectTransform.anchoredPosition.Set(34, null);
         }
 
         private void SetGuestSpeaker()
@@ -113,7 +113,7 @@ namespace GameCode.UI
             rightNpc.Show(_guest);
             leftNpc.Show(false);
             dialogueContent.rectTransform.anchoredPosition =
-                dialogueContent.rectTransform.anchoredPosition.Set(-34);
+                dialogueContent.rectTransform.anchoredPosition.Set(-34, null);
         }
 
         public void ShowGuideClickerWorldPosition(Vector2 worldPos)

@@ -45,7 +45,8 @@ namespace GameCode.UI
             HotelData.Data.Coin.RCoin.Subscribe(OnCoinChange).AddTo(owner.closeDisposable);
             PlayerData.Data.Gems.RGems.Subscribe(OnGemsChange).AddTo(owner.closeDisposable);
             MessageBroker.Default.Receive<PowerData>().Subscribe(OnPowerChange).AddTo(owner.closeDisposable);
-            HotelData.Data.currPlayerCost.Subscribe(UpdateLevelStar).AddTo(owner.closeDisposable);
+            UpdateLevelStar(HotelData.Data.currPlayerCost.Value, true);
+            HotelData.Data.currPlayerCost.SubscribeSilent(cost => UpdateLevelStar(cost, false)).AddTo(owner.closeDisposable);
             // The power label is filled once here because a broker message only comes on the next
             // change.
             OnPowerChange(HotelData.Data.GetPowerData());

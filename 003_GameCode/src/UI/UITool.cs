@@ -202,7 +202,7 @@ namespace GameCode.UI
             SetPrice(go, rd.type, rd.type.ToString(rd.num));
         }
 
-        public static void SetPrice(GameObject go, PlayerItemType rt, float value)
+        public static void SetPrice(this GameObject go, PlayerItemType rt, float value)
         {
             SetPrice(go, rt, rt.ToString(value));
         }
@@ -430,7 +430,18 @@ namespace GameCode.UI
             return true;
         }
 
-        public static bool EnoughCost(PlayerItemType rt, float value)
+        /// <summary>
+        /// Shows the rewarded ad of the placement; onRewarded runs once, when the provider pays the
+        /// reward.
+        /// </summary>
+        public static void ShowAd(this string adName, Action onRewarded)
+        {
+            if (!IsAdReady(adName, out var ad)) return;
+            ad.onReward = onRewarded;
+            AdAdapter.instance.ShowAd(adName);
+        }
+
+        public static bool EnoughCost(this PlayerItemType rt, float value)
         {
             try
             {
