@@ -1,0 +1,34 @@
+using System.IO;
+using Config;
+using Core;
+using GameCode;
+using GameCode.Data;
+using GameCode.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void Job01_the_start_loads_configs_systems_and_writes_a_new_player_and_hotel()
+        {
+            using var game = TestGame.Start();
+            Assert.Equal(1001, HotelData.HotelId);
+            Assert.NotNull(ConfigHotel.FindOfId(1001));
+            Assert.NotNull(Singleton<UIManager>.instance);
+            Assert.NotNull(Singleton<HotelManager>.instance);
+            var save = Path.Combine(game.SaveFolder, "Save", "Local");
+            Assert.True(File.Exists(Path.Combine(save, "PlayerData.json")));
+            Assert.True(File.Exists(Path.Combine(save, "Hotel_1001", "HotelData.json")));
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(save, "Hotel_1001", "RoomData")));
+        }
+
+        [Fact]
+        public void Job01_the_game_runs_on_through_the_map_start()
+        {
+            using var game = TestGame.Start(run: true);
+            Assert.True(GameCode.Game.IsRunning);
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Reflection;
+using GameCode;
+using GameCode.Data;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The program started as host/ starts it (the first scene's Game object, the
+    /// [RuntimeInitializeOnLoadMethod] methods, the loading chain), run up to its save data: the
+    /// last stage before the hotel scene, which is not written. Disposing tears the hotel down as
+    /// a hotel switch does and lets go of the player, as quitting does.
+    /// </summary>
+    public sealed class TestGame : IDisposable
+    {
+        private static readonly Assembly GameAssembly = typeof(GameCode.Game).Assembly;
+
+        public string SaveFolder { get; }
+
+        public GameCode.Game Game => GameCode.Game.instance;
+
+        private TestGame(string folder) => SaveFolder = folder;
+
+        /// <summary>
+        /// A new process on the given save folder (a fresh one by default), run up to its save
+        /// data; with <paramref name="run"/>, on through MapStart as if the hotel scene held
+        /// nothing (its two stages, LoadMapScene and BuildMap, are left out), until the game runs.
+        /// </summary>
+        public static TestGame Start(string saveFolder = null, int hotelId = -1, bool run = false)
+        {
+            var game = new TestGame(World.Start(folder: saveFolder));
+            typeof(GameCode.Game).GetProperty(nameof(GameCode.Game.IsQuitting)).SetValue(null, false);
+            if (hotelId > 0) PlayerPrefs.SetInt("LastHotelId", hotelId);
+
+            Player.RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad, GameAssembly);
+            var sceneObject = new GameObject("Game");
+            sceneObject.SetActive(false);
+            var component = sceneObject.AddComponent<GameCode.Game>();
+            typeof(Core.Singleton<GameCode.Game>).GetField("dontDestroyOnLoad", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(component, true);
+            sceneObject.SetActive(true);
+            Player.RunInitializeOnLoadMethods(RuntimeInitializeLoadType.AfterSceneLoad, GameAssembly);
+
+            var mapDataLoaded = false;
+            GameLoading watched = null;
+            var started = Player.RunUntil(() =>
+            {
+                if (GameLoading.instance && watched != GameLoading.instance)
+                {
+                    watched = GameLoading.instance;
+                    watched.TaskDone += task =>
+                    {
+                        if (task.taskName != "LoadMapData") return;
+                        mapDataLoaded = true;
+                        if (!run)
+                        {
+                            // Stops the chain here: the next stage loads the hotel scene.
+                            watched.Status = LoadingStatus.Idle;
+                            return;
+                        }
+                        var tasks = (System.Collections.Generic.List<LoadingTask>)typeof(GameLoading)
+                            .GetField("_loadingTasks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(watched);
+                        tasks.RemoveAll(t => t.taskName == "LoadMapScene" || t.taskName == "BuildMap");
+                    };
+                }
+                return mapDataLoaded && (!run || GameCode.Game.IsRunning);
+            }, 5000);
+            if (!started) throw new InvalidOperationException("the start did not reach the save data");
+            return game;
+        }
+
+        /// <summary>Runs frames of the player loop (game time advances Player.FrameStep per frame).</summary>
+        public void Frames(int n = 1) => Player.RunFrames(n);
+
+        public void Dispose()
+        {
+            typeof(GameCode.Game).GetMethod("DestroyHotel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null);
+            HotelData.Destroy();
+            PlayerData.Destroy();
+        }
+    }
+}
