@@ -382,6 +382,7 @@ namespace GameCode
             ClassSingleton<Data.Deployer>.Initialize();
             ClassSingleton<ActivityManager>.Initialize();
             Singleton<SoundManager>.CreateIfNull();
+            Singleton<SponsorManager>.CreateIfNull();
             ClassSingleton<Telecaster>.Initialize();
         }
         
@@ -401,6 +402,7 @@ namespace GameCode
             ClassSingleton<AchievementSystem>.Destroy();
             ClassSingleton<IsoSpriteSortingManager>.Destroy();
             Singleton<NightSystem>.DestroyGameObject();
+            Singleton<SponsorManager>.DestroyGameObject();
             ClassSingleton<Telecaster>.Destroy();
             ClassSingleton<RedDotSystem>.Destroy();
             ClassSingleton<ActivityManager>.Destroy();

@@ -53,13 +53,21 @@ namespace GameCode
         }
 
         /// <summary>
-        /// The map is built: starts the rooms' work schedules and waits until the saved guests and
-        /// cars are on the map.
+        /// The map is built: starts the rooms' work schedules and the hotel's systems (quests,
+        /// achievements, day and night, activities, the sponsor, the placed toys, missed orders),
+        /// and waits until the saved guests and cars are on the map.
         /// </summary>
         public async Task HotelStart()
         {
             _guestSpawnCd = new DeltaTimeCd(HotelData.Data.Config.guestSpawnCd);
             ClassSingleton<SchedulerManager>.instance.StartSchedulers();
+            ClassSingleton<QuestSystem>.instance.StartSystem();
+            ClassSingleton<AchievementSystem>.instance.StartSystem();
+            Singleton<NightSystem>.instance.StartSystem();
+            ClassSingleton<ActivityManager>.instance.OnStart();
+            Singleton<SponsorManager>.instance.Init();
+            ClassSingleton<ToySystem>.instance.Build();
+            ClassSingleton<PurchasingManager>.instance.Start();
             try
             {
                 await Task.WhenAll(_spawnTasks.ToArray());
@@ -70,9 +78,18 @@ namespace GameCode
             }
         }
 
+        /// <summary>
+        /// The hotel runs: the guides that are due start, and the earnings made while away are
+        /// shown.
+        /// </summary>
         public void OnHotelStartComplete()
         {
             _active = true;
+            GuideSystem.CheckStart();
+            if (HotelData.Data.HasOfflineResult())
+            {
+                UIController<UIOffline>.OpenUI();
+            }
         }
 
         /// <summary>
@@ -106,7 +123,10 @@ namespace GameCode
         {
             // Game.InitSystems sets the behaviour trees to manual update.
             BehaviorManager.instance.Tick();
+            PlayerData.Data.Update(deltaTime);
+            ClassSingleton<ActivityManager>.instance.UpdateActivity(deltaTime);
             if (!_active) return;
+            Singleton<SponsorManager>.instance.OnUpdate();
             UpdateGuestSpawn();
         }
 
