@@ -128,11 +128,7 @@ namespace GameCode
             ClassSingleton<Telecaster>.instance.Register<AdsData>(Msg.StartAd, o => CheckAd(), config);
         }
         
-        /// <summary>
-        /// The method name must match the config type's name exactly, as it is written here, for
-        /// reflection to find it.
-        /// </summary>
-        private void MangerGetsAchievement(ConfigAchievement.Data config)
+        private void ManagerGetsAchievement(ConfigAchievement.Data config)
         {
             var target = config.GetTarget<ConfigAchievement.ManagerGetsTarget>();
             if (target == null) return;

@@ -87,7 +87,10 @@ namespace GameCode {
                     }, config);
                     break;
                 case QuestType.Ad:
-                    ClassSingleton<Telecaster>.instance.Register<AdsData>(Msg.StartAd, item => { }, config);
+                    ClassSingleton<Telecaster>.instance.Register<AdsData>(Msg.StartAd, item => {
+                        if (QuestFilter(config))
+                            CompleteQuest(config);
+                    }, config);
                     break;
                 case QuestType.Room:
                     ClassSingleton<Telecaster>.instance.Register<RoomData>(Msg.RoomUnlock, rd => {

@@ -13,8 +13,7 @@ namespace GameCode.Data
         private ConfigAd.Data _config;
         public ConfigAd.Data Config
         {
-            // Config is looked up by id cast to AdType and cached.
-            get => _config ?? (_config = ConfigAd.FindOfType((AdType)id));
+            get => _config ?? (_config = ConfigAd.FindOfId(id));
             set => _config = value;
         }
         

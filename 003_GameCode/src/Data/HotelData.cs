@@ -700,8 +700,7 @@ namespace GameCode.Data {
         }
 
         public void StartAd(ConfigAd.Data config) {
-            // The stored id is the ad config's type, and TryStopAd compares against that value.
-            adData.id     = (int)config.type;
+            adData.id     = config.id;
             adData.Config = config;
             CostMoney(config.price);
             UpdateGuestTraffic();

@@ -109,12 +109,18 @@ namespace GameCode.SDK
             return _products.Cast<PurchaseProduct>().ToArray();
         }
 
+        /// <summary>
+        /// The SDK gives paid orders back as missed orders, delivered through the payment delegate.
+        /// </summary>
         public override void RestorePurchases(Action<bool> onComplete)
         {
+            RestorePurchases();
+            onComplete?.Invoke(true);
         }
 
         public override void RestorePurchases()
         {
+            Zaldetro.Api.ZaldetroPayment.QuaryMissOrder();
         }
 
         public override System.Threading.Tasks.Task<bool> StartPurchase(PurchaseProduct product)

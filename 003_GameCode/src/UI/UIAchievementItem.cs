@@ -45,7 +45,11 @@ namespace GameCode.UI
 
         private void OnClickReceiveReward()
         {
-            
+            var data = PlayerData.Data.FindAchievement(Config.id);
+            if (data != null && data.Status == QuestStatus.Complete)
+            {
+                UIController<UIQuestReward>.OpenUI(reward => reward.AsAchievement(data));
+            }
         }
 
         public void UpdateItem(ConfigAchievement.Data config)

@@ -32,7 +32,7 @@ namespace GameCode.UI
 
         protected override void OnOpen()
         {
-            
+            UpdateRewardItems();
         }
 
         /// <summary>
