@@ -273,13 +273,12 @@ namespace GameCode
         /// </summary>
         public AsyncOperationHandle[] InitAndBuild()
         {
+            var salaryTypes = new HashSet<RoomType>();
             foreach (var room in _rooms)
             {
                 room.InitRoom();
-                if (room.MaxWorker > 0)
+                if (room.MaxWorker > 0 && salaryTypes.Add(room.RoomType))
                 {
-                    // Called once for each staffed room, so two rooms of one type register two
-                    // wage events for that type.
                     RegisterServiceRoomDailySalary(room.RoomType);
                 }
 
