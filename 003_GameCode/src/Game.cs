@@ -384,6 +384,8 @@ namespace GameCode
             Singleton<SoundManager>.CreateIfNull();
             Singleton<SponsorManager>.CreateIfNull();
             ClassSingleton<Telecaster>.Initialize();
+            ClassSingleton<RedDotSystem>.Initialize();
+            ClassSingleton<ToySystem>.Initialize();
         }
         
         /// <summary>

@@ -77,6 +77,9 @@ namespace GameCode
                 case StoreItemType.Manager:
                     PlayerData.Data.AddNewOperator(data.itemId);
                     break;
+                case StoreItemType.TimePackage:
+                    DataHelper.AddPlayerItems(data.Items);
+                    break;
              }
             
         }

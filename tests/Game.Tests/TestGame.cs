@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using GameCode;
 using GameCode.Data;
@@ -79,6 +81,16 @@ namespace Game.Tests
             typeof(GameCode.Game).GetMethod("DestroyHotel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null);
             HotelData.Destroy();
             PlayerData.Destroy();
+            // The player's data that loads once per process (purchases, pets, sign-in, check-in, ...) is loaded anew by the
+            // next one: its cached copies (ListSaveData<T>._collection, SingleSaveData<T>._data) and their save registrations go.
+            var managed = (List<IManagedData>)typeof(SaveSystem).GetField("_managed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SaveSystem.instance);
+            foreach (var data in managed)
+            {
+                var type = data.GetType();
+                var owner = type.IsGenericType ? typeof(ListSaveData<>).MakeGenericType(type.GetGenericArguments()) : type.BaseType;
+                owner.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Single().SetValue(null, null);
+            }
+            managed.Clear();
         }
     }
 }

@@ -208,6 +208,8 @@ namespace GameCode.SDK
             {
                 FeatureManager.instance.EnableFeature(RemoteConfigKeyLuckyDraw, false);
             }
+            TimePackageManager.instance.SetId(ZaldetroAnalytics.ConfigValueForKey(RemoteConfigKeyTimePackage, null));
+            TimePackageManager.instance.SetEndTime(ZaldetroAnalytics.ConfigValueForKey(RemoteConfigKeyTimePackageEnd, null));
         }
         
         public void OnSignInUser(string userId, bool newUser)
