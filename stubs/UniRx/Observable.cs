@@ -125,5 +125,11 @@ namespace UniRx
         {
             return System.Reactive.Linq.Observable.Concat(sources);
         }
+
+        /// <summary>Passes on the values of every source as they come.</summary>
+        public static IObservable<T> Merge<T>(params IObservable<T>[] sources)
+        {
+            return System.Reactive.Linq.Observable.Merge(sources);
+        }
     }
 }

@@ -294,9 +294,7 @@ namespace GameCode.Data {
 
         #endregion
         public IDisposable SubscribeMoneyAndPowerChange(Action onChange) {
-            // Concat subscribes to the next source only after the previous one completes, and
-            // reactive properties stay open until disposed, so only coin changes reach onChange.
-            return Observable.Concat(
+            return Observable.Merge(
                 Coin.RCoin.AsUnitObservable(),
                 totalPowerCost.AsUnitObservable(),
                 totalPowerSupply.AsUnitObservable()

@@ -201,6 +201,7 @@ namespace GameCode.Data
                 HotelData.Data.AddPlayerCost(onceLevelCost);
             }
 
+            _rentSubscriber?.Dispose();
             rent.Return();
             this.Save();
         }
