@@ -150,7 +150,7 @@ namespace GameCode
             if (DataHelper.AddPlayerItems(new[] { rewardData }))
             {
                 UIReward.OpenReward(ctrl => { ctrl.SetReward(rewardData); });
-                ClassSingleton<Telecaster>.instance.SendT("ActivityReward", rewardData);
+                ClassSingleton<Telecaster>.instance.SendT("ActivityReward", activityData);
             }
         }
 

@@ -31,13 +31,28 @@ namespace Game.Tests
         private const int ConfigId = 1;
 
         /// <summary>
-        /// The mini-game's prefab as its code expects it, started as HotelMiniGame starts it. Level 0 balls (size 1,
-        /// reapable unless told otherwise) are the only spawnable ones; two of them merge into level 1 (size 31).
+        /// The mini-game started as HotelMiniGame starts it, on its prefab (see <see cref="Build"/>).
         /// </summary>
         private static MiniGameCore StartMiniGame(Host host, float maxEarn = 100, float earn = 1, bool reapable = true)
         {
             var root = new GameObject("MiniGame");
             root.SetActive(false);
+            var core = Build(root, maxEarn, earn, reapable);
+            root.SetActive(true);
+
+            core.Extension = host;
+            core.SetConfig(ConfigId);
+            Player.RunFrames(1);
+            core.StartGame();
+            return core;
+        }
+
+        /// <summary>
+        /// The mini-game's prefab as its code expects it, built on root. Level 0 balls (size 1, reapable unless told
+        /// otherwise) are the only spawnable ones; two of them merge into level 1 (size 31).
+        /// </summary>
+        internal static MiniGameCore Build(GameObject root, float maxEarn = 100, float earn = 1, bool reapable = true, int configId = ConfigId)
+        {
             var core = root.AddComponent<MiniGameCore>();
             root.AddComponent<AudioSource>();
             root.AddComponent<MiniGameSound>().clips = new AudioClip[0];
@@ -49,7 +64,7 @@ namespace Game.Tests
             core.edgeRight = Child(root, "Right").AddComponent<BoxCollider2D>();
             core.edgeTop = Child(root, "Top").AddComponent<BoxCollider2D>();
             core.edgeBottom = Child(root, "Bottom").AddComponent<BoxCollider2D>();
-            core.configs = new[] { new MiniGame.Config { id = ConfigId, maxEarn = maxEarn, earn = earn } };
+            core.configs = new[] { new MiniGame.Config { id = configId, maxEarn = maxEarn, earn = earn } };
             core.balls = new[] { BallPrefab(0, 1, reapable), BallPrefab(1, 31, false) };
             core.methods = new[] { new MergeMethod { sourceId = 0, resultId = 1 } };
             core.blowFxPrefab = new Transform[0];
@@ -72,12 +87,6 @@ namespace Game.Tests
             endUi.score = Child(end, "Score").AddComponent<TextMeshProUGUI>();
             endUi.window = end.transform;
             Child(root, "Input").AddComponent<MiniGameInputController>();
-            root.SetActive(true);
-
-            core.Extension = host;
-            core.SetConfig(ConfigId);
-            Player.RunFrames(1);
-            core.StartGame();
             return core;
         }
 
@@ -102,7 +111,7 @@ namespace Game.Tests
         /// <summary>The balls in play (the pools keep the others inactive).</summary>
         private static MiniGameBall[] Live() => UnityEngine.Object.FindObjectsOfType<MiniGameBall>();
 
-        private static MiniGameBall WaitForHangingBall(MiniGameBall other = null)
+        internal static MiniGameBall WaitForHangingBall(MiniGameBall other = null)
         {
             Assert.True(Player.RunUntil(() => Live().Any(b => b.IsDraggable && b != other), 200));
             return Live().Single(b => b.IsDraggable);

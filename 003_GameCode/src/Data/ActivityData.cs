@@ -92,7 +92,7 @@ namespace GameCode.Data
             }
 
             int lastGoalIndex = currGoalIndex;
-            currGoalIndex = config.GetCurrGoalIndex(earn);
+            currGoalIndex = config.GetCurrGoalIndex(CurrGoal);
             // An unchanged index means no later goal is left, so -1 ends the chain.
             if (lastGoalIndex == currGoalIndex)
             {

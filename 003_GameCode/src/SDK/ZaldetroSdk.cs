@@ -136,6 +136,7 @@ namespace GameCode.SDK
         public void StartRating(Action<bool> onResult)
         {
             ZaldetroAdvert.OpenFeedback(null);
+            onResult?.Invoke(true);
         }
 
         #region 地图

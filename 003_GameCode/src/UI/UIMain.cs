@@ -276,8 +276,7 @@ namespace GameCode.UI
                 .Subscribe(OnStarsChangeCheckNewHotelDots)
                 .AddTo(closeDisposable);
 
-            // The rating prompt is watched only until the player has rated. ShowRateButton keeps
-            // the button hidden either way.
+            // The rating prompt is watched only until the player has rated.
             if (!PlayerData.Data.Rated())
             {
                 PlayerData.Data.UserRating.Subscribe(OnUserRatingChange).AddTo(closeDisposable);
@@ -421,8 +420,7 @@ namespace GameCode.UI
 
         public void ShowRateButton(bool show)
         {
-            // The show argument is ignored here, so the button is always hidden.
-            btnRate.gameObject.SetActive(false);
+            btnRate.gameObject.SetActive(show);
         }
 
         public void PopMoneyProfit(RoomType type, float value)

@@ -1,0 +1,255 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Config;
+using Core;
+using GameCode;
+using GameCode.Data;
+using GameCode.UI;
+using Unity.Notifications.Android;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Jobs 27–32: the activity hotel, the mini-game, guides, settings, rating, notifications.</summary>
+    public class WorldTests
+    {
+        /// <summary>
+        /// The placeholder prefab that UIManager opens for a screen at its location, given what the real prefab has at
+        /// its root: its location in uiName (the key UIManager closes it by), a Canvas and a UIStateHelper.
+        /// </summary>
+        private static GameObject Screen<T>(string location = null, params System.Type[] root) where T : UIController
+        {
+            var prefab = Addressables.LoadAssetAsync<GameObject>(AssetHelper.UIController(typeof(T).Name)).WaitForCompletion();
+            prefab.GetComponent<T>().uiName = location ?? typeof(T).Name;
+            foreach (var type in root.Append(typeof(Canvas)))
+                if (!prefab.GetComponent(type)) prefab.AddComponent(type);
+            if (!prefab.GetComponent<UIStateHelper>())
+                JsonUtility.FromJsonOverwrite("{\"states\":[],\"changes\":[]}", prefab.AddComponent<UIStateHelper>());
+            if (location != null) Serve(AssetHelper.UIController(location), prefab);
+            return prefab;
+        }
+
+        /// <summary>A child of a prefab under the given parent.</summary>
+        private static GameObject Child(Component parent, string name, params System.Type[] components)
+        {
+            var child = Player.CreatePrefab(name, components);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        /// <summary>Serves at an address a prefab that the repository lacks (art, or a prefab variant); null stops it.</summary>
+        private static void Serve(string address, GameObject prefab)
+        {
+            var prefabs = (Dictionary<string, GameObject>)typeof(Addressables).Assembly
+                .GetType("UnityEngine.AddressableAssets.AssetCatalog")
+                .GetField("s_Prefabs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (prefab) prefabs[address] = prefab;
+            else prefabs.Remove(address);
+        }
+
+        /// <summary>
+        /// Opens the main screen as the hotel scene does, with the screens it brings up (the check-in, the loading
+        /// cover, messages) ready.
+        /// </summary>
+        private static UIMain OpenMain(TestGame game)
+        {
+            Screen<UIMain>(null, typeof(Animator));
+            Screen<UIMessage>();
+            Screen<UILoading>();
+            Screen<UICheckIn>();
+            UIController<UIMain>.OpenUI();
+            game.Frames(2);
+            return UIController<UIMain>.Instance;
+        }
+
+        /// <summary>Presses a button of an open screen by its object's name (a serialized field's placeholder child).</summary>
+        private static void Press(UIController screen, string button)
+        {
+            screen.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+        }
+
+        [Fact]
+        public void Job27_the_activity_button_enters_the_activity_hotel_where_earning_past_a_goal_pays_its_prize_once()
+        {
+            string folder;
+            using (var game = TestGame.Start(run: true))
+            {
+                folder = game.SaveFolder;
+                OpenMain(game).GetComponentInChildren<UIActivityButton>().button.onClick.Invoke();
+                game.Frames(2);
+                UIController<UIMessage>.Instance.okButton.onClick.Invoke();
+                Assert.True(Player.RunUntil(() => GameCode.Game.LastHotelId == 2001, 600));
+            }
+
+            // The load goes on into the hotel scene, which is not written: the next start resumes the hotel entered.
+            var log = new List<string>();
+            void OnLog(string message, string stack, LogType type) => log.Add(message);
+            Application.logMessageReceived += OnLog;
+            try
+            {
+                using var resumed = TestGame.Start(folder, run: true);
+                Assert.Equal(2001, HotelData.HotelId);
+                var gems = PlayerData.Data.Gems.gems;
+                HotelData.Data.AddMoney(25000);
+                Assert.Equal(gems + 30, PlayerData.Data.Gems.gems);
+                Assert.Equal(1, Assert.Single(HotelData.Data.activityData.goals).index);
+                Assert.Contains(log, m => m.Contains("ActivityReward_Index_1"));
+            }
+            finally
+            {
+                Application.logMessageReceived -= OnLog;
+            }
+        }
+
+        [Fact]
+        public void Activity_one_earn_past_every_goal_pays_each_prize_once_and_later_earnings_pay_none()
+        {
+            using var game = TestGame.Start(hotelId: 2001, run: true);
+            var gems = PlayerData.Data.Gems.gems;
+            HotelData.Data.AddMoney(600000);
+            Assert.Equal(gems + 30 + 80, PlayerData.Data.Gems.gems);
+            Assert.NotNull(PlayerData.Data.FindOperator(5));
+            Assert.Equal(new[] { 1, 2, 3 }, HotelData.Data.activityData.goals.Select(g => g.index));
+
+            HotelData.Data.AddMoney(600000);
+            Assert.Equal(gems + 30 + 80, PlayerData.Data.Gems.gems);
+            Assert.Equal(3, HotelData.Data.activityData.goals.Count);
+        }
+
+        [Fact]
+        public void Job28_the_mini_game_button_starts_the_mini_game_whose_reaped_balls_pay_the_hotel()
+        {
+            using var game = TestGame.Start(run: true);
+            // The scene's parking room sets up its slots, which the hotel's income (the mini-game's earn) counts.
+            ((ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom)).InitParkingSlots();
+            var miniGame = Player.CreatePrefab("MiniGame");
+            MiniGameTests.Build(miniGame, earn: 2, configId: 1001);
+            Serve("MiniGame", miniGame);
+            // The coin-blow effect, art of the "Fx" preload that the repository lacks.
+            Serve("jinbibaozha01", Addressables.LoadAssetAsync<GameObject>("FxActor").WaitForCompletion());
+            try
+            {
+                ClassSingleton<AssetManager>.instance.GetAsync<GameObject>("jinbibaozha01");
+                Press(OpenMain(game), "btnMiniGame");
+
+                var ball = MiniGameTests.WaitForHangingBall();
+                var coins = HotelData.Data.GetCoin;
+                Assert.True(ball.Reap());
+                // The daily budget (the prefab's maxEarn, 100) less what is left of it is what was paid.
+                var paid = 100 - PlayerPrefs.GetFloat("_MiniGameEarn_1001");
+                Assert.True(paid > 0);
+                Assert.Equal(coins + paid, HotelData.Data.GetCoin, 3);
+                Object.FindObjectOfType<MiniGame.MiniGameCore>().CloseGame();
+            }
+            finally
+            {
+                Serve("MiniGame", null);
+                Serve("jinbibaozha01", null);
+            }
+        }
+
+        [Fact]
+        public void Job29_the_novice_guide_starts_on_the_main_screen_runs_its_steps_and_is_saved_as_done()
+        {
+            using var game = TestGame.Start(run: true);
+            // The guide's prefab: its controller, its script hooks, and a tree-less step for its one interaction.
+            var guide = Player.CreatePrefab("Guide_Novice", typeof(GuideController), typeof(GuideNovice));
+            guide.GetComponent<GuideController>().startId = 11001;
+            guide.GetComponent<GuideController>().steps = new[] { new GuideStep { stepId = 12022 } };
+            Serve(AssetHelper.GuideFile("Guide_Novice"), guide);
+            var novice = Screen<UINovice>().GetComponent<UINovice>();
+            Child(Child(novice.dialoguePanel.transform, "Rect").transform, "Panel");
+            Child(novice.blocker, "Button", typeof(Button));
+            // The hotel scene's camera, which the guide frees at its end.
+            var camera = Addressables.LoadAssetAsync<GameObject>("CameraController").WaitForCompletion();
+            if (!camera.GetComponent<Camera>()) camera.AddComponent<Camera>().gameObject.AddComponent<Cinemachine.CinemachineBrain>();
+            Object.Instantiate(camera);
+            try
+            {
+                OpenMain(game);
+                Assert.True(Player.RunUntil(() => GuideSystem.CurrentIs("Guide_Novice"), 60));
+                for (var i = 0; i < 3; i++)
+                {
+                    game.Frames(60);
+                    UIController<UINovice>.Instance.OnClickDialogue();
+                }
+                Assert.True(Player.RunUntil(() => GuideSystem.current == null, 60));
+                Assert.False(PlayerData.Data.CanTutorialStart("Guide_Novice"));
+            }
+            finally
+            {
+                Serve(AssetHelper.GuideFile("Guide_Novice"), null);
+                GuideSystem.current = null;
+            }
+        }
+
+        [Fact]
+        public void Job30_switching_music_and_effects_off_in_the_settings_mutes_the_sound_manager()
+        {
+            using var game = TestGame.Start(run: true);
+            // The SDK adapter opens the settings screen from its own prefab variant.
+            Screen<UISetting>("UISetting_Zaldetro");
+            try
+            {
+                UIController<UISetting>.OpenUI();
+                game.Frames(2);
+                var screen = UIController<UISetting>.Instance;
+                // The prefab's toggles call the screen's handlers.
+                screen.fxToggle.onValueChanged.AddListener(screen.OnCheckFx);
+                screen.bgmToggle.onValueChanged.AddListener(screen.OnCheckBGM);
+                var sources = Singleton<SoundManager>.instance.GetComponents<AudioSource>();
+                Assert.Equal(2, sources.Length);
+                Assert.All(sources, source => Assert.False(source.mute));
+
+                screen.fxToggle.isOn = false;
+                screen.bgmToggle.isOn = false;
+                Assert.All(sources, source => Assert.True(source.mute));
+                Assert.Equal(0, PlayerPrefs.GetInt(GameSetting.SFX, 1));
+                Assert.Equal(0, PlayerPrefs.GetInt(GameSetting.BGM, 1));
+
+                screen.bgmToggle.isOn = true;
+                Assert.False(sources.Single(source => source.loop).mute);
+                Assert.True(sources.Single(source => !source.loop).mute);
+            }
+            finally
+            {
+                Serve(AssetHelper.UIController("UISetting_Zaldetro"), null);
+            }
+        }
+
+        [Fact]
+        public void Job31_the_rate_button_shown_past_the_first_hotel_rates_the_game_and_hides()
+        {
+            using var game = TestGame.Start(hotelId: 1002, run: true);
+            Screen<UIRating>();
+            var main = OpenMain(game);
+            Assert.True(main.transform.Find("btnRate").gameObject.activeSelf);
+
+            Press(main, "btnRate");
+            game.Frames(2);
+            UIController<UIRating>.Instance.rateButton.onClick.Invoke();
+            Assert.True(PlayerData.Data.Rated());
+            Assert.False(main.transform.Find("btnRate").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void Job32_going_to_the_background_schedules_a_week_of_activity_reminders_that_coming_back_cancels()
+        {
+            using var game = TestGame.Start(run: true);
+            var days = Enumerable.Range(1000, 7).ToArray();
+            // Unity sends OnApplicationPause(false) when the app starts and whenever it comes back.
+            Player.SendApplicationPause(false);
+            game.Frames(2);
+            Player.SendApplicationPause(true);
+            Assert.All(days, id => Assert.Equal(NotificationStatus.Scheduled, AndroidNotificationCenter.CheckScheduledNotificationStatus(id)));
+
+            Player.SendApplicationPause(false);
+            Assert.All(days, id => Assert.Equal(NotificationStatus.Unknown, AndroidNotificationCenter.CheckScheduledNotificationStatus(id)));
+        }
+    }
+}
