@@ -401,7 +401,7 @@ namespace GameCode.UI
         private void CreateRedDotChain()
         {
             var statusNode =
-                RedDotSystem.Instance.AddNode("Build", "UIMain/StatsButton");
+                RedDotSystem.instance.AddNode("Build", "UIMain/StatsButton");
             statusNode.AddLeave(btnStats, new Vector2(2, -2));
             RedDotSystem.instance.AddNode("Build", "MBtnBuild", statusNode);
             RedDotSystem.instance.AddNode("SelectHotel", "UIMain/SelectHotelButton")
