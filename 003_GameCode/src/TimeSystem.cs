@@ -211,6 +211,7 @@ namespace GameCode
 
         void SetTimeInternal(TimeSpan timeSpan)
         {
+            _nowTime = timeSpan;
             timeId = timeSpan.ToTimeId();
             dayTimeId = timeSpan.ToDayTimeId();
             seconds = Convert.ToInt32(timeId.ToSeconds());

@@ -486,8 +486,8 @@ namespace GameCode.Data
         }
 
         /// <summary>
-        /// Charity can be granted only ConfigVariable.GetCharityTimes() times. Each grant marks the
-        /// player dirty without saving at once.
+        /// Charity can be granted only ConfigVariable.GetCharityTimes() times. Each grant pays
+        /// ConfigVariable.GetCharityCoin() coins and marks the player dirty without saving at once.
         /// </summary>
         public bool BrokenCharity()
         {
@@ -495,6 +495,7 @@ namespace GameCode.Data
             {
                 ++brokenTimes;
                 IsDirty = true;
+                DataHelper.AddPlayerItem(PlayerItemType.Coin, ConfigVariable.GetCharityCoin());
                 return true;
             }
 
@@ -613,7 +614,7 @@ namespace GameCode.Data
 
         /// <summary>
         /// Collections are saved before the player file, so OnSave, which also saves gems, runs
-        /// last.
+        /// last; gems that changed while the player file did not are saved after it.
         /// </summary>
         public void SaveAll(bool forceDirty = true)
         {
@@ -624,6 +625,7 @@ namespace GameCode.Data
             SaveBagItems(forceDirty);
 
             this.Save(forceDirty);
+            Gems.Save(false);
         }
 
         /// <summary>
