@@ -26,9 +26,10 @@ namespace Game.Tests
         /// <summary>
         /// A new process on the given save folder (a fresh one by default), run up to its save
         /// data; with <paramref name="run"/>, on through MapStart as if the hotel scene held
-        /// nothing (its two stages, LoadMapScene and BuildMap, are left out), until the game runs.
+        /// nothing (its two stages, LoadMapScene and BuildMap, are left out), until the game runs;
+        /// <paramref name="built"/> then runs where BuildMap would, for what the scene's rooms set up.
         /// </summary>
-        public static TestGame Start(string saveFolder = null, int hotelId = -1, bool run = false)
+        public static TestGame Start(string saveFolder = null, int hotelId = -1, bool run = false, Action built = null)
         {
             var game = new TestGame(World.Start(folder: saveFolder));
             typeof(GameCode.Game).GetProperty(nameof(GameCode.Game.IsQuitting)).SetValue(null, false);
@@ -63,6 +64,7 @@ namespace Game.Tests
                         var tasks = (System.Collections.Generic.List<LoadingTask>)typeof(GameLoading)
                             .GetField("_loadingTasks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(watched);
                         tasks.RemoveAll(t => t.taskName == "LoadMapScene" || t.taskName == "BuildMap");
+                        built?.Invoke();
                     };
                 }
                 return mapDataLoaded && (!run || GameCode.Game.IsRunning);
