@@ -31,6 +31,12 @@ namespace UnityEngine.AddressableAssets
         private static readonly Dictionary<string, Type> s_Behaviours = new Dictionary<string, Type>();
         private static readonly Dictionary<string, List<Type>> s_ScriptableObjects = new Dictionary<string, List<Type>>();
 
+        static AssetCatalog() => Player.WorldReset += () =>
+        {
+            s_Prefabs.Clear();
+            s_Files.Clear();
+        };
+
         // ---- the Assets folder ----
 
         /// <summary>STANDIN_ASSETS_PATH, else the first Assets/ folder above the program's folder or the current folder.</summary>

@@ -36,7 +36,10 @@ namespace UnityEngine.StandIn
         /// <summary>The name of the scene that is loaded now.</summary>
         public static string ActiveSceneName { get; internal set; } = "Main";
 
-        /// <summary>Destroys every object at once and starts a new world at frame 0.</summary>
+        /// <summary>Raised by Reset, for library stand-ins that keep loaded assets: a new world starts without them.</summary>
+        internal static event Action WorldReset;
+
+        /// <summary>Destroys every object at once and starts a new world at frame 0, without the assets loaded before.</summary>
         public static void Reset()
         {
             InstallContext();
@@ -59,6 +62,7 @@ namespace UnityEngine.StandIn
             FrameStep = 1f / 60f;
             ActiveSceneName = "Main";
             Time.Reset();
+            WorldReset?.Invoke();
         }
 
         /// <summary>Calls the [RuntimeInitializeOnLoadMethod] methods of the given assemblies for one load type.</summary>
