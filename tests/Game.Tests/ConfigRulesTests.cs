@@ -45,6 +45,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Config_lookups_go_through_the_loaded_tables_of_the_current_hotel()
+        {
+            using var game = TestGame.Start();
+            Assert.Equal(101002, ConfigItem.FindNextLevel(101001).id);
+            Assert.Null(ConfigItem.FindNextLevel(101003));
+            Assert.Null(ConfigItem.FindOfId(999999, false));
+            Assert.Throws<System.NullReferenceException>(() => ConfigItem.FindOfId(999999));
+            Assert.All(ConfigQuest.FindOfHotel(1001, QuestCategory.Main), q => Assert.Equal(QuestCategory.Main, q.category));
+        }
+
+        [Fact]
         public void ConfigVariable_reads_its_columns_by_index()
         {
             var row = new ConfigVariable.Data { id = 14, data1 = "3", data2 = "2.5", data5 = "" };
