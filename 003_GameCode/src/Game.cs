@@ -384,6 +384,7 @@ namespace GameCode
             Singleton<SoundManager>.CreateIfNull();
             Singleton<SponsorManager>.CreateIfNull();
             ClassSingleton<Telecaster>.Initialize();
+            ClassSingleton<ToySystem>.Initialize();
         }
         
         /// <summary>

@@ -155,15 +155,16 @@ namespace GameCode.UI
                 return;
             }
 
-            if (PlayerData.Data.Count(PlayerItemType.PetFood) <= 0)
+            var food = PlayerData.Data.UseItem(PlayerItemType.PetFood);
+            if (food == null)
             {
                 UITool.ShowLocalizedToast("UIOperator", "Pet/NoMoreFood");
                 return;
             }
 
-            // The id comes from the first matching item in the player's bag. The bowl picture
-            // updates through the Food change event, not here.
-            PetData.AddFood(PlayerData.Data.FindItem(PlayerItemType.PetFood).id);
+            // One of the first matching item in the player's bag goes into the bowl. The bowl
+            // picture updates through the Food change event, not here.
+            PetData.AddFood(food.id);
         }
 
         private UIOperator Owner { get; set; }
@@ -193,7 +194,7 @@ namespace GameCode.UI
 
         private void UpdateFoodBowl(int foodId)
         {
-            var bowl = feedButton.transform.Find("Food").GetComponentInChildren<Image>();
+            var bowl = feedButton.transform.Find("Food").GetComponentInChildren<Image>(true);
             // A food id of zero means the bowl is empty, so the image is hidden and no config
             // lookup is made.
             if (foodId == 0)
