@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Coffee.UIEffects;
@@ -7,6 +8,7 @@ using Core;
 using GameCode;
 using GameCode.Data;
 using GameCode.UI;
+using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -107,6 +109,26 @@ namespace Game.Tests
             Player.FrameStep = minutes * 60;
             game.Frames(1);
             Player.FrameStep = 1 / 60f;
+        }
+
+        [Fact]
+        public void A_pet_waiting_for_its_trip_leaves_at_the_next_start_once_the_wait_passed_while_away()
+        {
+            string folder;
+            int id;
+            using (var first = TestGame.Start(run: true))
+            {
+                folder = first.SaveFolder;
+                id = ReadyPet().Id;
+                Player.SendApplicationPause(true);
+            }
+            var file = Path.Combine(folder, "Save", "Local", "Hotel_1001", "HotelTime.json");
+            var time = JObject.Parse(File.ReadAllText(file));
+            time["realTime"] = (long)time["realTime"] - TimeSpan.FromHours(3).Ticks;
+            File.WriteAllText(file, time.ToString());
+            using var game = TestGame.Start(folder, run: true,
+                built: () => ((ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom)).InitParkingSlots());
+            Assert.True(PetData.Find(id).InJourney);
         }
 
         // ---- job 19: jigsaw ----

@@ -624,7 +624,7 @@ namespace GameCode.Data
                 // journeys are planned it holds the delay before the next trip as ticks. Identify
                 // and journey planning never overlap, because InitJourney returns early until the
                 // pet is both identified and mind-opened.
-                if (time1 > 0 && time >= Tools.TimeGone(time1))
+                if (time1 > 0 && time >= new TimeSpan(time1))
                     StartJourney();
             }
         }
