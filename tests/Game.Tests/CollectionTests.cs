@@ -11,7 +11,6 @@ using GameCode.UI;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
@@ -27,21 +26,13 @@ namespace Game.Tests
         private static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
 
-        /// <summary>The placeholder prefab of an address (a project MonoBehaviour's name) and its component.</summary>
-        private static T Prefab<T>(string address = null) where T : Component =>
-            Addressables.LoadAssetAsync<GameObject>(address ?? typeof(T).Name).WaitForCompletion().GetComponent<T>();
-
         /// <summary>
         /// The prefab that UIManager instantiates for the screen T, given what the real one has: its name, a canvas
-        /// with a scaler, a state helper, one toggle per page. Prefabs outlive a test, so each part is added once.
+        /// with a scaler, a state helper, one toggle per page.
         /// </summary>
         private static T Screen<T>(string page = null, params string[] pages) where T : UIController
         {
-            var ui = Prefab<T>(AssetHelper.UIController(typeof(T).Name));
-            if (string.IsNullOrEmpty(ui.uiName)) ui.uiName = typeof(T).Name;
-            Add<Canvas>(ui.gameObject);
-            Add<CanvasScaler>(ui.gameObject);
-            Add<UIStateHelper>(ui.gameObject);
+            var ui = Prefabs.Screen<T>(typeof(Canvas), typeof(CanvasScaler), typeof(UIStateHelper));
             var toggles = page == null ? null : Field<UITogglePage>(ui, page);
             if (toggles != null && toggles.toggles.Length == 0)
                 toggles.toggles = pages.Select((p, i) => new UITogglePage.ToggleInfo { name = p, isDefault = i == 0, toggle = Add<Toggle>(ui.gameObject, p) }).ToArray();
@@ -55,22 +46,10 @@ namespace Game.Tests
             foreach (var name in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
             {
                 var next = t.Find(name);
-                if (next == null) { next = Player.CreatePrefab(name).transform; next.SetParent(t, false); }
+                if (next == null) next = Prefabs.Child(t, name).transform;
                 t = next;
             }
-            return (T)Part(t.gameObject, typeof(T));
-        }
-
-        /// <summary>The component of the type on the object, added where missing (its serialized arrays load empty, never null).</summary>
-        private static Component Part(GameObject go, Type type)
-        {
-            var part = go.GetComponent(type);
-            if (part) return part;
-            part = go.AddComponent(type);
-            foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                if (f.FieldType.IsArray && f.GetValue(part) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
-                    f.SetValue(part, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-            return part;
+            return Prefabs.Part<T>(t.gameObject);
         }
 
         /// <summary>Puts a part that the code shows and hides with its parent (SetParentActive) into its own box.</summary>
@@ -78,18 +57,11 @@ namespace Game.Tests
         {
             var t = part.transform;
             if (t.parent.name == t.name + "Box") return;
-            var box = Player.CreatePrefab(t.name + "Box").transform;
-            box.SetParent(t.parent, false);
-            t.SetParent(box, false);
+            t.SetParent(Prefabs.Child(t.parent, t.name + "Box").transform, false);
         }
 
         /// <summary>A list item as the real list's template: the placeholder of T with what the code looks up on it.</summary>
-        private static GameObject Item<T>(params Type[] parts) where T : Component
-        {
-            var item = Prefab<T>().gameObject;
-            foreach (var part in parts) Part(item, part);
-            return item;
-        }
+        private static GameObject Item<T>(params Type[] parts) where T : Component => Prefabs.Parts(Prefabs.Placeholder<T>().gameObject, parts);
 
         /// <summary>A pet identified and taught by operator 1 (Ada), as its page leaves it: it plans its first trip.</summary>
         private static PetData ReadyPet()
@@ -149,7 +121,7 @@ namespace Game.Tests
 
             var screen = Screen<UIJigsaw>("page", "Collecting", "Collected");
             screen.cardView.itemTemplate = Item<UIJigsawCard>();
-            Add<UIEffect>(Prefab<UIJigsawCard>().preview.pool.prefab.gameObject);
+            Add<UIEffect>(Prefabs.Placeholder<UIJigsawCard>().preview.pool.prefab.gameObject);
             Add<UIEffect>(screen.overviewImage.pool.prefab.gameObject);
             UIController<UIJigsaw>.OpenUI();
             game.Frames(1);
@@ -191,7 +163,7 @@ namespace Game.Tests
             }
             Add<Image>(page.feedButton.gameObject, "Food");
             Boxed(page.operatorName);
-            Boxed(Prefab<UIPetSlot>().ownerLabel);
+            Boxed(Prefabs.Placeholder<UIPetSlot>().ownerLabel);
             // The pages are hidden until the list opens one.
             page.gameObject.SetActive(false);
             screen.detailPage.gameObject.SetActive(false);
@@ -486,7 +458,7 @@ namespace Game.Tests
             using var game = TestGame.Start(run: true);
             OperatorScreen();
             var school = Screen<UISchool>();
-            Part(Field<UISchoolTrainSlotList>(school, "schoolTrainSlots").prefab.gameObject, typeof(UIStateHelper));
+            Prefabs.Part<UIStateHelper>(Field<UISchoolTrainSlotList>(school, "schoolTrainSlots").prefab.gameObject);
             Assert.True(PlayerData.Data.AddNewOperator(1));
             var ada = PlayerData.Data.FindOperator(1);
             PlayerData.Data.AddGems(60);

@@ -228,10 +228,7 @@ namespace Game.Tests
             var rooms = BuildRooms();
             rooms[0].GuestRoomData.DirtRoom();
             // The pop-up's prefab holds its name and its state helper.
-            var prefab = Addressables.LoadAssetAsync<GameObject>(AssetHelper.UIController(nameof(UISponsor))).WaitForCompletion();
-            prefab.GetComponent<UISponsor>().uiName = nameof(UISponsor);
-            if (!prefab.GetComponent<UIStateHelper>())
-                JsonUtility.FromJsonOverwrite("{\"states\":[],\"changes\":[]}", prefab.AddComponent<UIStateHelper>());
+            Prefabs.Screen<UISponsor>(typeof(UIStateHelper));
             UIController<UIMain>.OpenUI();
             game.Frames(2);
             Clock.SetTime(new TimeSpan(1, 2, 0, 0)); // the guests sleep

@@ -7,7 +7,6 @@ using GameCode.Data;
 using GameCode.UI;
 using TMPro;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -29,7 +28,7 @@ namespace Game.Tests
         /// </summary>
         private static T SceneObject<T>(Transform parent, Action<T> setup) where T : Component
         {
-            var prefab = Addressables.LoadAssetAsync<GameObject>(typeof(T).Name).WaitForCompletion();
+            var prefab = Prefabs.Placeholder(typeof(T).Name);
             prefab.SetActive(false);
             var copy = Object.Instantiate(prefab, parent).GetComponent<T>();
             prefab.SetActive(true);
@@ -60,48 +59,21 @@ namespace Game.Tests
             return room;
         }
 
-        /// <summary>A component as a prefab holds it: its serialized arrays are never null.</summary>
-        private static T Filled<T>(GameObject go) where T : Component
-        {
-            var c = go.GetComponent<T>() is { } found ? found : go.AddComponent<T>();
-            foreach (var f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                if (f.FieldType.IsArray && f.GetValue(c) == null) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-            return c;
-        }
-
-        private static GameObject Child(Transform parent, string name, params Type[] components)
-        {
-            var child = new GameObject(name, components);
-            child.transform.SetParent(parent);
-            return child;
-        }
-
-        /// <summary>The placeholder prefab that UIManager opens for T, with the name its prefab gives it.</summary>
-        private static GameObject UIPrefab<T>() where T : UIController
-        {
-            var prefab = Addressables.LoadAssetAsync<GameObject>(AssetHelper.UIController(typeof(T).Name)).WaitForCompletion();
-            prefab.GetComponent<T>().uiName = typeof(T).Name;
-            return prefab;
-        }
-
         /// <summary>The hotel screen, its build rows holding what the row prefab has (state helpers, the price tag).</summary>
         private static UIHotelManage OpenHotelScreen(TestGame game, Action<UIHotelManage> open)
         {
-            var prefab = UIPrefab<UIHotelManage>();
-            var row = prefab.GetComponent<UIHotelManage>().buildPage.itemPrefab;
+            var prefab = Prefabs.Screen<UIHotelManage>();
+            var row = prefab.buildPage.itemPrefab;
             if (!row.buildButton.transform.Find("Price"))
             {
                 foreach (var go in new[] { row.gameObject, row.deployButton.gameObject, row.deployPetButton.gameObject })
-                    Filled<UIStateHelper>(go);
-                var price = Child(row.buildButton.transform, "Price");
-                Filled<UIStateHelper>(price);
-                Child(price.transform, "Text", typeof(TextMeshProUGUI));
+                    Prefabs.Part<UIStateHelper>(go);
+                var price = Prefabs.Child(row.buildButton.transform, "Price");
+                Prefabs.Part<UIStateHelper>(price);
+                Prefabs.Child(price.transform, "Text", typeof(TextMeshProUGUI));
             }
             if (!prefab.GetComponentInChildren<UIHotelManageStats>(true))
-            {
-                var stats = Addressables.LoadAssetAsync<GameObject>(nameof(UIHotelManageStats)).WaitForCompletion();
-                Filled<UIStateHelper>(Object.Instantiate(stats, prefab.transform));
-            }
+                Prefabs.Part<UIStateHelper>(Object.Instantiate(Prefabs.Placeholder(nameof(UIHotelManageStats)), prefab.transform));
             UIHotelManage ui = null;
             UIController<UIHotelManage>.OpenUI(u => open(ui = u));
             game.Frames(30);
@@ -111,21 +83,21 @@ namespace Game.Tests
         /// <summary>The room screen on a room, its prefab holding what the real one has.</summary>
         private static UIRoom OpenRoomScreen(TestGame game, Room room)
         {
-            var prefab = UIPrefab<UIRoom>();
+            var prefab = Prefabs.Screen<UIRoom>();
             var info = prefab.GetComponentInChildren<UIRoomItemInfo>(true);
             if (!info.levelUpCost.GetComponent<UIStateHelper>())
             {
-                Filled<UIStateHelper>(info.gameObject);
-                Filled<StateMaster>(info.levelUpButton.gameObject);
-                Filled<UIStateHelper>(info.levelUpCost);
-                Child(info.levelUpCost.transform, "Text", typeof(TextMeshProUGUI));
+                Prefabs.Part<UIStateHelper>(info.gameObject);
+                Prefabs.Part<StateMaster>(info.levelUpButton.gameObject);
+                Prefabs.Part<UIStateHelper>(info.levelUpCost);
+                Prefabs.Child(info.levelUpCost.transform, "Text", typeof(TextMeshProUGUI));
                 // Each shown or hidden line sits in a row of its own.
                 foreach (Component line in new Component[] { info.time, info.money, info.rentFill })
-                    line.transform.SetParent(Child(info.transform, "Row").transform);
+                    line.transform.SetParent(Prefabs.Child(info.transform, "Row").transform);
                 prefab.GetComponentInChildren<UIRoomItemGridItem>(true).gameObject.AddComponent<Toggle>();
                 var avatar = prefab.GetComponentInChildren<UIHireAndFire>().avatarPrefab;
                 avatar.AddComponent<Image>();
-                Child(avatar.transform, "Image", typeof(Image));
+                Prefabs.Child(avatar.transform, "Image", typeof(Image));
             }
             UIRoom ui = null;
             UIController<UIRoom>.OpenUI(u => (ui = u).AsRoom(room));
@@ -299,10 +271,10 @@ namespace Game.Tests
             {
                 ((RectTransform)t.transform).sizeDelta = new Vector2(400, 150);
                 var line = Pool(t, "roomLinePool").prefab;
-                var head = Child(line, "Head").transform;
-                Child(head, "Icon", typeof(Image));
-                Child(head, "Title", typeof(Text));
-                Child(line, "Line", typeof(Image));
+                var head = Prefabs.Child(line, "Head").transform;
+                Prefabs.Child(head, "Icon", typeof(Image));
+                Prefabs.Child(head, "Title", typeof(Text));
+                Prefabs.Child(line, "Line", typeof(Image));
                 Pool(t, "timeMarkPool").prefab.gameObject.AddComponent<Text>();
             });
             timeline.gameObject.SetActive(true);

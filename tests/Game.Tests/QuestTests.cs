@@ -7,7 +7,6 @@ using GameCode;
 using GameCode.Data;
 using GameCode.UI;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using UnityEngine.StandIn;
 using Xunit;
@@ -21,28 +20,15 @@ namespace Game.Tests
     public class QuestTests
     {
         /// <summary>The placeholder prefab at the address, with the components its real prefab holds.</summary>
-        private static GameObject Prefab(string address, params Type[] components) =>
-            Fit(Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion(), components);
-
-        private static GameObject Fit(GameObject prefab, params Type[] components)
-        {
-            foreach (var type in components)
-            {
-                if (prefab.GetComponent(type)) continue;
-                var added = prefab.AddComponent(type);
-                if (added is UIStateHelper state) JsonUtility.FromJsonOverwrite("{\"states\":[],\"changes\":[]}", state);
-            }
-            return prefab;
-        }
+        private static GameObject Prefab(string address, params Type[] components) => Prefabs.Parts(Prefabs.Placeholder(address), components);
 
         private static GameObject ScreenPrefab<T>(params Type[] components) where T : UIController => ScreenPrefab(typeof(T), components);
 
         /// <summary>A screen's prefab: its name, a canvas, and each button with its image and label.</summary>
         private static GameObject ScreenPrefab(Type screen, params Type[] components)
         {
-            var prefab = Fit(Prefab(AssetHelper.UIController(screen.Name), components), typeof(Canvas));
-            prefab.GetComponent<UIController>().uiName = screen.Name;
-            foreach (var button in prefab.GetComponentsInChildren<Button>(true)) Fit(button.gameObject, typeof(Image), typeof(Text));
+            var prefab = Prefabs.Screen(screen, null, components.Append(typeof(Canvas)).ToArray());
+            foreach (var button in prefab.GetComponentsInChildren<Button>(true)) Prefabs.Parts(button.gameObject, typeof(Image), typeof(Text));
             return prefab;
         }
 
@@ -51,8 +37,8 @@ namespace Game.Tests
         {
             foreach (var screen in new[] { typeof(UINovice), typeof(UIOffline), typeof(UICheckIn), typeof(UILuckyDraw), typeof(UIReward) })
                 ScreenPrefab(screen);
-            Fit(ScreenPrefab<UIQuestReward>(typeof(UIStateHelper)).GetComponent<UIQuestReward>().reward, typeof(UIStateHelper), typeof(TMPro.TextMeshProUGUI));
-            Fit(ScreenPrefab<UIMainQuest>().GetComponent<UIMainQuest>().reward, typeof(UIStateHelper), typeof(TMPro.TextMeshProUGUI));
+            Prefabs.Parts(ScreenPrefab<UIQuestReward>(typeof(UIStateHelper)).GetComponent<UIQuestReward>().reward, typeof(UIStateHelper), typeof(TMPro.TextMeshProUGUI));
+            Prefabs.Parts(ScreenPrefab<UIMainQuest>().GetComponent<UIMainQuest>().reward, typeof(UIStateHelper), typeof(TMPro.TextMeshProUGUI));
         }
 
         /// <summary>The quest screen's prefab: its two tabs and its rows.</summary>
@@ -62,14 +48,10 @@ namespace Game.Tests
             var page = (UITogglePage)typeof(UIQuest).GetField("page", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(prefab.GetComponent<UIQuest>());
             if (page.toggles.Length == 0)
                 page.toggles = new[] { "Quest", "Achievement" }.Select(tab =>
-                {
-                    var toggle = Player.CreatePrefab(tab, typeof(Toggle)).GetComponent<Toggle>();
-                    toggle.transform.SetParent(prefab.transform, false);
-                    return new UITogglePage.ToggleInfo { name = tab, toggle = toggle, isDefault = tab == "Quest" };
-                }).ToArray();
+                    new UITogglePage.ToggleInfo { name = tab, toggle = Prefabs.Child(prefab.transform, tab, typeof(Toggle)).GetComponent<Toggle>(), isDefault = tab == "Quest" }).ToArray();
             prefab.transform.Find("achievementView").GetComponent<ScrollView>().itemTemplate = Prefab(nameof(UIAchievementItem), typeof(UIStateHelper));
             var row = Prefab(nameof(UIQuestItem), typeof(Button));
-            Fit(row.GetComponent<UIQuestItem>().reward, typeof(UIStateHelper), typeof(TMPro.TextMeshProUGUI));
+            Prefabs.Parts(row.GetComponent<UIQuestItem>().reward, typeof(UIStateHelper), typeof(TMPro.TextMeshProUGUI));
             prefab.transform.Find("questView").GetComponent<ScrollView>().itemTemplate = row;
         }
 
@@ -80,8 +62,8 @@ namespace Game.Tests
             if (!CameraController.instance)
                 UnityEngine.Object.Instantiate(Prefab(nameof(CameraController), typeof(Camera), typeof(Cinemachine.CinemachineBrain)));
             var main = ScreenPrefab<UIMain>(typeof(Animator)).GetComponent<UIMain>();
-            Fit(main.GetComponentInChildren<UIActivityButton>(true).gameObject, typeof(UIStateHelper));
-            Fit(main.pocket.gameObject, typeof(Canvas));
+            Prefabs.Part<UIStateHelper>(main.GetComponentInChildren<UIActivityButton>(true).gameObject);
+            Prefabs.Part<Canvas>(main.pocket.gameObject);
             Screens();
             UIManager.instance.OpenUI<UIMain>();
             game.Frames(30);

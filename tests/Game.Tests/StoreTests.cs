@@ -24,32 +24,11 @@ namespace Game.Tests
     /// <summary>Jobs 24–26 and 35: the store, rewarded ads, switching hotels, the SDK's sign-in reward and events.</summary>
     public class StoreTests
     {
-        /// <summary>The placeholder prefab of an address, the one UIManager instantiates (the test fills it as the real prefab is).</summary>
-        private static GameObject Prefab(string address) => Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion();
-
-        /// <summary>A screen's prefab with what every screen prefab has: its name and a Canvas (UIManager orders the open screens by it).</summary>
-        private static T Screen<T>() where T : UIController
-        {
-            var prefab = Prefab("Prefab/UI/Controller/" + typeof(T).Name);
-            if (!prefab.GetComponent<Canvas>()) prefab.AddComponent<Canvas>();
-            prefab.GetComponent<T>().uiName = typeof(T).Name;
-            return prefab.GetComponent<T>();
-        }
-
-        /// <summary>Adds a component whose serialized arrays are empty, as a saved prefab has them.</summary>
-        private static T Add<T>(GameObject go) where T : Component
-        {
-            var c = go.AddComponent<T>();
-            foreach (var f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                if (f.FieldType.IsArray && f.GetValue(c) == null) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-            return c;
-        }
-
         /// <summary>A reward slot as the prefabs have it: a "Num" text and an "Icon" image.</summary>
         private static Transform Slot(Transform slot)
         {
-            new GameObject("Num").AddComponent<TextMeshProUGUI>().transform.SetParent(slot, false);
-            new GameObject("Icon").AddComponent<Image>().transform.SetParent(slot, false);
+            Prefabs.Child(slot, "Num", typeof(TextMeshProUGUI));
+            Prefabs.Child(slot, "Icon", typeof(Image));
             return slot;
         }
 
@@ -65,11 +44,11 @@ namespace Game.Tests
         /// <summary>The store's prefab: its tile template filled as the prefab has it.</summary>
         private static void StorePrefab()
         {
-            var tile = Prefab("UIStoreProduct").GetComponent<UIStoreProduct>();
-            Add<UIStateHelper>(tile.price);
-            new GameObject("Text").AddComponent<TextMeshProUGUI>().transform.SetParent(tile.price.transform, false);
-            Screen<UIStore>().productsView.itemTemplate = tile.gameObject;
-            Screen<UILoading>();
+            var tile = Prefabs.Placeholder<UIStoreProduct>();
+            Prefabs.Part<UIStateHelper>(tile.price);
+            Prefabs.Child(tile.price.transform, "Text", typeof(TextMeshProUGUI));
+            Prefabs.Screen<UIStore>(typeof(Canvas)).productsView.itemTemplate = tile.gameObject;
+            Prefabs.Screen<UILoading>(typeof(Canvas));
         }
 
         private static UIStoreProduct[] StoreTiles() => UIStore.Instance.productsView.GetComponentsInChildren<UIStoreProduct>();
@@ -109,10 +88,10 @@ namespace Game.Tests
         private static UISelectHotelItem OpenSelectorRow(TestGame game, int hotelId)
         {
             KeepHotelScene(game);
-            var row = Screen<UIHotelSelector>().itemPool.prefab;
-            Add<UIStateHelper>(row.gameObject);
+            var row = Prefabs.Screen<UIHotelSelector>(typeof(Canvas)).itemPool.prefab;
+            Prefabs.Part<UIStateHelper>(row.gameObject);
             row.unlockPrice.gameObject.AddComponent<Button>();
-            Screen<UILoading>();
+            Prefabs.Screen<UILoading>(typeof(Canvas));
             UIHotelSelector selector = null;
             UIController<UIHotelSelector>.OpenUI(s => selector = s);
             game.Frames(2);
@@ -168,8 +147,7 @@ namespace Game.Tests
             using var game = TestGame.Start(run: true);
             SdkProducts();
             StorePrefab();
-            var prefab = Screen<UIFirstCharge>();
-            Add<UIStateHelper>(prefab.gameObject);
+            var prefab = Prefabs.Screen<UIFirstCharge>(typeof(Canvas), typeof(UIStateHelper));
             prefab.items = new[] { Slot(new GameObject("Item0").transform), Slot(new GameObject("Item1").transform) };
             UIFirstCharge window = null;
             UIController<UIFirstCharge>.OpenUI(w => window = w);
@@ -196,10 +174,10 @@ namespace Game.Tests
         {
             using var game = TestGame.Start(run: true);
             SdkProducts();
-            var prefab = Screen<UITimePackage>();
+            var prefab = Prefabs.Screen<UITimePackage>(typeof(Canvas));
             prefab.imageTime.timeSprites = new Sprite[10];
             Slot(prefab.itemPool.prefab);
-            Screen<UILoading>();
+            Prefabs.Screen<UILoading>(typeof(Canvas));
             // The remote config's offer: the pack, ending in an hour.
             TimePackageManager.instance.SetId("hotel.timepack.1");
             TimePackageManager.instance.SetEndTime(GameCode.Game.GetServerDateTime().AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"));

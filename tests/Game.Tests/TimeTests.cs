@@ -38,9 +38,8 @@ namespace Game.Tests
             var time = JObject.Parse(File.ReadAllText(file));
             time["realTime"] = (long)time["realTime"] - away.Ticks;
             File.WriteAllText(file, time.ToString());
-            var game = TestGame.Start(folder, run: true, built: BuildParking);
+            var game = TestGame.Start(folder, run: true, built: () => { BuildParking(); Prefabs.Screen<UIOffline>(); }); // the screen's prefab names it
             game.Frames(2);
-            UIController<UIOffline>.Instance.uiName = nameof(UIOffline); // as the screen's prefab names it
             return game;
         }
 

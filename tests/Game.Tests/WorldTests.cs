@@ -24,22 +24,9 @@ namespace Game.Tests
         /// </summary>
         private static GameObject Screen<T>(string location = null, params System.Type[] root) where T : UIController
         {
-            var prefab = Addressables.LoadAssetAsync<GameObject>(AssetHelper.UIController(typeof(T).Name)).WaitForCompletion();
-            prefab.GetComponent<T>().uiName = location ?? typeof(T).Name;
-            foreach (var type in root.Append(typeof(Canvas)))
-                if (!prefab.GetComponent(type)) prefab.AddComponent(type);
-            if (!prefab.GetComponent<UIStateHelper>())
-                JsonUtility.FromJsonOverwrite("{\"states\":[],\"changes\":[]}", prefab.AddComponent<UIStateHelper>());
+            var prefab = Prefabs.Screen(typeof(T), location, root.Append(typeof(Canvas)).Append(typeof(UIStateHelper)).ToArray());
             if (location != null) Serve(AssetHelper.UIController(location), prefab);
             return prefab;
-        }
-
-        /// <summary>A child of a prefab under the given parent.</summary>
-        private static GameObject Child(Component parent, string name, params System.Type[] components)
-        {
-            var child = Player.CreatePrefab(name, components);
-            child.transform.SetParent(parent.transform, false);
-            return child;
         }
 
         /// <summary>Serves at an address a prefab that the repository lacks (art, or a prefab variant); null stops it.</summary>
@@ -131,7 +118,7 @@ namespace Game.Tests
             MiniGameTests.Build(miniGame, earn: 2, configId: 1001);
             Serve("MiniGame", miniGame);
             // The coin-blow effect, art of the "Fx" preload that the repository lacks.
-            Serve("jinbibaozha01", Addressables.LoadAssetAsync<GameObject>("FxActor").WaitForCompletion());
+            Serve("jinbibaozha01", Prefabs.Placeholder("FxActor"));
             try
             {
                 ClassSingleton<AssetManager>.instance.GetAsync<GameObject>("jinbibaozha01");
@@ -163,10 +150,10 @@ namespace Game.Tests
             guide.GetComponent<GuideController>().steps = new[] { new GuideStep { stepId = 12022 } };
             Serve(AssetHelper.GuideFile("Guide_Novice"), guide);
             var novice = Screen<UINovice>().GetComponent<UINovice>();
-            Child(Child(novice.dialoguePanel.transform, "Rect").transform, "Panel");
-            Child(novice.blocker, "Button", typeof(Button));
+            Prefabs.Child(Prefabs.Child(novice.dialoguePanel.transform, "Rect").transform, "Panel");
+            Prefabs.Child(novice.blocker, "Button", typeof(Button));
             // The hotel scene's camera, which the guide frees at its end.
-            var camera = Addressables.LoadAssetAsync<GameObject>("CameraController").WaitForCompletion();
+            var camera = Prefabs.Placeholder("CameraController");
             if (!camera.GetComponent<Camera>()) camera.AddComponent<Camera>().gameObject.AddComponent<Cinemachine.CinemachineBrain>();
             Object.Instantiate(camera);
             try

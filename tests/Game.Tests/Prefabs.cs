@@ -1,0 +1,68 @@
+using System;
+using System.Reflection;
+using GameCode;
+using GameCode.UI;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.StandIn;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The stand-in's placeholder prefabs, given what the real prefabs hold where the code reads it (the placeholders
+    /// leave these parts blank). Player.Reset, which each TestGame.Start and World.Start calls, drops the placeholders:
+    /// each test fills its own.
+    /// </summary>
+    public static class Prefabs
+    {
+        /// <summary>The placeholder prefab of an address (its last segment a project MonoBehaviour's name), the one the code instantiates.</summary>
+        public static GameObject Placeholder(string address) => Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion();
+
+        /// <summary>The placeholder prefab of the project MonoBehaviour T, and its T.</summary>
+        public static T Placeholder<T>() where T : Component => Placeholder(typeof(T).Name).GetComponent<T>();
+
+        /// <summary>The prefab that UIManager instantiates for the screen T, with its uiName and the given parts at its root (see Screen).</summary>
+        public static T Screen<T>(params Type[] root) where T : UIController => Screen(typeof(T), null, root).GetComponent<T>();
+
+        /// <summary>
+        /// The prefab that UIManager instantiates for a screen, with what the real one has at its root: its uiName (the
+        /// key UIManager closes it by; the screen's name unless given) and the given parts, most often a Canvas (UIManager
+        /// orders the open screens by it) and a UIStateHelper.
+        /// </summary>
+        public static GameObject Screen(Type screen, string uiName, params Type[] root)
+        {
+            var prefab = Parts(Placeholder(AssetHelper.UIController(screen.Name)), root);
+            ((UIController)prefab.GetComponent(screen)).uiName = uiName ?? screen.Name;
+            return prefab;
+        }
+
+        /// <summary>The T on the object, added where missing (its serialized arrays load empty, never null, as a saved prefab has them).</summary>
+        public static T Part<T>(GameObject go) where T : Component => (T)Part(go, typeof(T));
+
+        /// <summary>Gives the object the components of the types that it lacks, each added as Part adds it; returns the object.</summary>
+        public static GameObject Parts(GameObject go, params Type[] types)
+        {
+            foreach (var type in types) Part(go, type);
+            return go;
+        }
+
+        private static Component Part(GameObject go, Type type)
+        {
+            var part = go.GetComponent(type);
+            if (part) return part;
+            part = go.AddComponent(type);
+            foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (f.FieldType.IsArray && f.GetValue(part) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                    f.SetValue(part, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+            return part;
+        }
+
+        /// <summary>A child of a prefab under the given parent, with the components.</summary>
+        public static GameObject Child(Component parent, string name, params Type[] components)
+        {
+            var child = Player.CreatePrefab(name, components);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+}
