@@ -54,14 +54,15 @@ namespace UnityEngine.AddressableAssets
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
             => new AsyncOperationHandle<TObject>(LoadOperation(key, typeof(TObject)));
 
-        /// <summary>A label names a set of addresses; there is no catalogue of labels here, so only a key that is itself an address loads.</summary>
+        /// <summary>A key that is an address loads its asset; a label, the files of its folder Assets/&lt;label&gt;/ (AssetCatalog.LabelAddresses).</summary>
         public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key, Action<TObject> callback)
         {
             return LoadList<TObject>(() =>
             {
                 var address = AssetCatalog.AddressOf(key);
-                if (!AssetCatalog.Exists(address, typeof(TObject))) throw AssetCatalog.InvalidKey(key, typeof(TObject));
-                return new object[] { key };
+                if (AssetCatalog.Exists(address, typeof(TObject))) return new object[] { key };
+                var files = AssetCatalog.LabelAddresses(address, typeof(TObject));
+                return files.Length > 0 ? files : throw AssetCatalog.InvalidKey(key, typeof(TObject));
             }, callback);
         }
 

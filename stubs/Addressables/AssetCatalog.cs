@@ -1,4 +1,4 @@
-// Stand-in for the Addressables catalogue: how an address resolves here (files under Assets/, placeholder prefabs of project MonoBehaviours).
+// Stand-in for the Addressables catalogue: how an address, a label or a Resources path resolves here (files under Assets/, placeholder prefabs of project MonoBehaviours).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +16,7 @@ namespace UnityEngine.AddressableAssets
     /// <summary>
     /// Resolves an address, in this order: a file under the repository's Assets/ folder; a blank placeholder prefab
     /// when the last path segment names a project MonoBehaviour; otherwise an InvalidKeyException, as for an unknown key.
+    /// A label names the files of the folder Assets/&lt;label&gt;/; Resources.Load the files under Assets/Resources/.
     /// </summary>
     internal static class AssetCatalog
     {
@@ -115,10 +116,33 @@ namespace UnityEngine.AddressableAssets
             var name = LastSegment(address);
             var type = ProjectBehaviour(name);
             if (type == null) return null;
+            return s_Prefabs[address] = BlankPrefab(name, type);
+        }
+
+        /// <summary>A blank prefab holding the project MonoBehaviour (nothing when null), its serialized fields filled.</summary>
+        private static GameObject BlankPrefab(string name, Type type)
+        {
+            if (type == null) return Player.CreatePrefab(name);
             var prefab = Player.CreatePrefab(name, type);
             Fill(prefab.GetComponent(type), prefab, new List<Type> { type }, 0);
-            s_Prefabs[address] = prefab;
             return prefab;
+        }
+
+        /// <summary>The addresses of a label's files that load as the type: the files of its folder Assets/&lt;label&gt;/.</summary>
+        internal static object[] LabelAddresses(string label, Type type)
+        {
+            var folder = AssetsRoot == null || string.IsNullOrEmpty(label) ? null : Path.Combine(AssetsRoot, label);
+            if (!Directory.Exists(folder)) return Array.Empty<object>();
+            return Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal)
+                .Select(f => "Assets/" + label + "/" + Path.GetFileName(f)).Where(a => Exists(a, type)).ToArray<object>();
+        }
+
+        /// <summary>Resources.Load: the file Assets/Resources/&lt;path&gt;.&lt;extension&gt; loaded as the type, or null.</summary>
+        internal static Object LoadResource(string path, Type type)
+        {
+            var folder = AssetsRoot == null ? null : Path.GetDirectoryName(Path.Combine(AssetsRoot, "Resources", path));
+            var file = Directory.Exists(folder) ? Directory.GetFiles(folder, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
+            return file == null ? null : LoadFile(file, type);
         }
 
         /// <summary>Called when a load of a file asset is released: the last release forgets the asset.</summary>
@@ -135,7 +159,8 @@ namespace UnityEngine.AddressableAssets
 
         /// <summary>
         /// A .asset file is the JSON (JsonUtility's format) of a ScriptableObject; another file loads as a blank object of
-        /// the requested type (a blank prefab for GameObject). Loads of one file as one class share the asset until released.
+        /// the requested type (for GameObject a blank prefab, holding the project MonoBehaviour whose name is the file's
+        /// text, as for an address that names it). Loads of one file as one class share the asset until released.
         /// </summary>
         private static Object LoadFile(string file, Type type)
         {
@@ -157,7 +182,7 @@ namespace UnityEngine.AddressableAssets
             }
             else if (assetType == typeof(GameObject))
             {
-                asset = Player.CreatePrefab(name);
+                asset = BlankPrefab(name, ProjectBehaviour(File.ReadAllText(file).Trim()));
             }
             else
             {

@@ -305,10 +305,10 @@ namespace UnityEngine
             => cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
     }
 
-    /// <summary>Assets under a Resources folder: there are none here, so a load answers null as Unity does for a missing path.</summary>
+    /// <summary>Assets under Assets/Resources/, loaded as the Addressables catalogue loads a file; a missing path answers null, as in Unity.</summary>
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => null;
+        public static T Load<T>(string path) where T : Object => AddressableAssets.AssetCatalog.LoadResource(path, typeof(T)) as T;
     }
 }
 

@@ -117,11 +117,8 @@ namespace Game.Tests
             var miniGame = Player.CreatePrefab("MiniGame");
             MiniGameTests.Build(miniGame, earn: 2, configId: 1001);
             Serve("MiniGame", miniGame);
-            // The coin-blow effect, art of the "Fx" preload that the repository lacks.
-            Serve("jinbibaozha01", Prefabs.Placeholder("FxActor"));
             try
             {
-                ClassSingleton<AssetManager>.instance.GetAsync<GameObject>("jinbibaozha01");
                 Press(OpenMain(game), "btnMiniGame");
 
                 var ball = MiniGameTests.WaitForHangingBall();
@@ -136,7 +133,6 @@ namespace Game.Tests
             finally
             {
                 Serve("MiniGame", null);
-                Serve("jinbibaozha01", null);
             }
         }
 
