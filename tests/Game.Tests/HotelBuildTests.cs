@@ -7,6 +7,7 @@ using GameCode.Data;
 using GameCode.UI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -176,19 +177,36 @@ namespace Game.Tests
             SDK.AdAdapter.instance.Init(new SDK.DummyAd());
             HotelManager.instance.SetActive(false);
             var data = HotelData.Data;
+            data.SetMoney(15000);
+            Assert.True(HotelManager.instance.BuildNewRoom(MakeRoom<RoomMassage>(11001)));
+            Assert.Equal(20, data.totalPowerCost.Value); // all of the supply
             var room = MakeRoom<RoomGuest>(1001);
             var safe = room.roomItems.Single(i => i.locateId == 3);
-            Select(OpenRoomScreen(game, room), safe).videoRentButton.onClick.Invoke();
-            Assert.Equal(1, safe.ItemData.level);
-            Assert.Equal(0u, PlayerData.Data.GetGems);
+            var rent = Select(OpenRoomScreen(game, room), safe).videoRentButton;
+            rent.onClick.Invoke(); // refused with a toast: the safe's next level needs power
+            Assert.Equal(0, safe.ItemData.level);
 
-            // What the power room's rent bubble does once its ad is watched (the bubble is art).
+            // The power room's rent bubble (art: only its click part), then the message's video button.
+            Prefabs.Serve("Video/RentBubble", Prefabs.Placeholder(nameof(PointerClick)));
+            Prefabs.Screen<UIMessage>(typeof(Canvas), typeof(UIStateHelper));
+            var power = MakeRoom<RoomPower>(5001);
+            game.Frames(2);
+            var bubble = power.GetComponentsInChildren<PointerClick>().Single(c => !c.GetComponent<RoomItem>());
             var heard = 0;
             using var buildButtons = data.SubscribeMoneyAndPowerChange(() => heard++);
             heard = 0;
-            data.FindRoomData<PowerRoomData>(5001).RentPower();
+            var tap = new PointerEventData(EventSystem.current);
+            bubble.OnPointerDown(tap);
+            bubble.OnPointerClick(tap);
+            game.Frames(2);
+            UIController<UIMessage>.Instance.transform.Find("videoButton").GetComponent<Button>().onClick.Invoke();
             Assert.Equal(20 + ConfigVariable.GetVideoRentPower(), data.totalPowerSupply.Value);
             Assert.True(heard > 0);
+
+            rent.onClick.Invoke();
+            Assert.Equal(1, safe.ItemData.level);
+            Assert.Equal(0u, PlayerData.Data.GetGems);
+            Assert.Equal(21, data.totalPowerCost.Value);
 
             Player.FrameStep = 1;
             game.Frames(30 * 60 - 10);
@@ -196,6 +214,7 @@ namespace Game.Tests
             game.Frames(20);
             Assert.Equal(0, safe.ItemData.level);
             Assert.Equal(20, data.totalPowerSupply.Value);
+            Assert.Equal(20, data.totalPowerCost.Value);
         }
 
         [Fact]
@@ -264,8 +283,13 @@ namespace Game.Tests
             Assert.Equal(UITool.ToCurrencyString(-wages), stats.dailyAccounts.text); // no guests, no ad yet
             Assert.Equal("0/3", stats.guestRoomFullRate.text);
 
-            // The main screen's timeline, 400 wide at 80 an hour: from 08:00 it shows the lobby's
-            // hours, not the spring's, which opens at 16:00.
+            // The main screen's timeline, 400 wide at 80 an hour, at 16:10: the lobby, the restaurant
+            // in its third window (17:00-21:00) and the spring, not the laundry, which is not built.
+            data.SetMoney(3000);
+            Assert.True(HotelManager.instance.BuildNewRoom(MakeRoom<RoomDining>(2001)));
+            HotelManager.instance.SetActive(false); // no guests while the clock runs
+            Player.FrameStep = 1; // 120 game seconds a frame
+            game.Frames((16 * 3600 + 10 * 60 - TimeSystem.seconds) / 120);
             UIListItemRectTransformPool Pool(UITimeline t, string name) => (UIListItemRectTransformPool)typeof(UITimeline).GetField(name, Private).GetValue(t);
             var timeline = SceneObject<UITimeline>(null, t =>
             {
@@ -278,10 +302,10 @@ namespace Game.Tests
                 Pool(t, "timeMarkPool").prefab.gameObject.AddComponent<Text>();
             });
             timeline.gameObject.SetActive(true);
-            Assert.Equal(TimeSystem.timeId.ToHM24String(), timeline.timeText.text); // 08:01AM after the frames above
+            Assert.Equal(TimeSystem.timeId.ToHM24String(), timeline.timeText.text);
             ((Button)typeof(UITimeline).GetField("openButton", Private).GetValue(timeline)).onClick.Invoke();
             var bars = Pool(timeline, "roomLinePool").pool.Pool;
-            Assert.Equal(new[] { "Lobby" }, bars.Select(b => b.Find("Head/Title").GetComponent<Text>().text));
+            Assert.Equal(new[] { "Lobby", "Restaurant", "Hot Spring" }, bars.Select(b => b.Find("Head/Title").GetComponent<Text>().text));
         }
     }
 }

@@ -119,6 +119,7 @@ namespace GameCode.Data
             rent.Rent();
             var prevConfig = Config;
             OnLevelUp(next);
+            HotelData.Data.RecalculatePowerStatus();
             ClassSingleton<Telecaster>.instance.SendT(Msg.RoomItemRent, this);
             this.Save();
 
@@ -135,7 +136,10 @@ namespace GameCode.Data
             _rentSubscriber = rent.OnChange.Subscribe(r =>
             {
                 if (r.InRent() == false)
+                {
                     OnRentReturn(prevConfig ?? Config.PrevLevel);
+                    HotelData.Data.RecalculatePowerStatus();
+                }
             });
         }
 

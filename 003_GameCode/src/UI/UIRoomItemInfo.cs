@@ -49,8 +49,16 @@ namespace GameCode.UI
         private void OnClickVideoRent()
         {
             // The ad is shown only when TryRent allows it; rental starts only after the ad
-            // callback.
-            if (!Item.TryRent()) return;
+            // callback. A refusal that TryRent throws (no power left) is shown as a toast.
+            try
+            {
+                if (!Item.TryRent()) return;
+            }
+            catch (HException e)
+            {
+                UITool.ShowToastException(e);
+                return;
+            }
             UITool.ShowAd("Video_ItemRent", () =>
             {
                 Item.StartRent(data =>

@@ -412,8 +412,8 @@ namespace GameCode.UI
                     var config = r.Config;
                     if (config.HasOpen1)
                     {
-                        // Each room has at most two windows. The first missing one ends the check.
-                        for (var j = 0; j < 2; j++)
+                        // Each room has at most three windows. The first missing one ends the check.
+                        for (var j = 0; j < 3; j++)
                         {
                             if (config.HasTime(j) == false)
                                 break;
