@@ -177,17 +177,28 @@ namespace Game.Tests
             using (TestGame.Start(run: true)) { } // a hotel that ran and went, as before a hotel switch
             using var game = TestGame.Start(run: true);
             QuestScreen();
+            // The pocket's star effect on a build, art of the "Fx" preload that the repository lacks.
+            Prefabs.Serve("ui_bloom01", Prefabs.Placeholder("FxActor"));
+            ClassSingleton<AssetManager>.instance.GetAsync<GameObject>("ui_bloom01");
+            HotelData.Data.SetMoney(3300);
             var main = OpenMain(game);
             var quest = RedDotSystem.instance.GetOrCreateTree("Quest").nodes["UIMain/QuestButton"];
             Assert.Equal(1, quest.number);
             Assert.True(quest.leave.icon.gameObject.activeSelf);
-            // the starting coins build a guest room and the laundry: a badge each, summed on the stats button
-            Assert.Equal(2, RedDotSystem.instance.GetOrCreateTree("Build").nodes["UIMain/StatsButton"].number);
+            // 3300 coins build a guest room, the restaurant and the laundry: a badge each, summed on the stats button
+            var build = RedDotSystem.instance.GetOrCreateTree("Build").nodes["UIMain/StatsButton"];
+            Assert.Equal(3, build.number);
 
             main.transform.Find("btnQuest").GetComponent<Button>().onClick.Invoke();
             game.Frames(30);
             Assert.Equal(0, quest.number);
             Assert.False(quest.leave.icon.gameObject.activeSelf);
+
+            // The laundry built, a coin earned a second later: the 2101 coins build the guest room only.
+            HotelData.Data.BuildNewRoom(6001);
+            game.Frames(70);
+            HotelData.Data.AddMoney(1);
+            Assert.Equal(1, build.number);
         }
 
         [Fact]

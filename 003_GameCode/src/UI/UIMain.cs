@@ -437,16 +437,15 @@ namespace GameCode.UI
         }
 
         /// <summary>
-        /// Sets a badge for each room type that can be built, and clears the whole "Build" tree
-        /// when none can. When no locked room is left, _hasRoomUnBuilt is turned off and later
-        /// calls return early.
+        /// Clears the whole "Build" tree, then sets a badge for each room type that can be built.
+        /// When no locked room is left, _hasRoomUnBuilt is turned off and later calls return early.
         /// </summary>
         private void CheckBuildRoomRedDot()
         {
             if (!_hasRoomUnBuilt) return;
             // The TimeCd tests true while its cooldown is running.
             if (_lastBuildChecker) return;
-            var count = 0;
+            RedDotSystem.instance.Clear("Build");
             bool hasLocked = false;
             foreach (var roomData in HotelData.Data.AllRooms)
             {
@@ -454,12 +453,6 @@ namespace GameCode.UI
                     hasLocked = true;
                 if (!HotelData.Data.CanBuildRoom(roomData, false)) continue;
                 RedDotSystem.instance.SetNumber("Build", roomData.TypeId.ToString(), "MBtnBuild", 1);
-                count += 1;
-            }
-
-            if (count <= 0)
-            {
-                RedDotSystem.instance.Clear("Build");
             }
 
             if (!hasLocked)
