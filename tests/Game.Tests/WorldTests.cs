@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Config;
@@ -6,6 +7,7 @@ using Core;
 using GameCode;
 using GameCode.Data;
 using GameCode.UI;
+using Newtonsoft.Json.Linq;
 using Unity.Notifications.Android;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -73,19 +75,31 @@ namespace Game.Tests
                 Assert.True(Player.RunUntil(() => GameCode.Game.LastHotelId == 2001, 600));
             }
 
-            // The load goes on into the hotel scene, which is not written: the next start resumes the hotel entered.
+            // The load goes on into the hotel scene, which is not written: the next start resumes the hotel entered, and
+            // a start in a later week (the save's week moved back) starts it anew, where the first goal pays again.
             var log = new List<string>();
             void OnLog(string message, string stack, LogType type) => log.Add(message);
             Application.logMessageReceived += OnLog;
             try
             {
-                using var resumed = TestGame.Start(folder, run: true);
-                Assert.Equal(2001, HotelData.HotelId);
-                var gems = PlayerData.Data.Gems.gems;
-                HotelData.Data.AddMoney(25000);
-                Assert.Equal(gems + 30, PlayerData.Data.Gems.gems);
-                Assert.Equal(1, Assert.Single(HotelData.Data.activityData.goals).index);
-                Assert.Contains(log, m => m.Contains("ActivityReward_Index_1"));
+                for (var start = 0; start < 2; start++)
+                {
+                    if (start == 1)
+                    {
+                        var file = Path.Combine(folder, "Save", "Local", "Hotel_2001", "HotelData.json");
+                        var save = JObject.Parse(File.ReadAllText(file));
+                        save["activityData"]["week"] = (int)save["activityData"]["week"] - 1;
+                        File.WriteAllText(file, save.ToString());
+                    }
+                    using var resumed = TestGame.Start(folder, run: true, built: TimeTests.BuildParking);
+                    Assert.Equal(2001, HotelData.HotelId);
+                    Assert.Equal(start == 1, HotelData.Data.IsNewActivityWeek);
+                    var gems = PlayerData.Data.Gems.gems;
+                    HotelData.Data.AddMoney(25000);
+                    Assert.Equal(gems + 30, PlayerData.Data.Gems.gems);
+                    Assert.Equal(1, Assert.Single(HotelData.Data.activityData.goals).index);
+                    Assert.Contains(log, m => m.Contains("ActivityReward_Index_1"));
+                }
             }
             finally
             {

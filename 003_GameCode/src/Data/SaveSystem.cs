@@ -41,9 +41,10 @@ namespace GameCode
         #region Game
 
         /// <summary>
-        /// Loads the player, then the hotel. A saved player or hotel is read back; a missing one
-        /// is created new and written at once. The player outlives a hotel switch (only quit
-        /// destroys it), so it is read only when none is loaded.
+        /// Loads the player, then the hotel. A saved player or hotel is read back; a missing one,
+        /// or an activity hotel of an earlier week (its files dropped, marked a new week), is
+        /// created new and written at once. The player outlives a hotel switch (only quit destroys
+        /// it), so it is read only when none is loaded.
         /// </summary>
         public void LoadGameData(int hotelId)
         {
@@ -79,14 +80,15 @@ namespace GameCode
         {
             SavePath.SetHotelId(hotelId.ToString());
             var hotel = LoadDataFile<HotelData>(SaveData<HotelData>.TypePath);
-            if (hotel != null)
+            if (hotel != null && !hotel.IsActivityOutOfDate())
             {
                 hotel.LoadAll();
                 hotel.OnLoadComplete();
                 return false;
             }
 
-            hotel = new HotelData(hotelId);
+            if (hotel != null) DeleteFolder(Path.GetDirectoryName(SaveData<HotelData>.TypePath));
+            hotel = new HotelData(hotelId) { activityData = { NewWeek = hotel != null } };
             hotel.BrandNewStart(hotelId);
             return true;
         }
