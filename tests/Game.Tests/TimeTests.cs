@@ -147,24 +147,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job36_charity_pays_its_coins_as_often_as_configured_and_the_count_is_kept()
+        public void Job36_a_cost_that_empties_the_coins_brings_the_charity_as_often_as_configured_and_the_count_is_kept()
         {
             string folder;
             using (var game = TestGame.Start())
             {
                 folder = game.SaveFolder;
-                HotelData.Data.SetMoney(0);
                 for (var i = 0; i < ConfigVariable.GetCharityTimes(); i++)
-                    Assert.True(PlayerData.Data.BrokenCharity());
-                Assert.Equal(ConfigVariable.GetCharityTimes() * ConfigVariable.GetCharityCoin(), HotelData.Data.GetCoin);
+                {
+                    var coins = HotelData.Data.GetCoin;
+                    Assert.Equal(-coins, HotelData.Data.CostMoney(coins + 100)); // the real change: all there was
+                    Assert.Equal(ConfigVariable.GetCharityCoin(), HotelData.Data.GetCoin);
+                }
                 SaveSystem.instance.SaveDirtyGameData();
             }
 
             using (TestGame.Start(folder))
             {
-                var coins = HotelData.Data.GetCoin;
-                Assert.False(PlayerData.Data.BrokenCharity());
-                Assert.Equal(coins, HotelData.Data.GetCoin);
+                HotelData.Data.CostMoney(HotelData.Data.GetCoin);
+                Assert.Equal(0, HotelData.Data.GetCoin);
             }
         }
     }

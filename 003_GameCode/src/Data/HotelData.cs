@@ -677,7 +677,8 @@ namespace GameCode.Data {
             SetMoney(GetCoin - cost, save);
 
             // Returns the real change, a negative number that can be smaller in size than cost
-            // when the balance hits zero.
+            // when the balance hits zero; a cost that empties the coins brings the charity.
+            if (old > 0 && GetCoin <= 0 && PlayerData.Data.BrokenCharity()) return -old;
             return GetCoin - old;
         }
 
