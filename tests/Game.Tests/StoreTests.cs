@@ -196,18 +196,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job24_restoring_purchases_grants_an_order_paid_earlier_once()
+        public void Job24_restoring_purchases_after_an_unpaid_purchase_grants_an_order_paid_earlier_once()
         {
             using var game = TestGame.Start(run: true);
             SdkProducts();
+            StorePrefab();
+            UIStore.OpenStore();
             game.Frames(2);
+            StoreTiles()[0].buyButton.onClick.Invoke(); // answered unpaid
+            game.Frames(3);
             var restored = false;
-            PurchasingManager.instance.RestorePurchases(ok => restored = ok); // as UISetting's restore button (iOS only) calls it
+            // As UISetting's restore button (iOS only) calls it; the answer comes once the missed order is granted.
+            PurchasingManager.instance.RestorePurchases(ok => restored = ok && PlayerData.Data.FindOperator(3) != null);
             ZaldetroPaymentDelegate.Callback(ZaldetroPaymentDelegate.FLAG_MISS_ORDER, 0,
                 JsonConvert.SerializeObject(new ZaldetroOrderInfo { orderId = "order-1", item = "hotel.manager.3" }));
             game.Frames(2);
             Assert.True(restored);
-            Assert.NotNull(PlayerData.Data.FindOperator(3));
             Assert.Equal(1, PurchaseData.Collection.Single().times);
         }
 

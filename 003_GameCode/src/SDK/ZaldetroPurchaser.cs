@@ -13,6 +13,7 @@ namespace GameCode.SDK
         readonly List<ZaldetroProduct> _products;
         bool _gameStarted;
         System.Threading.Tasks.TaskCompletionSource<bool> _purchaseCompletion;
+        Action<bool> _restoreComplete;
 
         public class ZaldetroProduct : PurchaseProduct
         {
@@ -53,6 +54,9 @@ namespace GameCode.SDK
             {
                 PaymentDelegate(Zaldetro.Api.ZaldetroConstants.PaymentEvent.PAYMENT_SUCCESS, orderinfos);
             }
+
+            _restoreComplete?.Invoke(orderinfos != null);
+            _restoreComplete = null;
         }
 
         private void PaymentDelegate(Zaldetro.Api.ZaldetroConstants.PaymentEvent paymentEvent,
@@ -68,20 +72,20 @@ namespace GameCode.SDK
                     PurchasingManager.instance.AddPurchasedItem(product);
                     PurchaseData.AddPurchase(orderinfo.item);
                     PurchasingManager.instance.OnPurchaseComplete?.OnNext(true);
-                    _purchaseCompletion?.SetResult(true);
+                    _purchaseCompletion?.TrySetResult(true);
                     break;
                 case Zaldetro.Api.ZaldetroConstants.PaymentEvent.PAYMENT_CANCEL:
                     Debug.Log("⽀付取消");
                     PurchasingManager.instance.OnPurchaseComplete?.OnNext(false);
-                    _purchaseCompletion?.SetResult(false);
+                    _purchaseCompletion?.TrySetResult(false);
                     break;
                 case Zaldetro.Api.ZaldetroConstants.PaymentEvent.PAYMENT_ERROR:
                     Debug.Log("⽀付失败");
                     PurchasingManager.instance.OnPurchaseComplete?.OnNext(false);
-                    _purchaseCompletion?.SetResult(false);
+                    _purchaseCompletion?.TrySetResult(false);
                     break;
                 default:
-                    _purchaseCompletion?.SetResult(false);
+                    _purchaseCompletion?.TrySetResult(false);
                     break;
             }
         }
@@ -110,12 +114,13 @@ namespace GameCode.SDK
         }
 
         /// <summary>
-        /// The SDK gives paid orders back as missed orders, delivered through the payment delegate.
+        /// The SDK gives paid orders back as missed orders, delivered through the payment delegate;
+        /// the missed-order callback answers whether an order came back.
         /// </summary>
         public override void RestorePurchases(Action<bool> onComplete)
         {
+            _restoreComplete = onComplete;
             RestorePurchases();
-            onComplete?.Invoke(true);
         }
 
         public override void RestorePurchases()
