@@ -240,7 +240,6 @@ namespace GameCode
         public void EndGuide()
         {
             GameFeature(true);
-            Destroy();
             current = null;
         }
 

@@ -101,7 +101,7 @@ namespace UnityEngine
         public Quaternion localRotation
         {
             get => m_LocalRotation;
-            set => m_LocalRotation = value;
+            set => m_LocalRotation = Valid(value);
         }
 
         public Vector3 localScale
@@ -141,7 +141,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => m_Parent == null ? m_LocalRotation : Mul(m_Parent.rotation, m_LocalRotation);
-            set => m_LocalRotation = m_Parent == null ? value : Mul(Inverse(m_Parent.rotation), value);
+            set => m_LocalRotation = m_Parent == null ? Valid(value) : Mul(Inverse(m_Parent.rotation), Valid(value));
         }
 
         public Vector3 up => Rotate(rotation, new Vector3(0, 1, 0));
@@ -183,6 +183,9 @@ namespace UnityEngine
         // ---- quaternion helpers (kept here so the hierarchy needs only the fields of Quaternion) ----
 
         private static float Div(float a, float b) => b == 0 ? 0 : a / b;
+
+        // Unity takes the zero quaternion (a default Quaternion, e.g. an optional parameter's new()) as the identity.
+        private static Quaternion Valid(Quaternion q) => q.x == 0 && q.y == 0 && q.z == 0 && q.w == 0 ? new Quaternion(0, 0, 0, 1) : q;
 
         internal static Quaternion Mul(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,

@@ -11,10 +11,12 @@ using GameCode.UI;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -176,7 +178,7 @@ namespace Game.Tests
         }
 
         /// <summary>Taps the operator's slot in the bag's list.</summary>
-        private static void Select(UIOperator bag, OperatorData operatorData) =>
+        internal static void Select(UIOperator bag, OperatorData operatorData) =>
             bag.GetComponentsInChildren<UIOperatorSlot>().Single(s => s.Od == operatorData).GetComponent<Button>().onClick.Invoke();
 
         [Fact]
@@ -222,12 +224,15 @@ namespace Game.Tests
             Assert.Equal(30001, pet.foodId);
             Assert.Equal(0, PlayerData.Data.FindItem(30001).quantity.Value);
 
+            // Sent to the room of its skill, the pet works there until it is released.
+            Assert.True(Deployer.instance.DeployToRoom(pet, pet.Skill.scene));
             var gems = PlayerData.Data.GetGems;
             page.identifyButton.button.onClick.Invoke();
             game.Frames(1);
             UIController<UIMessage>.Instance.okButton.onClick.Invoke();
             Assert.Empty(PetData.Collection);
             Assert.Equal(gems + ConfigVariable.GetPetRelease(1), PlayerData.Data.GetGems);
+            Assert.Null(Deployer.instance.GetPetOfRoom(pet.Skill.scene));
         }
 
         [Fact]
@@ -281,61 +286,82 @@ namespace Game.Tests
         [Fact]
         public void Job21_a_toy_bought_in_the_toy_box_is_placed_on_a_free_tile_of_the_map()
         {
-            using var game = TestGame.Start(run: true);
-            ToyScreen();
-            UIController<UIToyBox>.OpenUI();
-            game.Frames(1);
-            var box = UIController<UIToyBox>.Instance;
-            box.OpenStorePage();
-            var pot = ConfigToy.FindOfId(1);
-            var coins = HotelData.Data.GetCoin;
-            box.FindSlot(pot).buy.onClick.Invoke();
-            Assert.Equal(coins - pot.price, HotelData.Data.GetCoin);
-            Assert.Equal(2, PlayerData.Data.ToyCount(pot.id));
+            string folder;
+            ConfigToy.Data pot;
+            // The hotel scene's toy map, floor at cells (0, 0) and (1, 0), which the hotel's start puts on the map; a
+            // player past the novice guide.
+            using (var game = TestGame.Start(run: true, built: () =>
+                   {
+                       ToyMap((0, new Vector3Int(0, 0, 0)), (0, new Vector3Int(1, 0, 0)));
+                       PlayerData.Data.SaveTutorial("Guide_Novice");
+                   }))
+            {
+                folder = game.SaveFolder;
+                pot = ConfigToy.FindOfId(1);
+                ToyScreen();
+                WorldTests.OpenMain(game);
+                var camera = Prefabs.Camera().Camera;
+                Prefabs.Serve(AssetHelper.ToyPrefab(pot.GetRes), ToyPrefab());
+                Prefabs.Child(Prefabs.Placeholder<ToyPlacer>(), "Canvas", typeof(Canvas));
+                Prefabs.Part<SpriteRenderer>(Prefabs.Placeholder<ToyPlacer>().tilePrefab);
+                UIController<UIToyBox>.OpenUI();
+                game.Frames(1);
+                var box = UIController<UIToyBox>.Instance;
+                box.OpenStorePage();
+                var coins = HotelData.Data.GetCoin;
+                box.FindSlot(pot).buy.onClick.Invoke();
+                Assert.Equal(coins - pot.price, HotelData.Data.GetCoin);
+                Assert.Equal(2, PlayerData.Data.ToyCount(pot.id));
+                Player.SendApplicationPause(true); // a whole save
 
-            // The hotel scene's toy map and its path graph: a floor tile at cell (0, 0).
-            ToyMap((0, new Vector3Int(0, 0, 0)));
-            Assert.True(ToySystem.instance.PlaceToy(Toy(PlayerData.Data.FindToy(pot.id), new Vector2(0.5f, 0.5f))));
-            Assert.Equal(new Vector2(0.5f, 0.5f), HotelData.Data.toyPlaces.Single(p => p.toyId == pot.id).position);
-            Assert.Equal(100u, AstarPath.active.data.gridGraph.GetNearest(new Vector3(0.5f, 0.5f)).node.Penalty);
+                // The bag's slot brings the pot into the placer, a drag takes it to cell (1, 0), the placer's ok places it.
+                box.OpenBagPage();
+                box.FindBagSlot(pot).place.onClick.Invoke();
+                game.Frames(2);
+                var toy = Object.FindObjectOfType<ToyPreset>();
+                toy.OnDrag(new PointerEventData(null) { position = camera.WorldToScreenPoint(new Vector3(1.5f, 0.5f)) });
+                Object.FindObjectOfType<ToyPlacer>().ok.onClick.Invoke();
+                Assert.Equal(1, PlayerData.Data.ToyCount(pot.id));
+                Assert.Equal(100u, AstarPath.active.data.gridGraph.GetNearest(new Vector3(1.5f, 0.5f)).node.Penalty);
+                Player.SendApplicationFocus(false); // within 10 s of the whole save: the entries marked dirty only
+            }
+            using var again = TestGame.Start(folder);
+            Assert.Equal(new Vector2(1.5f, 0.5f), HotelData.Data.toyPlaces.Single(p => p.toyId == pot.id).position);
         }
 
         private sealed class Floor : TileBase
         {
         }
 
-        /// <summary>A toy map as the hotel scene holds one (a grid with a floor tilemap per room, 0 for outdoors), and its path graph.</summary>
-        private static ToyTilemap ToyMap(params (int room, Vector3Int cell)[] floor)
+        /// <summary>A toy map as the hotel scene holds one (a grid with a floor tilemap per room, 0 for outdoors), served where the hotel's start loads it, and its path graph.</summary>
+        private static void ToyMap(params (int room, Vector3Int cell)[] floor)
         {
             new GameObject("Astar").AddComponent<AstarPath>();
-            var go = new GameObject("ToyMap");
-            go.SetActive(false);
-            go.AddComponent<Grid>();
+            var go = Player.CreatePrefab("ToyMap", typeof(Grid));
             var map = go.AddComponent<ToyTilemap>();
             var tile = ScriptableObject.CreateInstance<Floor>();
             map.maps = floor.GroupBy(f => f.room).Select(room =>
             {
-                var tiles = new GameObject("Floor" + room.Key).AddComponent<Tilemap>();
-                tiles.transform.SetParent(go.transform, false);
+                var tiles = Prefabs.Child(map, "Floor" + room.Key, typeof(Tilemap)).GetComponent<Tilemap>();
                 foreach (var f in room) tiles.SetTile(f.cell, tile);
                 return new ToyTilemap.Data { roomId = room.Key, tilemap = tiles };
             }).ToList();
-            go.SetActive(true);
-            return map;
+            Prefabs.Serve("ToyMap" + HotelData.HotelId, go);
         }
 
-        /// <summary>A one-tile toy of the player's stock at a point of the map, as a toy prefab is built.</summary>
+        /// <summary>A one-tile toy's prefab: its sprite and its preset.</summary>
+        private static GameObject ToyPrefab()
+        {
+            var go = Player.CreatePrefab("Toy");
+            Prefabs.Child(go.transform, "Sprite", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>().sprite = new Sprite();
+            go.AddComponent<ToyPreset>().size = Vector2Int.one;
+            return go;
+        }
+
+        /// <summary>A toy of the player's stock made from its prefab at a point of the map.</summary>
         private static ToyPreset Toy(ToyData data, Vector2 at)
         {
-            var go = new GameObject("Toy");
-            go.SetActive(false);
-            go.transform.position = at;
-            var sprite = new GameObject("Sprite").AddComponent<SpriteRenderer>();
-            sprite.sprite = new Sprite();
-            sprite.transform.SetParent(go.transform, false);
-            var toy = go.AddComponent<ToyPreset>();
-            toy.size = Vector2Int.one;
-            go.SetActive(true);
+            var toy = Object.Instantiate(ToyPrefab(), at, Quaternion.identity).GetComponent<ToyPreset>();
             toy.ToyData = data;
             return toy;
         }
@@ -361,9 +387,8 @@ namespace Game.Tests
         [Fact]
         public void A_toy_goes_only_where_its_cells_have_a_built_floor_and_no_other_toy()
         {
-            using var game = TestGame.Start(run: true);
             // Free floor at cells (0, 0) and (1, 0); (2, 0) is the floor of room 1003, not built yet.
-            ToyMap((0, new Vector3Int(0, 0, 0)), (0, new Vector3Int(1, 0, 0)), (1003, new Vector3Int(2, 0, 0)));
+            using var game = TestGame.Start(run: true, built: () => ToyMap((0, new Vector3Int(0, 0, 0)), (0, new Vector3Int(1, 0, 0)), (1003, new Vector3Int(2, 0, 0))));
             var pot = PlayerData.Data.FindToy(1);
             Assert.True(ToySystem.instance.PlaceToy(Toy(pot, new Vector2(0.5f, 0.5f))));
             Assert.False(ToySystem.instance.PlaceToy(Toy(pot, new Vector2(0.5f, 0.5f))));
@@ -376,7 +401,7 @@ namespace Game.Tests
         // ---- job 22: operators ----
 
         /// <summary>The bag's prefab with the parts of the operator page that the code finds by name.</summary>
-        private static UIOperator OperatorScreen()
+        internal static UIOperator OperatorScreen()
         {
             var screen = PetScreen();
             var page = screen.detailPage;

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using GameCode;
 using GameCode.UI;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -55,6 +57,33 @@ namespace Game.Tests
                 if (f.FieldType.IsArray && f.GetValue(part) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
                     f.SetValue(part, Array.CreateInstance(f.FieldType.GetElementType(), 0));
             return part;
+        }
+
+        /// <summary>Serves at an address a prefab that the repository lacks (art, or a prefab variant); null stops it.</summary>
+        public static void Serve(string address, GameObject prefab)
+        {
+            var prefabs = (Dictionary<string, GameObject>)typeof(Addressables).Assembly
+                .GetType("UnityEngine.AddressableAssets.AssetCatalog")
+                .GetField("s_Prefabs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (prefab) prefabs[address] = prefab;
+            else prefabs.Remove(address);
+        }
+
+        /// <summary>The camera's glow effect (an image effect of the real prefab), which a selection turns on and off.</summary>
+        private sealed class Glow : MonoBehaviour
+        {
+        }
+
+        /// <summary>The hotel scene's camera, as its prefab holds it: the controller with a camera, a Cinemachine brain and a glow.</summary>
+        public static CameraController Camera()
+        {
+            var camera = Placeholder("CameraController");
+            if (!camera.GetComponent<Camera>())
+            {
+                camera.AddComponent<Camera>().gameObject.AddComponent<Cinemachine.CinemachineBrain>();
+                typeof(CameraController).GetField("glower", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(camera.GetComponent<CameraController>(), camera.AddComponent<Glow>());
+            }
+            return Object.Instantiate(camera).GetComponent<CameraController>();
         }
 
         /// <summary>A child of a prefab under the given parent, with the components.</summary>

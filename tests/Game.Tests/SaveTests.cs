@@ -1,12 +1,9 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Config;
 using GameCode;
 using GameCode.Data;
 using Newtonsoft.Json.Linq;
-using UnityEngine.AddressableAssets;
-using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -51,8 +48,7 @@ namespace Game.Tests
 
             // LoadMapScene, which the test start leaves out, keeps the scene's handle: it tells the switch that there
             // is a hotel to tear down.
-            var status = (GameLoadStatus)typeof(GameCode.Game).GetProperty("LoadStatus", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Game);
-            status.loadedHotelHandle = Addressables.LoadSceneAsync(AssetHelper.HotelScene("1001"), LoadSceneMode.Additive);
+            game.KeepHotelScene();
             game.Game.StartHotelRightNow(1002);
             Assert.True(Player.RunUntil(() => HotelData.Data?.hotelId == 1002, 5000));
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Config;
 using GameCode;
 using GameCode.Data;
@@ -12,8 +11,6 @@ using Newtonsoft.Json;
 using SDK;
 using TMPro;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
-using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -74,20 +71,10 @@ namespace Game.Tests
             }, 5000));
         }
 
-        /// <summary>
-        /// Keeps the hotel scene's handle as the LoadMapScene stage (left out by TestGame) keeps it: the hotel counts as
-        /// loaded, so the next switch saves and destroys it.
-        /// </summary>
-        private static void KeepHotelScene(TestGame game)
-        {
-            var status = (GameLoadStatus)typeof(GameCode.Game).GetProperty("LoadStatus", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Game);
-            status.loadedHotelHandle = Addressables.LoadSceneAsync(AssetHelper.HotelScene(HotelData.Data.Config.scene), LoadSceneMode.Additive);
-        }
-
         /// <summary>The hotel selector as UIMain's button opens it, its row template filled as the prefab has it.</summary>
         private static UISelectHotelItem OpenSelectorRow(TestGame game, int hotelId)
         {
-            KeepHotelScene(game);
+            game.KeepHotelScene();
             var row = Prefabs.Screen<UIHotelSelector>(typeof(Canvas)).itemPool.prefab;
             Prefabs.Part<UIStateHelper>(row.gameObject);
             row.unlockPrice.gameObject.AddComponent<Button>();

@@ -5,6 +5,8 @@ using System.Reflection;
 using GameCode;
 using GameCode.Data;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 
 namespace Game.Tests
@@ -45,7 +47,34 @@ namespace Game.Tests
                 .SetValue(component, true);
             sceneObject.SetActive(true);
             Player.RunInitializeOnLoadMethods(RuntimeInitializeLoadType.AfterSceneLoad, GameAssembly);
+            Load(run, built);
+            return game;
+        }
 
+        /// <summary>
+        /// Switches hotel as the hotel selector does (Game.StartHotelRightNow) and runs the new one as Start with run does. The
+        /// hotel left counts as loaded (see KeepHotelScene), so the switch saves it and tears it down.
+        /// </summary>
+        public void Switch(int hotelId, Action built = null)
+        {
+            KeepHotelScene();
+            Game.StartHotelRightNow(hotelId);
+            Load(true, built);
+        }
+
+        /// <summary>
+        /// Keeps the hotel scene's handle as the LoadMapScene stage (left out) keeps it: the hotel counts as loaded, so the next
+        /// switch saves and destroys it.
+        /// </summary>
+        public void KeepHotelScene()
+        {
+            var status = (GameLoadStatus)typeof(GameCode.Game).GetProperty("LoadStatus", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game);
+            status.loadedHotelHandle = Addressables.LoadSceneAsync(AssetHelper.HotelScene(HotelData.Data.Config.scene), LoadSceneMode.Additive);
+        }
+
+        /// <summary>The loading chain run up to the save data, or with run on through MapStart (see Start).</summary>
+        private static void Load(bool run, Action built)
+        {
             var mapDataLoaded = false;
             GameLoading watched = null;
             var started = Player.RunUntil(() =>
@@ -72,7 +101,6 @@ namespace Game.Tests
                 return mapDataLoaded && (!run || GameCode.Game.IsRunning);
             }, 5000);
             if (!started) throw new InvalidOperationException("the start did not reach the save data");
-            return game;
         }
 
         /// <summary>Runs frames of the player loop (game time advances Player.FrameStep per frame).</summary>

@@ -17,7 +17,7 @@ namespace Game.Tests
     public class TimeTests
     {
         /// <summary>The parking lot's slots, which the scene's parking room sets up when the map is built (the offline earnings count them).</summary>
-        private static void BuildParking() => ((ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom)).InitParkingSlots();
+        internal static void BuildParking() => ((ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom)).InitParkingSlots();
 
         /// <summary>
         /// A first start that checks a guest in (income while away), then leaves the hotel for the given time (the

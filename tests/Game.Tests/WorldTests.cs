@@ -1,14 +1,15 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
 using Config;
 using Core;
 using GameCode;
+using GameCode.AI.Tasks.Guide;
 using GameCode.Data;
 using GameCode.UI;
 using Unity.Notifications.Android;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -25,25 +26,15 @@ namespace Game.Tests
         private static GameObject Screen<T>(string location = null, params System.Type[] root) where T : UIController
         {
             var prefab = Prefabs.Screen(typeof(T), location, root.Append(typeof(Canvas)).Append(typeof(UIStateHelper)).ToArray());
-            if (location != null) Serve(AssetHelper.UIController(location), prefab);
+            if (location != null) Prefabs.Serve(AssetHelper.UIController(location), prefab);
             return prefab;
-        }
-
-        /// <summary>Serves at an address a prefab that the repository lacks (art, or a prefab variant); null stops it.</summary>
-        private static void Serve(string address, GameObject prefab)
-        {
-            var prefabs = (Dictionary<string, GameObject>)typeof(Addressables).Assembly
-                .GetType("UnityEngine.AddressableAssets.AssetCatalog")
-                .GetField("s_Prefabs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            if (prefab) prefabs[address] = prefab;
-            else prefabs.Remove(address);
         }
 
         /// <summary>
         /// Opens the main screen as the hotel scene does, with the screens it brings up (the check-in, the loading
         /// cover, messages) ready.
         /// </summary>
-        private static UIMain OpenMain(TestGame game)
+        internal static UIMain OpenMain(TestGame game)
         {
             Screen<UIMain>(null, typeof(Animator));
             Screen<UIMessage>();
@@ -116,9 +107,9 @@ namespace Game.Tests
             ((ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom)).InitParkingSlots();
             var miniGame = Player.CreatePrefab("MiniGame");
             MiniGameTests.Build(miniGame, earn: 2, configId: 1001);
-            Serve("MiniGame", miniGame);
+            Prefabs.Serve("MiniGame", miniGame);
             // The coin-blow effect, art of the "Fx" preload that the repository lacks.
-            Serve("jinbibaozha01", Prefabs.Placeholder("FxActor"));
+            Prefabs.Serve("jinbibaozha01", Prefabs.Placeholder("FxActor"));
             try
             {
                 ClassSingleton<AssetManager>.instance.GetAsync<GameObject>("jinbibaozha01");
@@ -135,42 +126,83 @@ namespace Game.Tests
             }
             finally
             {
-                Serve("MiniGame", null);
-                Serve("jinbibaozha01", null);
+                Prefabs.Serve("MiniGame", null);
+                Prefabs.Serve("jinbibaozha01", null);
             }
         }
 
+        /// <summary>A guide's prefab served at its file: its controller with its first step and steps, and its script hooks.</summary>
+        private static void Guide<T>(string file, int startId, params GuideStep[] steps) where T : GuideBehaviour
+        {
+            var guide = Player.CreatePrefab(file, typeof(GuideController), typeof(T));
+            guide.GetComponent<GuideController>().startId = startId;
+            guide.GetComponent<GuideController>().steps = steps;
+            Prefabs.Serve(AssetHelper.GuideFile(file), guide);
+        }
+
         [Fact]
-        public void Job29_the_novice_guide_starts_on_the_main_screen_runs_its_steps_and_is_saved_as_done()
+        public void Job29_a_guide_runs_its_steps_on_the_main_screen_is_saved_as_done_and_after_a_hotel_switch_the_next_runs_too()
         {
             using var game = TestGame.Start(run: true);
-            // The guide's prefab: its controller, its script hooks, and a tree-less step for its one interaction.
-            var guide = Player.CreatePrefab("Guide_Novice", typeof(GuideController), typeof(GuideNovice));
-            guide.GetComponent<GuideController>().startId = 11001;
-            guide.GetComponent<GuideController>().steps = new[] { new GuideStep { stepId = 12022 } };
-            Serve(AssetHelper.GuideFile("Guide_Novice"), guide);
+            // The guides' prefabs. Tree-less steps end at once; the operator guide's first interaction waits for the player
+            // to open the staff list, then finds her slot.
+            Guide<GuideNovice>("Guide_Novice", 11001, new GuideStep { stepId = 12022 });
+            var openStaff = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
+            openStaff.RootTask = new Sequence
+            {
+                children =
+                {
+                    new WaitForUI { name = nameof(UIOperator), delay = 0 },
+                    new InvokeGuideBehaviourFunction { methodName = "FindTutorialOperatorUISlot", parameters = new TypeValue[0] }
+                }
+            };
+            Guide<GuideOperator>("Guide_Operator", 21001, new GuideStep { stepId = 21002, behaviorTree = openStaff }, new GuideStep { stepId = 21007 });
             var novice = Screen<UINovice>().GetComponent<UINovice>();
             Prefabs.Child(Prefabs.Child(novice.dialoguePanel.transform, "Rect").transform, "Panel");
             Prefabs.Child(novice.blocker, "Button", typeof(Button));
+            Prefabs.Part<Image>(novice.guideMaskPool.prefab.gameObject);
+            // The staff list, whose detail page holds the stats grid that the operator guide shows.
+            Prefabs.Child(CollectionTests.OperatorScreen().detailPage, "Stats", typeof(RectTransform), typeof(GridLayoutGroup));
             // The hotel scene's camera, which the guide frees at its end.
-            var camera = Prefabs.Placeholder("CameraController");
-            if (!camera.GetComponent<Camera>()) camera.AddComponent<Camera>().gameObject.AddComponent<Cinemachine.CinemachineBrain>();
-            Object.Instantiate(camera);
+            Prefabs.Camera();
+            void Dialogue()
+            {
+                game.Frames(60);
+                UIController<UINovice>.Instance.OnClickDialogue();
+            }
             try
             {
                 OpenMain(game);
                 Assert.True(Player.RunUntil(() => GuideSystem.CurrentIs("Guide_Novice"), 60));
-                for (var i = 0; i < 3; i++)
-                {
-                    game.Frames(60);
-                    UIController<UINovice>.Instance.OnClickDialogue();
-                }
+                for (var i = 0; i < 3; i++) Dialogue();
                 Assert.True(Player.RunUntil(() => GuideSystem.current == null, 60));
                 Assert.False(PlayerData.Data.CanTutorialStart("Guide_Novice"));
+
+                // Main quest 4 done, a switch to hotel 1002 and back: the main screen opens whole (its quest badge set),
+                // and once the earnings while away are taken, hotel 1001's start brings the operator guide.
+                HotelData.Quest.CreateQuestData(ConfigQuest.FindOfId(4)).EndThis();
+                game.Switch(1002);
+                game.Switch(1001, () => { TimeTests.BuildParking(); Screen<UIOffline>(); });
+                var main = OpenMain(game);
+                Assert.Equal(1, RedDotSystem.instance.GetOrCreateTree("Quest").nodes["UIMain/QuestButton"].number);
+                PlayerData.Data.AddGems(ConfigVariable.FindOfId(3).AsInt(1));
+                UIController<UIOffline>.Instance.gemsButton.onClick.Invoke();
+                Assert.True(Player.RunUntil(() => GuideSystem.CurrentIs("Guide_Operator"), 60));
+                // Past its first dialogue, the player opens the staff list from the main screen and taps her (the
+                // operator the guide gave).
+                Dialogue();
+                Press(main, "btnOperator");
+                game.Frames(1);
+                CollectionTests.Select(UIController<UIOperator>.Instance, PlayerData.Data.FindOperator(1));
+                // Her stats are shown in a highlight, which the next dialogue takes away.
+                Dialogue();
+                Assert.Empty(UIController<UINovice>.Instance.guideMaskPool.pool.UsingItems);
+                Dialogue();
+                Assert.True(Player.RunUntil(() => GuideSystem.current == null, 60));
+                Assert.False(PlayerData.Data.CanTutorialStart("Guide_Operator"));
             }
             finally
             {
-                Serve(AssetHelper.GuideFile("Guide_Novice"), null);
                 GuideSystem.current = null;
             }
         }
@@ -205,7 +237,7 @@ namespace Game.Tests
             }
             finally
             {
-                Serve(AssetHelper.UIController("UISetting_Zaldetro"), null);
+                Prefabs.Serve(AssetHelper.UIController("UISetting_Zaldetro"), null);
             }
         }
 

@@ -689,6 +689,7 @@ namespace GameCode.Data
                 // Diamonds returned depend on the pet's phase at release.
                 var count = ConfigVariable.GetPetRelease(data.phase);
                 DataHelper.AddPlayerItem(PlayerItemType.Gems, count);
+                Deployer.instance.Recall(data);
                 data.Remove();
                 data.SendOnChange(PetDataEventType.Remove);
             }

@@ -55,14 +55,14 @@ namespace GameCode.Data
         }
 
         /// <summary>
-        /// Position lives in the hotel's place record, yet this toy is the one saved or marked
-        /// dirty, and by default it is only marked.
+        /// Position lives in the hotel's place record, which the hotel's save writes, so the hotel
+        /// is the one saved or marked dirty, and by default it is only marked.
         /// </summary>
         public ToyPlaceData Place(ToyPlaceData data, Vector2 pos, bool save = false)
         {
             var tpd = HotelData.Data.FindOrAddPlace(id, data);
             tpd.position = pos;
-            this.SaveOrDirty(save);
+            HotelData.Data.SaveOrDirty(save);
 
             return tpd;
         }
