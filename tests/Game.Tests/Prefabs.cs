@@ -6,6 +6,7 @@ using GameCode.UI;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -66,6 +67,23 @@ namespace Game.Tests
                 if (f.FieldType.IsArray && f.GetValue(part) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
                     f.SetValue(part, Array.CreateInstance(f.FieldType.GetElementType(), 0));
             return part;
+        }
+
+        /// <summary>The camera's glow effect (an image effect of the real prefab), which a selection turns on and off.</summary>
+        private sealed class Glow : MonoBehaviour
+        {
+        }
+
+        /// <summary>The hotel scene's camera, as its prefab holds it: the controller with a camera, a Cinemachine brain and a glow.</summary>
+        public static CameraController Camera()
+        {
+            var camera = Placeholder("CameraController");
+            if (!camera.GetComponent<Camera>())
+            {
+                camera.AddComponent<Camera>().gameObject.AddComponent<Cinemachine.CinemachineBrain>();
+                typeof(CameraController).GetField("glower", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(camera.GetComponent<CameraController>(), camera.AddComponent<Glow>());
+            }
+            return Object.Instantiate(camera).GetComponent<CameraController>();
         }
 
         /// <summary>A child of a prefab under the given parent, with the components.</summary>
