@@ -23,30 +23,16 @@ namespace Game.Tests
         private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
 
         /// <summary>
-        /// A scene object: a copy of T's placeholder prefab (serialized fields filled), inactive
-        /// until the caller has set it up as the scene holds it.
-        /// </summary>
-        private static T SceneObject<T>(Transform parent, Action<T> setup) where T : Component
-        {
-            var prefab = Prefabs.Placeholder(typeof(T).Name);
-            prefab.SetActive(false);
-            var copy = Object.Instantiate(prefab, parent).GetComponent<T>();
-            prefab.SetActive(true);
-            setup(copy);
-            return copy;
-        }
-
-        /// <summary>
         /// A room of the hotel scene with a RoomItem at each of its items' places, registered by
         /// Awake and set up as the map build does (InitRoom; items get their data); a staffed
         /// room's schedules start as HotelStart starts them.
         /// </summary>
         private static T MakeRoom<T>(int roomId) where T : Room
         {
-            var room = SceneObject<T>(null, r => r.roomId = roomId);
+            var room = Prefabs.SceneObject<T>(null, r => r.roomId = roomId);
             var items = HotelData.Data.FindRoomData(roomId).items;
             foreach (var item in items)
-                SceneObject<RoomItem>(room.transform, i => i.locateId = item.locateId).gameObject.SetActive(true);
+                Prefabs.SceneObject<RoomItem>(room.transform, i => i.locateId = item.locateId).gameObject.SetActive(true);
             room.gameObject.SetActive(true);
             room.InitRoom();
             foreach (var roomItem in room.roomItems) roomItem.ItemData = items.First(d => d.locateId == roomItem.locateId);
@@ -267,7 +253,7 @@ namespace Game.Tests
             // The main screen's timeline, 400 wide at 80 an hour: from 08:00 it shows the lobby's
             // hours, not the spring's, which opens at 16:00.
             UIListItemRectTransformPool Pool(UITimeline t, string name) => (UIListItemRectTransformPool)typeof(UITimeline).GetField(name, Private).GetValue(t);
-            var timeline = SceneObject<UITimeline>(null, t =>
+            var timeline = Prefabs.SceneObject<UITimeline>(null, t =>
             {
                 ((RectTransform)t.transform).sizeDelta = new Vector2(400, 150);
                 var line = Pool(t, "roomLinePool").prefab;

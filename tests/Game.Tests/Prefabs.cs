@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using GameCode;
 using GameCode.UI;
@@ -17,6 +18,30 @@ namespace Game.Tests
     {
         /// <summary>The placeholder prefab of an address (its last segment a project MonoBehaviour's name), the one the code instantiates.</summary>
         public static GameObject Placeholder(string address) => Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion();
+
+        /// <summary>Serves at an address a prefab that the repository lacks (art, or a prefab variant); null stops it.</summary>
+        public static void Serve(string address, GameObject prefab)
+        {
+            var prefabs = (Dictionary<string, GameObject>)typeof(Addressables).Assembly
+                .GetType("UnityEngine.AddressableAssets.AssetCatalog")
+                .GetField("s_Prefabs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (prefab) prefabs[address] = prefab;
+            else prefabs.Remove(address);
+        }
+
+        /// <summary>
+        /// A scene object: a copy of T's placeholder prefab (serialized fields filled), inactive
+        /// until the caller has set it up as the scene holds it.
+        /// </summary>
+        public static T SceneObject<T>(Transform parent, Action<T> setup) where T : Component
+        {
+            var prefab = Placeholder(typeof(T).Name);
+            prefab.SetActive(false);
+            var copy = UnityEngine.Object.Instantiate(prefab, parent).GetComponent<T>();
+            prefab.SetActive(true);
+            setup(copy);
+            return copy;
+        }
 
         /// <summary>The placeholder prefab of the project MonoBehaviour T, and its T.</summary>
         public static T Placeholder<T>() where T : Component => Placeholder(typeof(T).Name).GetComponent<T>();

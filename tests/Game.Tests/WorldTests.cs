@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Config;
 using Core;
 using GameCode;
@@ -8,7 +7,6 @@ using GameCode.Data;
 using GameCode.UI;
 using Unity.Notifications.Android;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -25,18 +23,8 @@ namespace Game.Tests
         private static GameObject Screen<T>(string location = null, params System.Type[] root) where T : UIController
         {
             var prefab = Prefabs.Screen(typeof(T), location, root.Append(typeof(Canvas)).Append(typeof(UIStateHelper)).ToArray());
-            if (location != null) Serve(AssetHelper.UIController(location), prefab);
+            if (location != null) Prefabs.Serve(AssetHelper.UIController(location), prefab);
             return prefab;
-        }
-
-        /// <summary>Serves at an address a prefab that the repository lacks (art, or a prefab variant); null stops it.</summary>
-        private static void Serve(string address, GameObject prefab)
-        {
-            var prefabs = (Dictionary<string, GameObject>)typeof(Addressables).Assembly
-                .GetType("UnityEngine.AddressableAssets.AssetCatalog")
-                .GetField("s_Prefabs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            if (prefab) prefabs[address] = prefab;
-            else prefabs.Remove(address);
         }
 
         /// <summary>
@@ -116,9 +104,9 @@ namespace Game.Tests
             ((ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom)).InitParkingSlots();
             var miniGame = Player.CreatePrefab("MiniGame");
             MiniGameTests.Build(miniGame, earn: 2, configId: 1001);
-            Serve("MiniGame", miniGame);
+            Prefabs.Serve("MiniGame", miniGame);
             // The coin-blow effect, art of the "Fx" preload that the repository lacks.
-            Serve("jinbibaozha01", Prefabs.Placeholder("FxActor"));
+            Prefabs.Serve("jinbibaozha01", Prefabs.Placeholder("FxActor"));
             try
             {
                 ClassSingleton<AssetManager>.instance.GetAsync<GameObject>("jinbibaozha01");
@@ -135,8 +123,8 @@ namespace Game.Tests
             }
             finally
             {
-                Serve("MiniGame", null);
-                Serve("jinbibaozha01", null);
+                Prefabs.Serve("MiniGame", null);
+                Prefabs.Serve("jinbibaozha01", null);
             }
         }
 
@@ -148,7 +136,7 @@ namespace Game.Tests
             var guide = Player.CreatePrefab("Guide_Novice", typeof(GuideController), typeof(GuideNovice));
             guide.GetComponent<GuideController>().startId = 11001;
             guide.GetComponent<GuideController>().steps = new[] { new GuideStep { stepId = 12022 } };
-            Serve(AssetHelper.GuideFile("Guide_Novice"), guide);
+            Prefabs.Serve(AssetHelper.GuideFile("Guide_Novice"), guide);
             var novice = Screen<UINovice>().GetComponent<UINovice>();
             Prefabs.Child(Prefabs.Child(novice.dialoguePanel.transform, "Rect").transform, "Panel");
             Prefabs.Child(novice.blocker, "Button", typeof(Button));
@@ -170,7 +158,7 @@ namespace Game.Tests
             }
             finally
             {
-                Serve(AssetHelper.GuideFile("Guide_Novice"), null);
+                Prefabs.Serve(AssetHelper.GuideFile("Guide_Novice"), null);
                 GuideSystem.current = null;
             }
         }
@@ -205,7 +193,7 @@ namespace Game.Tests
             }
             finally
             {
-                Serve(AssetHelper.UIController("UISetting_Zaldetro"), null);
+                Prefabs.Serve(AssetHelper.UIController("UISetting_Zaldetro"), null);
             }
         }
 
