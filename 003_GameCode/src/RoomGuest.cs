@@ -140,12 +140,14 @@ namespace GameCode
         {
             _data.DirtRoom();
             UpdateRoomDirty();
+            RoomManager.instance.UpdateGuestRoomDirty();
         }
 
         public void CleanRoom()
         {
             _data.CleanRoom();
             UpdateRoomDirty();
+            RoomManager.instance.UpdateGuestRoomDirty();
         }
 
         private void UpdateRoomDirty()

@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
+using Config;
 using Core;
 using GameCode;
+using GameCode.AI;
 using GameCode.AI.Tasks;
 using GameCode.Data;
 using GameCode.UI;
+using Pathfinding;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
@@ -18,7 +23,9 @@ namespace Game.Tests
     /// <summary>
     /// Jobs 7–10 and 16: guests, the rooms' income, dirt and wages, collecting coins, the ad campaign, the sponsor.
     /// The hotel scene is not written: the rooms these jobs need are made from their placeholder prefabs and built as
-    /// Game.LoadingBuildMap builds them; guests and cars, whose prefabs are art not in the repository, arrive as data.
+    /// Game.LoadingBuildMap builds them. Where guests come and act (jobs 7, 9, 16), the test gives the scene, the guests'
+    /// and workers' prefabs and the behaviour trees as the engine assets hold them (StartHotel); elsewhere guests
+    /// arrive as data (their models are art not in the repository).
     /// </summary>
     public class GuestTests
     {
@@ -47,6 +54,218 @@ namespace Game.Tests
             return rooms;
         }
 
+        private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+
+        /// <summary>
+        /// Hotel 1001 started at 16:00 (the spring opens) with its scene as BuildMap builds it (see BuildHotel) and the
+        /// prefabs' parts and behaviour trees that guests and workers load (see GuestAssets).
+        /// </summary>
+        private static TestGame StartHotel() => TestGame.Start(run: true, built: () =>
+        {
+            Clock.SetTime(new TimeSpan(0, 16, 0, 0));
+            GuestAssets();
+            BuildHotel();
+        });
+
+        /// <summary>
+        /// Hotel 1001's scene: guest rooms 1001 and 1002, the lobby 3001 and the spring 7001 with their items, places
+        /// and work slots, the parking lot 4001 and the laundry 6001 (locked); the map's spawn points and road, the
+        /// guests' route of rooms and the camera. Built and started as Game.LoadingBuildMap does.
+        /// </summary>
+        private static void BuildHotel()
+        {
+            var camera = Prefabs.Parts(Prefabs.Placeholder(nameof(CameraController)), typeof(Camera), typeof(Cinemachine.CinemachineBrain));
+            UnityEngine.Object.Instantiate(camera);
+            var map = new GameObject("Map").AddComponent<MapHelper>();
+            map.walkSpawnPoints = new[] { Spawn(-2, 0) };
+            map.workerSpawnPoints = new SpawnPointArray { array = new[] { Spawn(-2, 1) } };
+            new GameObject("Roads").AddComponent<RoadManager>().roads = new[] { new RoadManager.Road() };
+            new GameObject("SchedulerGuest").AddComponent<SchedulerGuest>().outRooms = new List<GuestOutRoom>
+            {
+                new GuestOutRoom { roomType = RoomType.SpringRoom }, new GuestOutRoom { roomType = RoomType.GuestRoom }
+            };
+            SceneRoom<RoomGuest>(1001, 1);
+            SceneRoom<RoomGuest>(1002, 2);
+            SceneRoom<RoomHall>(3001, 0);
+            SceneRoom<RoomParking>(4001, 3, parking => parking.slots = new[] { 1, 2, 3 }.Select(i => new ParkingSlot { locateId = i }).ToArray());
+            SceneRoom<RoomClean>(6001, 4);
+            SceneRoom<RoomSpring>(7001, 5, spring => UnityEngine.Object.Instantiate(Prefabs.Placeholder<SpringPool>(), spring.transform)
+                .GetComponent<SpringPool>().seats = new List<SpringPoolSeat> { new SpringPoolSeat { index = 0 } });
+            RoomManager.instance.InitAndBuild();
+            RoomManager.instance.OnInitialized();
+        }
+
+        private static SpawnPoint Spawn(float x, float y) => new SpawnPoint { place = new[] { new PosDir { position = new Vector2(x, y) } } };
+
+        /// <summary>
+        /// A room of the scene at (x, 0): its centre and entrance there, a RoomItem at each of its items' places (the
+        /// item's art a blank with one seat), a work slot per preset employee, its sign and the area that takes the taps on it.
+        /// </summary>
+        private static void SceneRoom<T>(int id, float x, Action<T> setup = null) where T : Room
+        {
+            var at = new PosDir { position = new Vector2(x, 0) };
+            var data = HotelData.Data.FindRoomData(id);
+            var room = Prefabs.SceneObject<T>(null, r =>
+            {
+                r.roomId = id;
+                r.places = new[] { new PlaceInfo { type = RoomPlaceType.Center, place = at }, new PlaceInfo { type = RoomPlaceType.Enter, place = at } };
+                r.workSlots = data.employees.Select((_, i) => new WorkSlot { index = i, place = at }).ToArray();
+            });
+            foreach (var item in data.items)
+            {
+                Prefabs.SceneObject<RoomItem>(room.transform, i => i.locateId = item.locateId).gameObject.SetActive(true);
+                var art = Player.CreatePrefab(item.Config.path, typeof(RoomItemPreset));
+                art.GetComponent<RoomItemPreset>().seats = new List<Seat> { new Seat { index = 0 } };
+                Prefabs.Serve(AssetHelper.RoomItemPrefab(item.Config.path, item.level), art);
+            }
+            UnityEngine.Object.Instantiate(Prefabs.Placeholder<RoomMonitor>(), room.transform);
+            Prefabs.Child(room, "area_selector", typeof(BoxCollider2D), typeof(PointerClick));
+            setup?.Invoke(room);
+            room.gameObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// What the guest and worker code loads that is art or engine assets: the guest's root prefab (its tree, path
+        /// seeker and animator) and models, its head-up display (the "Preload" label's AgentHUD), the workers' prefabs
+        /// (their work state), the lobby's check-in bubble, and the behaviour trees (the "Behaviour" label), built from
+        /// the project's tasks.
+        /// </summary>
+        private static void GuestAssets()
+        {
+            var guest = Prefabs.Parts(Prefabs.Placeholder(nameof(GuestController)), typeof(BehaviorTree), typeof(Seeker), typeof(AgentAnimator3D));
+            var animator = guest.GetComponent<AgentAnimator3D>();
+            animator.actRoot = Prefabs.Child(animator, "act").transform;
+            typeof(AgentAnimator3D).GetField("dirAnimator", Private).SetValue(animator, Prefabs.Child(animator, "dir", typeof(Animator)).GetComponent<Animator>());
+            Prefabs.Serve(AssetHelper.GuestRootPrefab(), guest);
+            var body = Player.CreatePrefab("Body", typeof(Animator), typeof(IsoSpriteSorting));
+            Prefabs.Child(Prefabs.Child(body.transform, "Bip001").transform, "Bip001 Prop1");
+            var head = Player.CreatePrefab("Head", typeof(Animator));
+            Prefabs.Child(head.transform, "泡汤状态裸体");
+            Prefabs.Child(head.transform, "睡衣状态");
+            foreach (var model in ConfigGuest.FindAll())
+            {
+                Prefabs.Serve(AssetHelper.GuestModel1Prefab(model.model1), body);
+                Prefabs.Serve(AssetHelper.GuestModel2Prefab(model.model2), head);
+            }
+
+            var clip = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { length = 1 } } };
+            void Animated(AngryBubble bubble) // hidden until shown, with its animation
+            {
+                Prefabs.Child(bubble, "Anim", typeof(Animator)).GetComponent<Animator>().runtimeAnimatorController = clip;
+                bubble.gameObject.SetActive(false);
+            }
+            var hud = Prefabs.Parts(Prefabs.Placeholder(nameof(AgentStatusHUD)), typeof(Canvas)).GetComponent<AgentStatusHUD>();
+            hud.actionRunner.transform.SetParent(Prefabs.Child(hud, "Runner").transform);
+            Animated(hud.angryBubble);
+            Animated(hud.angryBubbleBig);
+            var checkIn = Prefabs.Placeholder<AngryBubble>();
+            Animated(checkIn);
+            Prefabs.Serve("Prefab/UI/room_check", checkIn.gameObject);
+            var harvester = UnityEngine.Object.Instantiate(Prefabs.Placeholder<Harvester>(), hud.transform);
+            harvester.animator.runtimeAnimatorController = clip;
+            harvester.gameObject.SetActive(false);
+            Preloaded(nameof(GameObject), "AgentHUD", hud.gameObject);
+
+            foreach (var path in new[] { "Receptionist_01", "SpringWaiter_01" })
+            {
+                var worker = Prefabs.Parts(Prefabs.Placeholder(nameof(WaiterController)), typeof(AgentAnimator));
+                typeof(StateController).GetField("states", Private).SetValue(worker.GetComponent<WaiterController>(), new[]
+                {
+                    new StateInfo { data = new[] { new GameCode.AI.StateData { stateId = (int)ActionType.Work, stateName = "Work", layer = 1 } } }
+                });
+                Prefabs.Serve(AssetHelper.WorkerModelPrefab(path), worker);
+            }
+            Trees();
+        }
+
+        /// <summary>Puts an asset where the start's label preload puts it (the stand-in loads no label), in place of an earlier test's.</summary>
+        private static void Preloaded(string package, string name, UnityEngine.Object asset)
+        {
+            var assets = ClassSingleton<AssetManager>.instance;
+            var entry = typeof(AssetManager).GetMethod("GetAssetEntry", Private).Invoke(assets, new object[] { package, name });
+            if (entry != null) entry.GetType().GetField("asset").SetValue(entry, asset);
+            else typeof(AssetManager).GetMethod("AddToAssetPackage", Private, null, new[] { typeof(string), typeof(UnityEngine.Object), typeof(string), typeof(int) }, null)
+                .Invoke(assets, new object[] { package, asset, name, 0 });
+        }
+
+        /// <summary>
+        /// The behaviour trees that the guest and worker code loads by name, with the tasks it looks up by type or
+        /// name and the variables it sets.
+        /// </summary>
+        private static void Trees()
+        {
+            var guest = Var<SharedGameObject>("guest");
+            var room = Var<SharedRoom>("room");
+            var pos = Var<SharedVector2>("pos");
+            var dir = Var<SharedVector2>("dir");
+            var order = Var<SharedOrder>("order");
+            var item = Var<SharedRoomItem>("Item");
+            var time = Var<SharedFloat>("ActionTime");
+            MoveTowards Move(SharedGameObject who, SharedVector2 to = null) => new MoveTowards { target = who, endPos = to, endDir = dir, forceSuccess = false };
+            Tree("QueueAndOrder", Sel(
+                Seq(new IsRoomOpen { room = room },
+                    Sel(Seq(new FindRoomPlace { room = room, pos = pos, dir = dir }, Move(guest, pos)), Named("OnWaitFail", new Invoke())),
+                    new MakeRoomOrder { guest = guest, room = room, order = order, group = Var<SharedBool>("group") },
+                    Sel(Seq(new WaitOrder { order = order }, Named("OnOrderSuccess", new InvokeEndOfFrame())), Named("OnOrderFail", new Invoke1 { sharedVariable = order }))),
+                Named("OnRoomClose", new InvokeEndOfFrame())));
+            Tree("GoGuestRoom", Seq(Move(guest), new EnterRoom { room = room, target = guest }, new InvokeEndOfFrame()));
+            var actor = Var<SharedGameObject>("actor");
+            Tree("Idle", Seq(Move(actor), new ActionProgress { actor = actor, timeLength = 300 }, Named("OnActionEnd", new Invoke())));
+            Tree("GotoSleep", Seq(Named("FindItem", new UseRoomItem { room = room, guest = guest, roomItem = item, enterPos = pos, seatPos = pos }), Move(guest, pos),
+                Named("Posing", new AnimatorPlay { target = guest }), new ActionProgress { actor = guest, timeLength = 60 }, new WaitForTheSun(),
+                Named("OnItemPoseEnd", new Invoke()), new LeaveRoomItem { room = room, guest = guest, item = item }, Named("OnSleepEnd", new Invoke())));
+            Tree("GotoSpring", Seq(Named("FindItem", new UseSpringPool { room = room, guest = guest, enterPos = pos, seatPos = pos }), Move(guest, pos),
+                Named("Posing", new AnimatorPlay { target = guest }), new ActionProgress { actor = guest, timeLength = time },
+                Named("OnItemPoseEnd", new Invoke()), new LeaveSpringPool { guest = guest }, new SendEventEndOfFrame { eventName = "NextOutRoomAction" }));
+            Tree("PackAndLeave", Seq(Move(guest), new LeaveRoom { room = room, target = guest }, Named("OnPackDone", new Invoke())));
+            Tree("WalkLeave", Seq(Move(guest), new DestroyGuest { guest = guest }));
+            var worker = Var<SharedGameObject>("worker");
+            Tree("Working", Seq(new Spawn { target = worker }, new SetPosDir { targetGameObject = worker }, new AnimatorPlay { target = worker },
+                new SetWorkStatus { worker = worker, actionType = ActionType.Work }, new ActionProgress { actor = worker, timeLength = -1 }));
+        }
+
+        private static T Var<T>(string name) where T : SharedVariable, new() => new T { Name = name, IsShared = true };
+
+        private static T Named<T>(string name, T task) where T : Task
+        {
+            task.FriendlyName = name;
+            return task;
+        }
+
+        private static Sequence Seq(params Task[] tasks) => new Sequence { children = tasks.ToList() };
+
+        private static Selector Sel(params Task[] tasks) => new Selector { children = tasks.ToList() };
+
+        /// <summary>A tree asset: the root task and the shared variables its tasks hold.</summary>
+        private static void Tree(string name, Task root)
+        {
+            var tree = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
+            tree.name = name;
+            tree.RootTask = root;
+            foreach (var variable in Variables(root).Where(v => v.IsShared))
+                if (tree.GetVariable(variable.Name) == null) tree.SetVariable(variable.Name, variable);
+            Preloaded(nameof(ExternalBehaviorTree), name, tree);
+        }
+
+        private static IEnumerable<SharedVariable> Variables(Task task)
+        {
+            var own = task.GetType().GetFields().Select(f => f.GetValue(task)).OfType<SharedVariable>();
+            return task is ParentTask parent ? own.Concat(parent.children.SelectMany(Variables)) : own;
+        }
+
+        /// <summary>
+        /// Runs the hotel until a guest that the spawn timer brought has checked in at the lobby and acts in its room: it
+        /// idles there (hotel 1001's guest rooms have only a bed, for the night).
+        /// </summary>
+        private static GuestController GuestInRoom()
+        {
+            GuestController guest = null;
+            Player.FrameStep = 0.1f; // 12 game seconds a frame
+            Assert.True(Player.RunUntil(() => (guest = UnityEngine.Object.FindObjectsOfType<GuestController>()
+                .FirstOrDefault(g => g.CheckedIn && g.behaviour.BehaviorName == "Idle")) != null, 3000));
+            return guest;
+        }
+
         /// <summary>A group of walkers arrives; the spawn of its guests' models fails later (no art), the group stays.</summary>
         private static GuestGroup Arrive(int size)
         {
@@ -55,21 +274,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job07_a_guest_group_checks_in_to_a_free_room_of_its_size_and_checks_out_at_its_time()
+        public void Job07_a_group_comes_on_the_spawn_timer_checks_in_acts_in_its_room_and_pays_when_it_checks_out()
         {
-            using var game = TestGame.Start(run: true);
-            var hotel = HotelManager.instance;
-            var group = Arrive(2);
-            Assert.True(hotel.CheckIn(group));
-            var room = HotelData.GuestRoom.FindGuestRoom(1002); // the double room: the single one is too small
-            Assert.Equal(room.id, group.data.roomId);
-            Assert.Same(group.data, room.GuestGroup);
-            Assert.False(group.TimeToCheckOut());
+            using var game = StartHotel();
+            var guest = GuestInRoom();
+            var room = ((RoomGuest)guest.Group.Room).GuestRoomData;
+            Assert.Same(guest.Group.data, room.GuestGroup);
+            var coin = Coin;
             Clock.SetTime(new TimeSpan(1, 11, 0, 1)); // the next day, past check-out time (ConfigGame)
-            Assert.True(group.TimeToCheckOut());
-            Assert.True(hotel.CheckOut(group));
+            Assert.True(Player.RunUntil(() => !guest, 3000)); // packs, checks out at the lobby, walks off the map
             Assert.True(room.Empty);
-            Assert.False(group.IsCheckedIn);
+            Assert.Equal(coin + RoomManager.instance.FindOfId(3001).GetRoomTicketMoneyGain(), Coin); // the lobby's ticket
         }
 
         [Fact]
@@ -151,20 +366,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job09_a_tap_on_a_guest_collects_a_coin_now_and_then_with_double_time_up_to_the_daily_cap()
+        public void Job09_a_tap_on_a_checked_in_guest_now_and_then_pays_a_coin_up_to_the_daily_cap_and_its_harvester_at_the_spring_pays_when_reaped()
         {
-            using var game = TestGame.Start(run: true);
-            // GuestController.OnPointerClick pays a checked-in guest's tap so; a guest can't be made (its HUD is art).
-            var hotel = HotelData.Data;
-            float coin = 0;
-            for (var taps = 0; coin == 0 && taps < 1000; taps++)
-                coin = hotel.CollectCoin();
-            PlayerData.Data.AddDoubleTime();
+            using var game = StartHotel();
+            var guest = GuestInRoom();
+            bool TapPays() // then a second passes: the guest takes a tap every half second
+            {
+                var coin = Coin;
+                guest.OnPointerClick(null);
+                var paid = Coin == coin + 1;
+                game.Frames(10);
+                return paid;
+            }
+            Assert.True(Enumerable.Range(0, 300).Any(_ => TapPays())); // about one tap in seventeen pays
+            HotelData.Data.collectCoin = HotelData.Data.Map.maxCollectCoin; // the day's taps have paid all they may
+            Assert.False(Enumerable.Range(0, 100).Any(_ => TapPays()));
+            // After its time in the room the guest goes out along the route: the spring, where it soaks.
+            var harvester = guest.GetComponentInChildren<Harvester>(true);
+            Assert.True(Player.RunUntil(() => harvester.GetHarvestGains > 0, 3000));
             var before = Coin;
-            HotelManager.instance.AddMoneyWithPop(coin, new GameObject("Guest"));
-            Assert.Equal(before + 2, Coin);
-            hotel.collectCoin = hotel.Map.maxCollectCoin;
-            Assert.All(Enumerable.Range(0, 100), _ => Assert.Equal(0, hotel.CollectCoin()));
+            harvester.OnHarvestReap();
+            Assert.True(Coin > before);
         }
 
         [Fact]
@@ -221,27 +443,30 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job16_the_night_sponsor_skips_to_get_up_time_and_the_clean_sponsor_cleans_the_guest_rooms()
+        public void Job16_the_night_sponsor_shows_while_the_guests_sleep_and_skips_the_night_and_the_clean_sponsor_cleans_the_dirty_rooms()
         {
-            using var game = TestGame.Start(run: true);
+            using var game = StartHotel();
             SDK.AdAdapter.instance.Init(new SDK.DummyAd());
-            var rooms = BuildRooms();
-            rooms[0].GuestRoomData.DirtRoom();
+            var room = (RoomGuest)GuestInRoom().Group.Room;
             // The pop-up's prefab holds its name and its state helper.
             Prefabs.Screen<UISponsor>(typeof(UIStateHelper));
             UIController<UIMain>.OpenUI();
             game.Frames(2);
-            Clock.SetTime(new TimeSpan(1, 2, 0, 0)); // the guests sleep
+            Clock.SetTime(new TimeSpan(0, 23, 58, 0)); // the guests go to bed at sleep time, 00:00
+            Assert.True(Player.RunUntil(() => HotelManager.instance.HotelState.IsAllGuestsSlept.Value, 1000));
             Sponsor("btnNight");
             Assert.Equal(new TimeSpan(1, 6, 30, 0), Clock.Now);
+            Assert.True(room.IsDirty); // get-up time dirties the rooms that guests slept in
             Sponsor("btnClean");
-            Assert.False(rooms[0].IsDirty);
+            Assert.False(room.IsDirty);
         }
 
-        /// <summary>Taps the main screen's sponsor button, then the pop-up's video button.</summary>
+        /// <summary>Taps a sponsor button of the main screen, which it shows, then the pop-up's video button.</summary>
         private static void Sponsor(string button)
         {
-            UIController<UIMain>.Instance.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+            var shown = UIController<UIMain>.Instance.transform.Find(button);
+            Assert.True(shown.gameObject.activeSelf);
+            shown.GetComponent<Button>().onClick.Invoke();
             Player.RunFrames(2);
             UIController<UISponsor>.Instance.OnClickVideo();
         }

@@ -117,7 +117,7 @@ namespace GameCode.AI
         {
             foreach (var type in Core.StateExtension.RegisterEnums<ActionType>(this))
             {
-                AddState(type);
+                AddState(type, 1);
             }
         }
 
