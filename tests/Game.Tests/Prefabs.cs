@@ -30,6 +30,20 @@ namespace Game.Tests
             else prefabs.Remove(address);
         }
 
+        /// <summary>
+        /// A scene object: a copy of T's placeholder prefab (serialized fields filled), inactive
+        /// until the caller has set it up as the scene holds it.
+        /// </summary>
+        public static T SceneObject<T>(Transform parent, Action<T> setup) where T : Component
+        {
+            var prefab = Placeholder(typeof(T).Name);
+            prefab.SetActive(false);
+            var copy = UnityEngine.Object.Instantiate(prefab, parent).GetComponent<T>();
+            prefab.SetActive(true);
+            setup(copy);
+            return copy;
+        }
+
         /// <summary>The placeholder prefab of the project MonoBehaviour T, and its T.</summary>
         public static T Placeholder<T>() where T : Component => Placeholder(typeof(T).Name).GetComponent<T>();
 
