@@ -5,7 +5,6 @@ using GameCode.UI;
 using BehaviorDesigner.Runtime;
 using GameCode.AI.Tasks;
 using GameCode.Data;
-using IsoSorting;
 using UnityEngine;
 
 namespace GameCode

@@ -252,7 +252,7 @@ namespace GameCode
             SaveGuide(controller.guideId);
             SaveSystem.Instance.SaveDirtyGameData();
             SdkLoader.Adapter.OnGuideCompleted(controller.guideId);
-            Telecaster.Instance.SendT(Msg.GuideCompleted, controller);
+            Telecaster.Instance.SendT(80001, controller);
             OnTutorial.OnNext(controller.guideId);
         }
     }

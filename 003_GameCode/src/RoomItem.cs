@@ -13,7 +13,6 @@ using Config;
 using GameCode.AI.Tasks;
 using GameCode.Data;
 using GameCode.UI;
-using IsoSorting;
 
 namespace GameCode
 {

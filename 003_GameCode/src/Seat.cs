@@ -1,7 +1,6 @@
 using System;
 using GameCode.AI;
 using GameCode.Data;
-using IsoSorting;
 using UnityEngine;
 
 namespace GameCode

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Core;
 using DG.Tweening;
 using GameCode.Data;
-using IsoSorting;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;

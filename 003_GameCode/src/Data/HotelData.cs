@@ -183,7 +183,7 @@ namespace GameCode.Data {
             AddPlayerCost(price);
             CostMoney(price, false);
             room.SaveRoom(true, true);
-            Telecaster.instance.SendT(Msg.RoomUnlock, room);
+            Telecaster.instance.SendT(101, room);
         }
 
         public ConfigHotel.Data Config { get; private set; }
@@ -703,7 +703,7 @@ namespace GameCode.Data {
             CostMoney(config.price);
             UpdateGuestTraffic();
             this.Save();
-            Telecaster.instance.SendT(Msg.StartAd, adData);
+            Telecaster.instance.SendT(10101, adData);
         }
 
         public bool TryStopAd(int adId, out ConfigAd.Data config) {
@@ -943,7 +943,7 @@ namespace GameCode.Data {
         public void HireNewEmployee(RoomData room, EmployeeData employee) {
             CostMoney(employee.Config.hireCost);
             room.AddEmployee(employee);
-            Telecaster.instance.SendT(Msg.HireEmployee, employee);
+            Telecaster.instance.SendT(10011, employee);
         }
 
         public bool TryFireEmployee(RoomData roomData, out EmployeeData data) {
@@ -1020,7 +1020,7 @@ namespace GameCode.Data {
 
         public void UpdateGuestTraffic() {
             guestTraffic = CalcGuestTraffic();
-            Telecaster.instance.Send(Msg.GuestTraffic, this);
+            Telecaster.instance.Send(12, this);
         }
 
         #endregion

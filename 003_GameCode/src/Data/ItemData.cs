@@ -119,7 +119,7 @@ namespace GameCode.Data
             rent.Rent();
             var prevConfig = Config;
             OnLevelUp(next);
-            ClassSingleton<Telecaster>.instance.SendT(Msg.RoomItemRent, this);
+            ClassSingleton<Telecaster>.instance.SendT(102, this);
             this.Save();
 
             SubscribeRent(prevConfig);
@@ -180,7 +180,7 @@ namespace GameCode.Data
                 HotelData.Data.AddPlayerCost(onceLevelCost);
             }
 
-            ClassSingleton<Telecaster>.instance.SendT(Msg.RoomItemLevelUp, this);
+            ClassSingleton<Telecaster>.instance.SendT(100, this);
 
             this.Save();
         }
