@@ -36,7 +36,7 @@ namespace GameCode
 
         protected override void OnDestroy()
         {
-            _achievementDisposable?.Dispose();
+            _achievementDisposable.Dispose();
         }
 
         private void RegisterAchievements(ConfigAchievement.Data config)

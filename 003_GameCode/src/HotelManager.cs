@@ -66,7 +66,7 @@ namespace GameCode
             Singleton<NightSystem>.instance.StartSystem();
             ClassSingleton<ActivityManager>.instance.OnStart();
             Singleton<SponsorManager>.instance.Init();
-            ClassSingleton<ToySystem>.Instance.Build();
+            ClassSingleton<ToySystem>.instance.Build();
             ClassSingleton<PurchasingManager>.instance.Start();
             try
             {

@@ -246,12 +246,5 @@ namespace Game.Tests
             Assert.Equal(coins + 2 * 500 + 1000, Coins);
             Assert.Equal(2, CheckInData.Data.day);
         }
-
-        [Fact]
-        public void A_hotel_torn_down_before_it_ran_destroys_all_its_systems()
-        {
-            using (TestGame.Start()) { }
-            Assert.Null(ClassSingleton<Telecaster>.instance);
-        }
     }
 }

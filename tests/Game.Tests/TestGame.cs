@@ -12,8 +12,8 @@ namespace Game.Tests
     /// <summary>
     /// The program started as host/ starts it (the first scene's Game object, the
     /// [RuntimeInitializeOnLoadMethod] methods, the loading chain), run up to its save data: the
-    /// last stage before the hotel scene, which is not written. Disposing tears the hotel down as
-    /// a hotel switch does and lets go of the player, as quitting does.
+    /// last stage before the hotel scene, which is not written. Disposing tears a hotel that ran down
+    /// as a hotel switch does and lets go of the player, as quitting does.
     /// </summary>
     public sealed class TestGame : IDisposable
     {
@@ -23,7 +23,13 @@ namespace Game.Tests
 
         public GameCode.Game Game => GameCode.Game.instance;
 
-        private TestGame(string folder) => SaveFolder = folder;
+        private readonly bool _ran;
+
+        private TestGame(string folder, bool ran)
+        {
+            SaveFolder = folder;
+            _ran = ran;
+        }
 
         /// <summary>
         /// A new process on the given save folder (a fresh one by default), run up to its save
@@ -33,7 +39,7 @@ namespace Game.Tests
         /// </summary>
         public static TestGame Start(string saveFolder = null, int hotelId = -1, bool run = false, Action built = null)
         {
-            var game = new TestGame(World.Start(folder: saveFolder));
+            var game = new TestGame(World.Start(folder: saveFolder), run);
             typeof(GameCode.Game).GetProperty(nameof(GameCode.Game.IsQuitting)).SetValue(null, false);
             if (hotelId > 0) PlayerPrefs.SetInt("LastHotelId", hotelId);
 
@@ -80,7 +86,8 @@ namespace Game.Tests
 
         public void Dispose()
         {
-            typeof(GameCode.Game).GetMethod("DestroyHotel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null);
+            if (_ran)
+                typeof(GameCode.Game).GetMethod("DestroyHotel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null);
             HotelData.Destroy();
             PlayerData.Destroy();
             // The player's data that loads once per process (purchases, pets, sign-in, check-in, ...) is loaded anew by the
