@@ -2,12 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine.Purchasing.Extension;
 using UnityEngine.StandIn;
-
-// The tests' own calls may build a paid Product/PurchaseEventArgs through the internal members, as only a store can.
-[assembly: InternalsVisibleTo("Game.Tests")]
 
 namespace UnityEngine.Purchasing
 {
@@ -115,12 +111,10 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; }
         public bool availableToPurchase { get; internal set; } = true;
-        /// <summary>Set only by a test's own call; the stand-in store never sets it.</summary>
+        /// <summary>The stand-in store never sets it: no purchase is paid.</summary>
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
         public bool hasReceipt => !string.IsNullOrEmpty(receipt);
-        /// <summary>Counts the purchase events made for this product: a purchase gets one answer, the test's own or the store's refusal.</summary>
-        internal int purchaseEvents;
     }
 
     public class ProductCollection
@@ -128,8 +122,6 @@ namespace UnityEngine.Purchasing
         internal ProductCollection(Product[] products) => all = products;
 
         public Product[] all { get; }
-
-        public Product WithID(string id) => all.FirstOrDefault(p => p.definition.id == id);
     }
 
     public class PurchaseEventArgs
@@ -137,7 +129,6 @@ namespace UnityEngine.Purchasing
         internal PurchaseEventArgs(Product purchasedProduct)
         {
             this.purchasedProduct = purchasedProduct;
-            purchasedProduct.purchaseEvents++;
         }
 
         public Product purchasedProduct { get; }
@@ -192,11 +183,7 @@ namespace UnityEngine.Purchasing
 
             public void InitiatePurchase(Product product)
             {
-                var purchaseEvents = product.purchaseEvents;
-                Player.NextFrame(() =>
-                {
-                    if (product.purchaseEvents == purchaseEvents) _listener.OnPurchaseFailed(product, PurchaseFailureReason.PurchasingUnavailable);
-                });
+                Player.NextFrame(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PurchasingUnavailable));
             }
 
             public T GetExtension<T>() where T : IStoreExtension => this is T extension ? extension : default;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -147,24 +146,5 @@ namespace TMPro
         public static readonly FastAction<UnityEngine.Object> TEXT_CHANGED_EVENT = new FastAction<UnityEngine.Object>();
 
         internal static void ON_TEXT_CHANGED(UnityEngine.Object obj) => TEXT_CHANGED_EVENT.Call(obj);
-    }
-
-    public class TMP_InputField : Selectable
-    {
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
-        [SerializeField] private string m_Text = string.Empty;
-
-        /// <summary>Fired when editing ends; no one types here, so only a caller's Invoke fires it.</summary>
-        public SubmitEvent onEndEdit = new SubmitEvent();
-
-        public string text
-        {
-            get => m_Text;
-            set => m_Text = value ?? string.Empty;
-        }
     }
 }

@@ -67,9 +67,4 @@ namespace UnityEngine
     {
         ScreenSpaceOverlay = 0,
     }
-
-    public enum CursorLockMode
-    {
-        None = 0,
-    }
 }

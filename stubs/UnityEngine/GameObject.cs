@@ -58,8 +58,6 @@ namespace UnityEngine
 
         public Scene scene => Player.SceneOf(this);
 
-        public bool CompareTag(string tag) => this.tag == tag;
-
         public void SetActive(bool value)
         {
             if (m_ActiveSelf == value) return;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's input: the legacy Input class (no input: zeros and false, no touches), Touch, Cursor, and UnityEngine.InputSystem (no device is connected, so nothing is pressed).
+// Stand-in for Unity's input: the legacy Input class (no input: zeros and false, no touches), Touch, and UnityEngine.InputSystem's keyboard (none is connected, so nothing is pressed).
 using System;
 using System.Collections.Generic;
 
@@ -32,13 +32,6 @@ namespace UnityEngine
 
         public TouchPhase phase { get; set; }
     }
-
-    public static class Cursor
-    {
-        public static bool visible { get; set; } = true;
-
-        public static CursorLockMode lockState { get; set; } = CursorLockMode.None;
-    }
 }
 
 namespace UnityEngine.InputSystem
@@ -46,25 +39,12 @@ namespace UnityEngine.InputSystem
     public enum Key
     {
         None = 0,
-        Escape = 60,
     }
 
     /// <summary>A key's state: never pressed (no device sends input).</summary>
     public class KeyControl
     {
         public bool wasPressedThisFrame => false;
-    }
-
-    public class AxisControl
-    {
-        public float ReadValue() => 0f;
-    }
-
-    public class Vector2Control
-    {
-        public AxisControl x { get; } = new AxisControl();
-
-        public AxisControl y { get; } = new AxisControl();
     }
 
     public class Keyboard
@@ -74,8 +54,6 @@ namespace UnityEngine.InputSystem
         /// <summary>No keyboard is connected.</summary>
         public static Keyboard current => null;
 
-        public KeyControl escapeKey => this[Key.Escape];
-
         public KeyControl this[Key key]
         {
             get
@@ -84,47 +62,5 @@ namespace UnityEngine.InputSystem
                 return control;
             }
         }
-    }
-
-    public class Mouse
-    {
-        /// <summary>No mouse is connected.</summary>
-        public static Mouse current => null;
-
-        public Vector2Control position { get; } = new Vector2Control();
-    }
-
-    /// <summary>An action bound to no device: never pressed, reads default values.</summary>
-    public class InputAction
-    {
-        public InputAction(string name)
-        {
-            this.name = name;
-        }
-
-        public string name { get; }
-
-        public bool IsPressed() => false;
-
-        public TValue ReadValue<TValue>() where TValue : struct => default;
-    }
-
-    /// <summary>The project-wide actions: any name finds an action that no device drives.</summary>
-    public class InputActionAsset : ScriptableObject
-    {
-        private readonly Dictionary<string, InputAction> m_Actions = new Dictionary<string, InputAction>();
-
-        public InputAction FindAction(string actionNameOrId)
-        {
-            if (!m_Actions.TryGetValue(actionNameOrId, out var action)) m_Actions[actionNameOrId] = action = new InputAction(actionNameOrId);
-            return action;
-        }
-    }
-
-    public static class InputSystem
-    {
-        private static InputActionAsset s_Actions;
-
-        public static InputActionAsset actions => s_Actions ??= ScriptableObject.CreateInstance<InputActionAsset>();
     }
 }

@@ -111,12 +111,6 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode)
             => FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
 
-        public static T FindFirstObjectByType<T>() => FindObjectOfType<T>(false);
-
         public static Object FindFirstObjectByType(Type type) => FindObjectOfType(type);
-
-        public static T FindAnyObjectByType<T>() => FindObjectOfType<T>(false);
-
-        public static Object FindAnyObjectByType(Type type) => FindObjectOfType(type);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's 2D and 3D physics types and the Grid: inert property bags (no physics engine runs); bounds and grid cells are computed from the transform.
+// Stand-in for Unity's 2D physics types and the Grid: inert property bags (no physics engine runs); bounds and grid cells are computed from the transform.
 using System;
 
 namespace UnityEngine
@@ -111,22 +111,6 @@ namespace UnityEngine
 
         /// <summary>No physics world here: a ray hits nothing.</summary>
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results) => 0;
-    }
-
-    // ---- 3D ----
-
-    public sealed class Rigidbody : Component
-    {
-        public Vector3 linearVelocity { get; set; }
-
-        public Vector3 angularVelocity { get; set; }
-
-        public bool isKinematic { get; set; }
-    }
-
-    /// <summary>What OnTriggerEnter receives (nothing sends it here).</summary>
-    public class Collider : Component
-    {
     }
 
     // ---- grids ----

@@ -31,8 +31,6 @@ namespace UnityEngine.StandIn
         /// <summary>Set once Application.Quit was handled (OnApplicationQuit and quitting sent).</summary>
         public static bool HasQuit { get; private set; }
 
-        public static bool QuitRequested => s_QuitRequested;
-
         /// <summary>The name of the scene that is loaded now.</summary>
         public static string ActiveSceneName { get; internal set; } = "Main";
 
@@ -149,9 +147,6 @@ namespace UnityEngine.StandIn
 
         /// <summary>Runs the action at the start of the next frame (operations that the engine completes later).</summary>
         internal static void NextFrame(Action action) => s_NextFrame.Add(action);
-
-        /// <summary>Runs the continuations that async code posted to the main thread.</summary>
-        public static void PumpContext() => s_Context.Pump();
 
         private static void InstallContext()
         {

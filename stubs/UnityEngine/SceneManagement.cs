@@ -18,8 +18,6 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        public static Scene GetActiveScene() => new Scene(Player.ActiveSceneName);
-
         /// <summary>Loads the (empty) scene at once: a Single load destroys all but the DontDestroyOnLoad objects.</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Player.LoadScene(sceneName, mode);
 

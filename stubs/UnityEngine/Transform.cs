@@ -45,15 +45,6 @@ namespace UnityEngine
             return current;
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (var t = this; t != null; t = t.m_Parent)
-            {
-                if (t == parent) return true;
-            }
-            return false;
-        }
-
         public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
 
         public void SetSiblingIndex(int index)

@@ -32,12 +32,11 @@ namespace Zaldetro.Api
     public class ZaldetroPayment
     {
         internal static List<ZaldetroPaymentInfo> products = new List<ZaldetroPaymentInfo>();
-        internal static bool payDebugable;
         /// <summary>The payment that waits for its one answer (0: none); a payment callback answers it.</summary>
         internal static int pendingPayment;
         private static int s_LastPayment;
 
-        public static void SetPayDebugable(bool debugable) => payDebugable = debugable;
+        public static void SetPayDebugable(bool debugable) { }
 
         /// <summary>Delivers the product list that the SDK holds: empty unless a product-list callback put products in.</summary>
         public static void GetProductList()

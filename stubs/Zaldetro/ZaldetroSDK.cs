@@ -3,13 +3,10 @@ namespace Zaldetro.Api
 {
     public class ZaldetroSDK
     {
-        internal static bool logDebug;
-        internal static bool initialized;
-
         /// <summary>Nothing native to start here; payments and ads answer through the delegates as they would.</summary>
-        public static void initSDK() => initialized = true;
+        public static void initSDK() { }
 
-        public static void setLogDebug(bool debug) => logDebug = debug;
+        public static void setLogDebug(bool debug) { }
     }
 
     /// <summary>The app's keys for the native SDK; none are set in this build.</summary>

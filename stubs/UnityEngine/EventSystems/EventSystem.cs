@@ -15,8 +15,6 @@ namespace UnityEngine.EventSystems
     {
         private static readonly List<EventSystem> s_Systems = new List<EventSystem>();
 
-        [NonSerialized] private GameObject m_CurrentSelected;
-
         /// <summary>The event system that is enabled last; null while there is none, as in Unity.</summary>
         public static EventSystem current
         {
@@ -27,8 +25,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject => m_CurrentSelected;
-
         protected virtual void OnEnable()
         {
             s_Systems.Remove(this);
@@ -36,8 +32,6 @@ namespace UnityEngine.EventSystems
         }
 
         protected virtual void OnDisable() => s_Systems.Remove(this);
-
-        public void SetSelectedGameObject(GameObject selected) => m_CurrentSelected = selected;
 
         /// <summary>No raycaster runs here: the list is cleared and nothing is found.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();

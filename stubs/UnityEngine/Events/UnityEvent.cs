@@ -33,11 +33,6 @@ namespace UnityEngine.Events
         internal Delegate[] Snapshot() => m_Listeners == null ? Array.Empty<Delegate>() : m_Listeners.ToArray();
 
         public void RemoveAllListeners() => m_Listeners?.Clear();
-
-        /// <summary>Calls set up in the inspector: none here.</summary>
-        public int GetPersistentEventCount() => 0;
-
-        public string GetPersistentMethodName(int index) => throw new ArgumentOutOfRangeException(nameof(index));
     }
 
     [Serializable]

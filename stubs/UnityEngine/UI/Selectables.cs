@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI controls (Selectable, ColorBlock, Button, Toggle, ToggleGroup, Slider, InputField): no pointer input arrives; a click is onClick.Invoke() or OnPointerClick, and a toggle's isOn fires onValueChanged and switches its group as Unity's does.
+// Stand-in for Unity's UnityEngine.UI controls (Selectable, Button, Toggle, ToggleGroup, InputField): no pointer input arrives; a click is onClick.Invoke() or OnPointerClick, and a toggle's isOn fires onValueChanged and switches its group as Unity's does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,21 +7,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>The tints of a control's states.</summary>
-    [Serializable]
-    public struct ColorBlock
-    {
-        [SerializeField] private Color m_NormalColor;
-
-        public Color normalColor
-        {
-            get => m_NormalColor;
-            set => m_NormalColor = value;
-        }
-
-        internal static ColorBlock defaultColorBlock => new ColorBlock { normalColor = Color.white };
-    }
-
     public class Selectable : UIBehaviour
     {
         public enum Transition
@@ -34,7 +19,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Transition m_Transition = Transition.ColorTint;
-        [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
 
         public bool interactable
         {
@@ -46,12 +30,6 @@ namespace UnityEngine.UI
         {
             get => m_Transition;
             set => m_Transition = value;
-        }
-
-        public ColorBlock colors
-        {
-            get => m_Colors;
-            set => m_Colors = value;
         }
     }
 
@@ -164,46 +142,6 @@ namespace UnityEngine.UI
         }
 
         public bool AnyTogglesOn() => m_Toggles.Any(t => t && t.isOn);
-    }
-
-    public class Slider : Selectable
-    {
-        [Serializable]
-        public class SliderEvent : UnityEvent<float>
-        {
-        }
-
-        [SerializeField] private float m_Value;
-        [SerializeField] private float m_MinValue;
-        [SerializeField] private float m_MaxValue = 1f;
-
-        public SliderEvent onValueChanged = new SliderEvent();
-
-        /// <summary>Setting it clamps the value again.</summary>
-        public float maxValue
-        {
-            get => m_MaxValue;
-            set
-            {
-                m_MaxValue = value;
-                Set(m_Value);
-            }
-        }
-
-        /// <summary>Clamped to min..max; onValueChanged fires on a change.</summary>
-        public float value
-        {
-            get => m_Value;
-            set => Set(value);
-        }
-
-        private void Set(float input)
-        {
-            var newValue = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
-            if (m_Value == newValue) return;
-            m_Value = newValue;
-            onValueChanged.Invoke(newValue);
-        }
     }
 
     public class InputField : Selectable
