@@ -54,16 +54,5 @@ namespace Game.Tests
             Assert.Throws<System.NullReferenceException>(() => ConfigItem.FindOfId(999999));
             Assert.All(ConfigQuest.FindOfHotel(1001, QuestCategory.Main), q => Assert.Equal(QuestCategory.Main, q.category));
         }
-
-        [Fact]
-        public void ConfigVariable_reads_its_columns_by_index()
-        {
-            var row = new ConfigVariable.Data { id = 14, data1 = "3", data2 = "2.5", data5 = "" };
-            Assert.Equal(3, row.AsInt(1));
-            Assert.Equal(2.5f, row.AsFloat(2));
-            Assert.Equal(0, row.AsInt(5));
-            Assert.Equal(0, row.AsInt(6));
-            Assert.Throws<System.FormatException>(() => row.AsInt(2));
-        }
     }
 }

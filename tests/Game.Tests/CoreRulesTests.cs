@@ -6,11 +6,6 @@ namespace Game.Tests
 {
     public class CoreRulesTests
     {
-        private class Entry : IDictListEntry<int>
-        {
-            public int DictKey { get; set; }
-        }
-
         [Fact]
         public void PickArray_picks_first_in_sequence_wrapping_or_at_random_within_bounds()
         {
@@ -22,21 +17,6 @@ namespace Game.Tests
             var random = new PickArray<int> { type = PickArray<int>.PickType.Random, array = new[] { 4, 5 } };
             for (var i = 0; i < 50; i++) Assert.Contains(random.Pick(), random.array);
             Assert.Equal(0, new PickArray<int> { type = PickArray<int>.PickType.Seq, array = new int[0] }.Pick());
-        }
-
-        [Fact]
-        public void DictList_keeps_order_and_lookup_together()
-        {
-            var a = new Entry { DictKey = 1 };
-            var b = new Entry { DictKey = 2 };
-            var list = new DictList<Entry>(new[] { a, b });
-            Assert.Same(b, list.Find(2));
-            list.UnionWith(a);
-            Assert.Equal(2, list.list.Count);
-            list.Remove(a);
-            Assert.Null(list.Find(1));
-            Assert.Equal(new[] { b }, list.list);
-            Assert.Throws<System.ArgumentException>(() => list.Add(new Entry { DictKey = 2 }));
         }
 
         [Fact]

@@ -229,6 +229,7 @@ namespace Game.Tests
             rooms[0].GuestRoomData.DirtRoom();
             // The pop-up's prefab holds its name and its state helper.
             Prefabs.Screen<UISponsor>(typeof(UIStateHelper));
+            Prefabs.Main();
             UIController<UIMain>.OpenUI();
             game.Frames(2);
             Clock.SetTime(new TimeSpan(1, 2, 0, 0)); // the guests sleep

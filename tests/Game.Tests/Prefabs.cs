@@ -36,6 +36,18 @@ namespace Game.Tests
             return prefab;
         }
 
+        /// <summary>
+        /// The main screen's prefab (see Screen), its rent-power bar in a panel of its own as the real one has it: UIMain
+        /// hides the bar's parent while no power is rented.
+        /// </summary>
+        public static UIMain Main(params Type[] root)
+        {
+            var main = Screen<UIMain>(root);
+            var bar = main.transform.Find("rentPowerBar");
+            if (bar) bar.SetParent(Child(main, "rentPower").transform, false);
+            return main;
+        }
+
         /// <summary>The T on the object, added where missing (its serialized arrays load empty, never null, as a saved prefab has them).</summary>
         public static T Part<T>(GameObject go) where T : Component => (T)Part(go, typeof(T));
 

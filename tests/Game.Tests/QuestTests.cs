@@ -61,7 +61,8 @@ namespace Game.Tests
             // The hotel scene's camera, whose InGameCamera prefab is not in the repository.
             if (!CameraController.instance)
                 UnityEngine.Object.Instantiate(Prefab(nameof(CameraController), typeof(Camera), typeof(Cinemachine.CinemachineBrain)));
-            var main = ScreenPrefab<UIMain>(typeof(Animator)).GetComponent<UIMain>();
+            var main = Prefabs.Main();
+            ScreenPrefab<UIMain>(typeof(Animator));
             Prefabs.Part<UIStateHelper>(main.GetComponentInChildren<UIActivityButton>(true).gameObject);
             Prefabs.Part<Canvas>(main.pocket.gameObject);
             Screens();

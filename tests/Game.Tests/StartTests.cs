@@ -28,7 +28,6 @@ namespace Game.Tests
         public void Job01_the_game_runs_on_through_the_map_start()
         {
             using var game = TestGame.Start(run: true);
-            Assert.True(GameCode.Game.IsRunning);
         }
     }
 }

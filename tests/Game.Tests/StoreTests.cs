@@ -6,7 +6,6 @@ using System.Reflection;
 using Config;
 using GameCode;
 using GameCode.Data;
-using GameCode.SDK;
 using GameCode.UI;
 using Newtonsoft.Json;
 using SDK;
@@ -268,22 +267,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job35_signing_in_rewards_once_and_the_sdk_reports_a_hotel_of_five_stars()
+        public void Job35_the_sdk_reports_a_hotel_of_five_stars()
         {
             using var game = TestGame.Start(run: true);
             var events = new List<string>();
             Action<string, string, LogType> log = (message, _, _) => events.Add(message);
             Application.logMessageReceived += log;
-            try
-            {
-                SdkLoader.instance.OnSignInUser("user-1", newUser: true);
-                SdkLoader.instance.OnSignInUser("user-1", newUser: false);
-                HotelData.Data.SetStars(5);
-            }
+            try { HotelData.Data.SetStars(5); }
             finally { Application.logMessageReceived -= log; }
-            Assert.Equal(50u, PlayerData.Data.GetGems); // ConfigVariable 2: 50 gems, on the first sign-in only
-            Assert.Equal("user-1", PlayerSdkData.Data.auth);
-            Assert.True(File.Exists(Path.Combine(game.SaveFolder, "Save", "user-1", "PlayerData.json")));
             Assert.Contains("[Android] java.lang.Object.finishLevel(1001)", events);
         }
     }

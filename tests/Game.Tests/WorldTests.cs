@@ -45,7 +45,7 @@ namespace Game.Tests
         /// </summary>
         private static UIMain OpenMain(TestGame game)
         {
-            Screen<UIMain>(null, typeof(Animator));
+            Prefabs.Main(typeof(Animator), typeof(Canvas), typeof(UIStateHelper));
             Screen<UIMessage>();
             Screen<UILoading>();
             Screen<UICheckIn>();
@@ -54,10 +54,12 @@ namespace Game.Tests
             return UIController<UIMain>.Instance;
         }
 
-        /// <summary>Presses a button of an open screen by its object's name (a serialized field's placeholder child).</summary>
+        /// <summary>Presses a button that an open screen shows, by its object's name (a serialized field's placeholder child).</summary>
         private static void Press(UIController screen, string button)
         {
-            screen.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+            var pressed = screen.transform.Find(button).GetComponent<Button>();
+            Assert.True(pressed.gameObject.activeInHierarchy);
+            pressed.onClick.Invoke();
         }
 
         [Fact]
@@ -111,11 +113,12 @@ namespace Game.Tests
         [Fact]
         public void Job28_the_mini_game_button_starts_the_mini_game_whose_reaped_balls_pay_the_hotel()
         {
-            using var game = TestGame.Start(run: true);
+            // The button shows past the first hotel.
+            using var game = TestGame.Start(hotelId: 1002, run: true);
             // The scene's parking room sets up its slots, which the hotel's income (the mini-game's earn) counts.
             ((ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom)).InitParkingSlots();
             var miniGame = Player.CreatePrefab("MiniGame");
-            MiniGameTests.Build(miniGame, earn: 2, configId: 1001);
+            MiniGameTests.Build(miniGame, earn: 2, configId: 1002);
             Serve("MiniGame", miniGame);
             // The coin-blow effect, art of the "Fx" preload that the repository lacks.
             Serve("jinbibaozha01", Prefabs.Placeholder("FxActor"));
@@ -128,7 +131,7 @@ namespace Game.Tests
                 var coins = HotelData.Data.GetCoin;
                 Assert.True(ball.Reap());
                 // The daily budget (the prefab's maxEarn, 100) less what is left of it is what was paid.
-                var paid = 100 - PlayerPrefs.GetFloat("_MiniGameEarn_1001");
+                var paid = 100 - PlayerPrefs.GetFloat("_MiniGameEarn_1002");
                 Assert.True(paid > 0);
                 Assert.Equal(coins + paid, HotelData.Data.GetCoin, 3);
                 Object.FindObjectOfType<MiniGame.MiniGameCore>().CloseGame();
