@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Core;
 using GameCode;
 using GameCode.Data;
 using UnityEngine;
@@ -23,13 +24,7 @@ namespace Game.Tests
 
         public GameCode.Game Game => GameCode.Game.instance;
 
-        private readonly bool _ran;
-
-        private TestGame(string folder, bool ran)
-        {
-            SaveFolder = folder;
-            _ran = ran;
-        }
+        private TestGame(string folder) => SaveFolder = folder;
 
         /// <summary>
         /// A new process on the given save folder (a fresh one by default), run up to its save
@@ -39,7 +34,7 @@ namespace Game.Tests
         /// </summary>
         public static TestGame Start(string saveFolder = null, int hotelId = -1, bool run = false, Action built = null)
         {
-            var game = new TestGame(World.Start(folder: saveFolder), run);
+            var game = new TestGame(World.Start(folder: saveFolder));
             typeof(GameCode.Game).GetProperty(nameof(GameCode.Game.IsQuitting)).SetValue(null, false);
             if (hotelId > 0) PlayerPrefs.SetInt("LastHotelId", hotelId);
 
@@ -86,8 +81,10 @@ namespace Game.Tests
 
         public void Dispose()
         {
-            if (_ran)
+            if (GameCode.Game.IsRunning)
                 typeof(GameCode.Game).GetMethod("DestroyHotel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null);
+            else // the program never tears down a hotel that does not run: its tables go with the process, and the next loads its own
+                ClassSingleton<AssetManager>.instance.ReleaseOfGroup(HotelData.HotelId);
             HotelData.Destroy();
             PlayerData.Destroy();
             // The player's data that loads once per process (purchases, pets, sign-in, check-in, ...) is loaded anew by the
