@@ -450,6 +450,7 @@ namespace Game.Tests
             var room = (RoomGuest)GuestInRoom().Group.Room;
             // The pop-up's prefab holds its name and its state helper.
             Prefabs.Screen<UISponsor>(typeof(UIStateHelper));
+            Prefabs.Main();
             UIController<UIMain>.OpenUI();
             game.Frames(2);
             Clock.SetTime(new TimeSpan(0, 23, 58, 0)); // the guests go to bed at sleep time, 00:00

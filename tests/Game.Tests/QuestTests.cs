@@ -61,7 +61,8 @@ namespace Game.Tests
             // The hotel scene's camera, whose InGameCamera prefab is not in the repository.
             if (!CameraController.instance)
                 UnityEngine.Object.Instantiate(Prefab(nameof(CameraController), typeof(Camera), typeof(Cinemachine.CinemachineBrain)));
-            var main = ScreenPrefab<UIMain>(typeof(Animator)).GetComponent<UIMain>();
+            var main = Prefabs.Main();
+            ScreenPrefab<UIMain>(typeof(Animator));
             Prefabs.Part<UIStateHelper>(main.GetComponentInChildren<UIActivityButton>(true).gameObject);
             Prefabs.Part<Canvas>(main.pocket.gameObject);
             Screens();
@@ -253,13 +254,6 @@ namespace Game.Tests
             checkIn.receive.onClick.Invoke();
             Assert.Equal(coins + 2 * 500 + 1000, Coins);
             Assert.Equal(2, CheckInData.Data.day);
-        }
-
-        [Fact]
-        public void A_hotel_torn_down_before_it_ran_destroys_all_its_systems()
-        {
-            using (TestGame.Start()) { }
-            Assert.Null(ClassSingleton<Telecaster>.instance);
         }
     }
 }

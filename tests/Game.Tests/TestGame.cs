@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Core;
 using GameCode;
 using GameCode.Data;
 using UnityEngine;
@@ -14,8 +15,8 @@ namespace Game.Tests
     /// <summary>
     /// The program started as host/ starts it (the first scene's Game object, the
     /// [RuntimeInitializeOnLoadMethod] methods, the loading chain), run up to its save data: the
-    /// last stage before the hotel scene, which is not written. Disposing tears the hotel down as
-    /// a hotel switch does and lets go of the player, as quitting does.
+    /// last stage before the hotel scene, which is not written. Disposing tears a hotel that ran down
+    /// as a hotel switch does and lets go of the player, as quitting does.
     /// </summary>
     public sealed class TestGame : IDisposable
     {
@@ -108,7 +109,10 @@ namespace Game.Tests
 
         public void Dispose()
         {
-            typeof(GameCode.Game).GetMethod("DestroyHotel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null);
+            if (GameCode.Game.IsRunning)
+                typeof(GameCode.Game).GetMethod("DestroyHotel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null);
+            else // the program never tears down a hotel that does not run: its tables go with the process, and the next loads its own
+                ClassSingleton<AssetManager>.instance.ReleaseOfGroup(HotelData.HotelId);
             HotelData.Destroy();
             PlayerData.Destroy();
             // The player's data that loads once per process (purchases, pets, sign-in, check-in, ...) is loaded anew by the

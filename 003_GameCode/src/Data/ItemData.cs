@@ -120,7 +120,7 @@ namespace GameCode.Data
             var prevConfig = Config;
             OnLevelUp(next);
             HotelData.Data.RecalculatePowerStatus();
-            ClassSingleton<Telecaster>.instance.SendT(Msg.RoomItemRent, this);
+            ClassSingleton<Telecaster>.instance.SendT(102, this);
             this.Save();
 
             SubscribeRent(prevConfig);
@@ -184,7 +184,7 @@ namespace GameCode.Data
                 HotelData.Data.AddPlayerCost(onceLevelCost);
             }
 
-            ClassSingleton<Telecaster>.instance.SendT(Msg.RoomItemLevelUp, this);
+            ClassSingleton<Telecaster>.instance.SendT(100, this);
 
             this.Save();
         }
