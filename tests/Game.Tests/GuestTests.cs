@@ -369,24 +369,24 @@ namespace Game.Tests
         public void Job09_a_tap_on_a_checked_in_guest_now_and_then_pays_a_coin_up_to_the_daily_cap_and_its_harvester_at_the_spring_pays_when_reaped()
         {
             using var game = StartHotel();
-            var guest = GuestInRoom();
-            bool TapPays() // then a second passes: the guest takes a tap every half second
+            GuestInRoom();
+            // After their time in the room guests go out along the route: the spring, where they soak.
+            Harvester harvester = null;
+            Assert.True(Player.RunUntil(() => (harvester = UnityEngine.Object.FindObjectsOfType<Harvester>().FirstOrDefault(h => h.GetHarvestGains > 0)) != null, 3000));
+            var before = Coin;
+            harvester.OnHarvestReap();
+            Assert.True(Coin > before);
+            bool TapPays() // a checked-in guest, then its half-second cooldown passes (guests come and go meanwhile)
             {
                 var coin = Coin;
-                guest.OnPointerClick(null);
+                UnityEngine.Object.FindObjectsOfType<GuestController>().FirstOrDefault(g => g.Group?.IsCheckedIn == true)?.OnPointerClick(null);
                 var paid = Coin == coin + 1;
-                game.Frames(10);
+                game.Frames(6);
                 return paid;
             }
             Assert.True(Enumerable.Range(0, 300).Any(_ => TapPays())); // about one tap in seventeen pays
             HotelData.Data.collectCoin = HotelData.Data.Map.maxCollectCoin; // the day's taps have paid all they may
             Assert.False(Enumerable.Range(0, 100).Any(_ => TapPays()));
-            // After its time in the room the guest goes out along the route: the spring, where it soaks.
-            var harvester = guest.GetComponentInChildren<Harvester>(true);
-            Assert.True(Player.RunUntil(() => harvester.GetHarvestGains > 0, 3000));
-            var before = Coin;
-            harvester.OnHarvestReap();
-            Assert.True(Coin > before);
         }
 
         [Fact]
