@@ -100,8 +100,7 @@ namespace Game.Tests
             var time = JObject.Parse(File.ReadAllText(file));
             time["realTime"] = (long)time["realTime"] - TimeSpan.FromHours(3).Ticks;
             File.WriteAllText(file, time.ToString());
-            using var game = TestGame.Start(folder, run: true,
-                built: () => ((ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom)).InitParkingSlots());
+            using var game = TestGame.Start(folder, run: true, built: TimeTests.BuildParking);
             Assert.True(PetData.Find(id).InJourney);
         }
 

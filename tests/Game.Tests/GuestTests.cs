@@ -74,8 +74,7 @@ namespace Game.Tests
         /// </summary>
         private static void BuildHotel()
         {
-            var camera = Prefabs.Parts(Prefabs.Placeholder(nameof(CameraController)), typeof(Camera), typeof(Cinemachine.CinemachineBrain));
-            UnityEngine.Object.Instantiate(camera);
+            Prefabs.Camera();
             var map = new GameObject("Map").AddComponent<MapHelper>();
             map.walkSpawnPoints = new[] { Spawn(-2, 0) };
             map.workerSpawnPoints = new SpawnPointArray { array = new[] { Spawn(-2, 1) } };

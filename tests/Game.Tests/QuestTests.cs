@@ -60,7 +60,7 @@ namespace Game.Tests
         {
             // The hotel scene's camera, whose InGameCamera prefab is not in the repository.
             if (!CameraController.instance)
-                UnityEngine.Object.Instantiate(Prefab(nameof(CameraController), typeof(Camera), typeof(Cinemachine.CinemachineBrain)));
+                Prefabs.Camera();
             var main = Prefabs.Main();
             ScreenPrefab<UIMain>(typeof(Animator));
             Prefabs.Part<UIStateHelper>(main.GetComponentInChildren<UIActivityButton>(true).gameObject);

@@ -121,7 +121,7 @@ namespace Game.Tests
             // The button shows past the first hotel.
             using var game = TestGame.Start(hotelId: 1002, run: true);
             // The scene's parking room sets up its slots, which the hotel's income (the mini-game's earn) counts.
-            ((ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom)).InitParkingSlots();
+            TimeTests.BuildParking();
             var miniGame = Player.CreatePrefab("MiniGame");
             MiniGameTests.Build(miniGame, earn: 2, configId: 1002);
             Prefabs.Serve("MiniGame", miniGame);
