@@ -27,9 +27,9 @@ namespace Config
     public static (Data, int) FindOfTime(DateTime now, int mapId, bool error = true)
     {
       var config = FindOfMap(mapId);
-      // FindOfMap returns null for an unknown map, and GetWeekOf reads config.baseTime, so this
-      // throws before the error check runs.
-      var weeks = GetWeekOf(now, config);
+      // FindOfMap returns null for an unknown map, and GetWeekOf reads config.baseTime, so an
+      // unknown map counts as week 0 and is left to the error check.
+      var weeks = config == null ? 0 : GetWeekOf(now, config);
       // The raw week count is returned and is not reduced by the wrap-around.
       var weekIndex = weeks;
       for (; weeks > 0; weeks--)
@@ -44,7 +44,7 @@ namespace Config
     public static int GetWeekOf(DateTime now, int mapId)
     {
       var config = FindOfMap(mapId);
-      return GetWeekOf(now, config);
+      return config == null ? 0 : GetWeekOf(now, config);
     }
 
     public static int GetWeekOf(DateTime now, Data config)
@@ -77,9 +77,8 @@ namespace Config
         {
           onMove?.Invoke(week);
           week = NextWeek(week);
-          // Returns instead of continuing, so cycling back to the first row stops every remaining
-          // map too.
-          if (ReferenceEquals(week, first)) return;
+          // Cycling back to the first row ends this map and moves on to the next one.
+          if (ReferenceEquals(week, first)) break;
         }
       }
     }
