@@ -50,7 +50,7 @@ namespace Config
     public static int GetWeekOf(DateTime now, Data config)
     {
       DateTime baseDate;
-      if (DateTime.TryParse(config.baseTime, out baseDate))
+      if (DateTime.TryParse(config.baseTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out baseDate))
       {
         // Moves back to the Sunday of the base week. A Wednesday base gives the Sunday three days
         // earlier.
@@ -184,8 +184,8 @@ namespace Config
 
         public DateTime GetBaseDateTime
         {
-            get { return DateTime.Parse(baseTime); }
-            // Written in invariant culture, while the getter parses with the current culture.
+            // Read and written in invariant culture, so the device locale does not change the date.
+            get { return DateTime.Parse(baseTime, CultureInfo.InvariantCulture); }
             set { baseTime = value.ToString(CultureInfo.InvariantCulture); }
         }
     }

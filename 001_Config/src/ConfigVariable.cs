@@ -71,7 +71,7 @@ namespace Config
             }
 
             /// <summary>
-            /// Parsed with the current culture, so a decimal point depends on the device locale.
+            /// Parsed with the invariant culture, so a decimal point reads the same on every device locale.
             /// </summary>
             public float AsFloat(int index)
             {
@@ -80,7 +80,7 @@ namespace Config
                 {
                     return 0;
                 }
-                return float.Parse(data);
+                return float.Parse(data, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 

@@ -15,8 +15,8 @@ namespace GameCode.AI.Tasks.Guide
 
         /// <summary>
         /// Only Int32, String, Single and Boolean are supported; any other type code throws.
-        /// Parsing follows the current culture, so "1.5" may fail where the decimal mark is a
-        /// comma.
+        /// Numbers are parsed with the invariant culture, so "1.5" reads the same on every device
+        /// locale.
         /// </summary>
         public object GetValue()
         {
@@ -27,7 +27,7 @@ namespace GameCode.AI.Tasks.Guide
                 case TypeCode.String:
                     return value;
                 case TypeCode.Single:
-                    return float.Parse(value);
+                    return float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
                 case TypeCode.Boolean:
                     return bool.Parse(value);
             }
