@@ -66,6 +66,7 @@ namespace Config
           // result is false.
           return next != null && this.IsIdMatched(itemId, next.id);
         }
+        return false;
       }
       return true;
     }
