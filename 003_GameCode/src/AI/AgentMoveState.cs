@@ -70,7 +70,7 @@ namespace GameCode.AI
         {
             var thisPos = _transform.position;
             // Assigning Vector3 to Vector2 drops z, so only the planar distance counts.
-            var targetVec = path.originalEndPoint - thisPos;
+            Vector2 targetVec = path.originalEndPoint - thisPos;
             var targetDistance = targetVec.sqrMagnitude;
             return ForceToEndPosition(deltaTime, targetVec, targetDistance);
         }
