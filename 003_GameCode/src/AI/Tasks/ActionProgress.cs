@@ -26,7 +26,7 @@ namespace GameCode.AI.Tasks
 		/// <summary>
 		/// A zero length finishes on the first update with no progress bar.
 		/// </summary>
-		private bool ZeroTime => timeLength.Value == 0;
+		private bool ZeroTime => !(timeLength is null) && timeLength.Value == 0;
 
 		private IActionProcessor ActionProcessor
 		{
@@ -50,9 +50,9 @@ namespace GameCode.AI.Tasks
 			// No onStart call for zero length; with infinite length onStart runs but no timer
 			// starts.
 			if(ZeroTime)return;
+			ResetTime();
 			if (!IsInfinity)
 			{
-				ResetTime();
 				StartProgress();
 			}
 			onStart?.Invoke();
@@ -76,10 +76,15 @@ namespace GameCode.AI.Tasks
 				return TaskStatus.Success;
 			}
 			
-			if (IsInfinity) return TaskStatus.Running;
+			if (IsInfinity)
+			{
+				if (_timesCounter < times.Value) return TaskStatus.Running;
+				onComplete?.Invoke();
+				return TaskStatus.Success;
+			}
 			
-			// The timer is not reset after a pass, so once the length has passed each later update
-			// adds one to the counter; with times 3 it ends on the third update past the length.
+			// The timer restarts after each pass, so the counter counts whole lengths;
+			// with times 3 it ends after three lengths have passed.
 			if (TimeSystem.totalTime - _startTimeStamp >= timeLength.Value)
 			{
                 if (++_timesCounter >= times.Value)
@@ -87,6 +92,7 @@ namespace GameCode.AI.Tasks
                     onComplete?.Invoke();
                     return TaskStatus.Success;
                 }
+                _startTimeStamp = TimeSystem.totalTime;
 			}
 			
 			return TaskStatus.Running;
@@ -102,7 +108,7 @@ namespace GameCode.AI.Tasks
 		public void ForceComplete()
 		{
 			// Set so the next update sees the time as passed and the count as reached.
-			_startTimeStamp = -timeLength.Value;
+			if (!IsInfinity) _startTimeStamp = -timeLength.Value;
 			_timesCounter = times.Value;
 			StopProgress();
 		}
