@@ -94,10 +94,11 @@ namespace GameCode.AI.Tasks
             if (_movePath == null)
             {
                 _movePath = gameObject.GetComponent<IMovePath>();
-                if (_movePath != null)
-                {
-                    _movePath.MovePath = this;
-                }
+            }
+
+            if (_movePath != null)
+            {
+                _movePath.MovePath = this;
             }
 
             if (_seeker == null)
@@ -142,7 +143,7 @@ namespace GameCode.AI.Tasks
             CheckDestinationChange();
             // If the destination is the same, the current path is kept and no new search starts.
             if (!_destinationChanged) return;
-            if (startPathOnStart)
+            if (startPathOnStart && gameObject != null && _seeker != null)
             {
                 StartPath(endPos.Value);
             }
