@@ -201,6 +201,7 @@ namespace GameCode.AI.Tasks.Guide
             // Current exposes the active mask so UI code can forward clicks to OnClicked; it is
             // cleared in OnEnd.
             Current = this;
+            _clicked = false;
             var uiNovice = UINovice.Instance;
             if (uiNovice)
             {
