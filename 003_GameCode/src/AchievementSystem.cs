@@ -56,12 +56,13 @@ namespace GameCode
             // skipped.
             if (target.hotelId != HotelData.HotelId)
                 return;
+            IDisposable starDispose = null;
             bool Done()
             {
                 if (HotelData.Data.Stars >= target.starRequire)
                 {
                     CompleteAchievement(config);
-                    _hotelStarDispose?.Dispose();
+                    starDispose?.Dispose();
                     return true;
                 }
                 return false;
@@ -70,7 +71,7 @@ namespace GameCode
             // Checked once right away, because SubscribeSilent is relied on not to fire for the
             // current value.
             if (Done()) return;
-            _hotelStarDispose = HotelData.Data.stars.SubscribeSilent(i => Done()).AddTo(_achievementDisposable);
+            _hotelStarDispose = starDispose = HotelData.Data.stars.SubscribeSilent(i => Done()).AddTo(_achievementDisposable);
         }
         
         private void HotelEarnAchievement(ConfigAchievement.Data config)
@@ -79,31 +80,33 @@ namespace GameCode
             if (target == null) return;
             if (target.hotelId != HotelData.HotelId) 
                 return;
+            IDisposable earnDispose = null;
             bool Done()
             {
                 if (HotelData.Data.Coin.totalEarn >= target.totalEarn)
                 {
                     CompleteAchievement(config);
-                    _hotelEarnDispose?.Dispose();
+                    earnDispose?.Dispose();
                     return true;
                 }
                 return false;
             }
 
             if (Done()) return;
-            _hotelEarnDispose = HotelData.Data.Coin.RCoin.SubscribeSilent(i => Done()).AddTo(_achievementDisposable);
+            _hotelEarnDispose = earnDispose = HotelData.Data.Coin.RCoin.SubscribeSilent(i => Done()).AddTo(_achievementDisposable);
         }
         
         private void HotelBrokeAchievement(ConfigAchievement.Data config)
         {
-            _hotelBrokeDispose = HotelData.Data.Coin.RCoin.SubscribeSilent( c =>
+            IDisposable brokeDispose = null;
+            _hotelBrokeDispose = brokeDispose = HotelData.Data.Coin.RCoin.SubscribeSilent( c =>
             {
                 // Fires on the first coin change that lands at or below zero; a balance already at
                 // zero when registered is not counted.
                 if (c <= 0)
                 {
                     CompleteAchievement(config);
-                    _hotelBrokeDispose?.Dispose();
+                    brokeDispose?.Dispose();
                 }
             }).AddTo(_achievementDisposable);
         }
@@ -133,19 +136,20 @@ namespace GameCode
             var target = config.GetTarget<ConfigAchievement.ManagerGetsTarget>();
             if (target == null) return;
 
+            IDisposable managerDispose = null;
             bool TryToAdd()
             {
                 if (PlayerData.Data.Operators.Count >= target.count)
                 {
                     CompleteAchievement(config);
-                    _managerGetsDisposable?.Dispose();
+                    managerDispose?.Dispose();
                     return true;
                 }
                 return false;
             }
 
             if (TryToAdd()) return;
-            _managerGetsDisposable = PlayerData.Data.Operators.ObserveAdd().Subscribe(add =>
+            _managerGetsDisposable = managerDispose = PlayerData.Data.Operators.ObserveAdd().Subscribe(add =>
             {
                 TryToAdd();
             }).AddTo(_achievementDisposable);
@@ -155,19 +159,20 @@ namespace GameCode
         {
             var target = config.GetTarget<ConfigAchievement.TotalGemsTarget>();
             if (target == null) return;
+            IDisposable gemsDispose = null;
             bool TryToAdd()
             {
                 if (PlayerData.Data.TotalGems >= target.gems)
                 {
                     CompleteAchievement(config);
-                    _totalGemsDispose?.Dispose();
+                    gemsDispose?.Dispose();
                     return true;
                 }
                 return false;
             }
 
             if (TryToAdd()) return;
-            _totalGemsDispose = PlayerData.Data.Gems.RGems.SubscribeSilent(u => TryToAdd()).AddTo(_achievementDisposable);
+            _totalGemsDispose = gemsDispose = PlayerData.Data.Gems.RGems.SubscribeSilent(u => TryToAdd()).AddTo(_achievementDisposable);
         }
 
         private void AnyPayAchievement(ConfigAchievement.Data config)
