@@ -182,7 +182,10 @@ namespace GameCode
                     var  package= GetOrAddAssetPackage(packageId);
                     foreach (var tAsset in result) {
                         package.Add(packageId,tAsset);
+                        var addedEntry = package.Find(tAsset.name);
+                        if (addedEntry != null && !addedEntry.handle.IsValid()) addedEntry.handle = handle.Acquire();
                     }
+                    Addressables.Release(handle);
                 });
                 return handle;
             }
@@ -298,9 +301,10 @@ namespace GameCode
                         };
                     }
                     
-                    // An entry added by a preload has no handle, so this path falls through and
-                    // returns a default handle even though onLoad has already run.
-                    if (entry.handle.IsValid()) {
+                    // An entry added by a preload holds its label's handle, which is no handle of
+                    // T, so this path falls through and returns a default handle even though onLoad
+                    // has already run.
+                    if (entry.handle.IsValid() && entry.handle.Result is T) {
                         return entry.handle.Convert<T>();
                     }
                 }else {
@@ -312,6 +316,9 @@ namespace GameCode
                         onLoad?.Invoke(item as T);
                     };
                     var handle = Addressables.LoadAssetAsync<T>(address);
+                    handle.Completed += h => {
+                        if (h.Status != AsyncOperationStatus.Succeeded) package.Remove(assetEntry);
+                    };
                     Tools.OnSuccess(handle,(r)=>{
                         // The handle is stored so a later Release frees it through Addressables
                         // rather than by asset reference.
@@ -362,6 +369,7 @@ namespace GameCode
             try {
                 // The final argument asks Addressables to track the instance so it can later be
                 // released with ReleaseInstance.
+                if (rot.Equals(default(Quaternion))) rot = Quaternion.identity;
                 var op = Addressables.InstantiateAsync(path, pos, rot, parent,true);
                 if (safeCheck) {
                     // Registering with the session ties the instance to the session's release

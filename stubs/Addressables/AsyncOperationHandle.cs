@@ -25,6 +25,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal Exception m_Exception;
         internal bool m_IsDone;
         internal int m_Version;
+        /// <summary>Handles that still hold the operation: one at the start, one more per Acquire.</summary>
+        internal int m_RefCount = 1;
         private Func<object> m_Work;
         private Action m_Wait;
         private List<(Delegate key, Action<Operation> call)> m_Callbacks = new List<(Delegate, Action<Operation>)>();
@@ -131,6 +133,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         internal void Release()
         {
+            if (--m_RefCount > 0) return;
+            m_RefCount = 1;
             m_Version++;
             var onRelease = m_OnRelease;
             m_OnRelease = null;
@@ -249,6 +253,13 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
 
         public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>(m_Operation, m_Version);
+
+        /// <summary>One more hold on the operation: it is released only when every hold is.</summary>
+        public AsyncOperationHandle<TObject> Acquire()
+        {
+            Op.m_RefCount++;
+            return this;
+        }
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle)
             => new AsyncOperationHandle(handle.m_Operation, handle.m_Version);
