@@ -48,7 +48,7 @@ namespace GameCode
                 }
             }
 
-            return num2 / (float) num1;
+            return num1 == 0 ? 1f : num2 / (float) num1;
         }
 
         public void InitAsyncOperationHandle(
