@@ -220,7 +220,8 @@ namespace GameCode
                 if (result)
                 {
                     instance = result;
-                    Destroy();
+                    OnDestroy();
+                    instance = default;
                 }
                 _onSpawnComplete.Clear();
                 return;
