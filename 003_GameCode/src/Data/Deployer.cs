@@ -125,7 +125,11 @@ namespace GameCode.Data
             if (loc != 0)
             {
                 var deployInfo = _deploys.Find(loc);
-                deployInfo?.Remove(data);
+                if (deployInfo != null &&
+                    (ReferenceEquals(deployInfo.operatorData, data) || ReferenceEquals(deployInfo.petData, data)))
+                {
+                    deployInfo.Remove(data);
+                }
             }
 
             data.ReturnDeploy();
