@@ -196,7 +196,7 @@ namespace GameCode.Data
         {
             var prevConfig = Config.PrevLevel;
             float costValue = GetLevelUpCost(prevConfig);
-            float onceLevelCost = Config.levelUpCost;
+            float onceLevelCost = prevConfig.levelUpCost;
 
             DataHelper.AddPlayerItem(prevConfig.costType, -costValue);
 
