@@ -130,7 +130,7 @@ namespace GameCode.Data
 
         public void FinishTraining(bool force = false)
         {
-            foreach (SchoolSlotData slot in Slots)
+            foreach (SchoolSlotData slot in new List<SchoolSlotData>(Slots))
             {
                 FinishTraining(slot, force);
             }
@@ -147,7 +147,7 @@ namespace GameCode.Data
                 return false;
             }
 
-            if (force || slot.IsTrainingComplete(out _))
+            if (slot.Student != null && (force || slot.IsTrainingComplete(out _)))
             {
                 OperatorData od = slot.Student;
                 if (od != null)
