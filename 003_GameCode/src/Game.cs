@@ -45,6 +45,8 @@ namespace GameCode
 
         private static DateTime _serverTime;
 
+        private static float _serverTimeRealtime;
+
         private const string LastHotelIdKey = "LastHotelId";
 
         public static bool IsQuitting { get; private set; }
@@ -710,12 +712,10 @@ namespace GameCode
         /// </summary>
         public static DateTime GetServerDateTime()
         {
-            // Elapsed time is added on whole seconds only, truncated by the int cast, so the value
-            // steps once per second; e.g. a fetched time of 12:00:00 with realtimeSinceStartup at
-            // 75.9 gives 12:01:15. The fetched time is taken after startup has already run for a
-            // while, so the sum runs ahead of the real clock by the startup time at the moment of
-            // the fetch.
-            return _serverTime + new TimeSpan(0, 0, ((int)Time.realtimeSinceStartup));
+            // Elapsed time since the fetch is added on whole seconds only, truncated by the int
+            // cast, so the value steps once per second; e.g. a fetched time of 12:00:00 with 75.9
+            // seconds elapsed since the fetch gives 12:01:15.
+            return _serverTime + new TimeSpan(0, 0, ((int)(Time.realtimeSinceStartup - _serverTimeRealtime)));
         }
 
         /// <summary>
@@ -909,6 +909,7 @@ namespace GameCode
         private static DateTime SetServerTime(DateTime time)
         {
             _serverTime = time;
+            _serverTimeRealtime = Time.realtimeSinceStartup;
             return time;
         }
 
