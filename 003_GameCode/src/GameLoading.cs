@@ -226,7 +226,10 @@ namespace GameCode
             if (this.GetTaskOfName(taskName) != null)
                 Core.Dbg.ErrorT((object) this, (object) ("加载任务重复:" + taskName));
             else
+            {
                 this._loadingTasks.Insert(index, this.CreateTask<T>(taskName, taskStep, work));
+                this._totalStepLength += taskStep;
+            }
         }
 
         private GameCode.LoadingTask CreateTask<T>(string taskName, float taskStep, Action<T> work) where T : GameCode.BaseLoadingWork, ILoadingWork, new()
