@@ -298,7 +298,7 @@ public partial class GameState : NetworkBehaviour {
         if (Passthrough) return GetPersistentGameState().GetPlayerColor(characterChecking);
         // Identify which player is this player 
         if (
-            NetworkManager.ConnectedClients[0UL].PlayerObject.gameObject == characterChecking.gameObject
+            characterChecking.GetComponent<NetworkObject>() is { IsPlayerObject: true, OwnerClientId: 0UL }
         ) {
             return homeColor.Value;
         }
@@ -314,7 +314,7 @@ public partial class GameState : NetworkBehaviour {
         }
         // Home color
         if (
-            NetworkManager.ConnectedClients[0UL].PlayerObject.gameObject == characterChecking.gameObject
+            characterChecking.GetComponent<NetworkObject>() is { IsPlayerObject: true, OwnerClientId: 0UL }
         ) {
             homeColor.OnValueChanged += watcher;
             return;
