@@ -67,6 +67,8 @@ namespace GameCode {
             // The quest may already be satisfied when its step starts, and the listeners only
             // react to later events, so current state is checked here.
             CheckQuestCompletion(data);
+            // A new click-coin step counts its clicks from zero; a completed one keeps its full count.
+            if (data.type == QuestType.ClickCoin) _coinClicker = 0;
             _clickCoinQuest.OnStartQuest(data);
         }
 
