@@ -90,22 +90,23 @@ namespace GameCode
         {
             second.Dispose();
             _coroutine?.Dispose();
+            _onZero?.Dispose();
             // After this, SetOnComplete would throw on the null subject.
             _onZero = null;
         }
 
         public void Pause()
         {
-            // Disposing the shared bag also drops completion subscriptions, and later additions
-            // are disposed immediately.
-            _coroutine?.Dispose();
+            // Stops the countdown only; completion subscriptions stay on the subject, so a later
+            // StartCoroutine resumes it and still fires them.
+            _coroutine?.Clear();
         }
         public IDisposable SetOnComplete(Action action)
         {
             return _onZero.Subscribe(reactiveSecond =>
             {
                 action();
-            }).AddTo(_coroutine);
+            });
         }
     }
 }
