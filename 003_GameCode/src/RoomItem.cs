@@ -582,7 +582,7 @@ namespace GameCode
                             }
                             else
                             {
-                                seat.enter.position = overrideSeat.enter.position;
+                                seat.enter.position = pos;
                             }
                             if (po.overrideDir)
                             {
@@ -590,18 +590,17 @@ namespace GameCode
                             }
                         }
 
-                        // The enter block checks seat.useLocalPos, but this block checks
-                        // overrideSeat.useLocalPos.
+                        // Like the enter block, this block checks seat.useLocalPos.
                         if (setting.presetOverrideInfo.overridePlace)
                         {
                             Vector2 pos = overrideSeat.useLocalPos ? (Vector2)transform.TransformPoint(overrideSeat.place.position) : overrideSeat.place.position;
-                            if (overrideSeat.useLocalPos)
+                            if (seat.useLocalPos)
                             {
                                 seat.place.position = seat.Table.LocalPos(pos);
                             }
                             else
                             {
-                                seat.place.position = overrideSeat.place.position;
+                                seat.place.position = pos;
                             }
                             if (po.overrideDir)
                             {
@@ -1020,6 +1019,10 @@ namespace GameCode
         public int CompareTo(RoomItem other)
         {
             //事件是空地类型
+            if ((IsStatic || ItemData == null) && (other.IsStatic || other.ItemData == null))
+            {
+                return 0;
+            }
             if (IsStatic || ItemData == null)
             {
                 return -1;
