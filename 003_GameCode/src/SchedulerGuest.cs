@@ -57,7 +57,8 @@ namespace GameCode
 
         /// <summary>
         /// Removes entries from the caller's list itself. Actions with no record are kept, as are
-        /// recorded ones that are not acting and have not yet passed startTime + timeLength.
+        /// recorded ones that are not acting and are either before startTime + timeLength or past
+        /// startTime + timeLength + cd.
         /// </summary>
         private void GuestRoomActionsFilter(List<ActionType> input, MyActions actions)
         {
@@ -68,12 +69,11 @@ namespace GameCode
                     return false;
                 if (da.state == ActionState.Acting) //过滤掉正在act的
                     return true;
-                var timeNow = TimeSystem.seconds;
-                if (da.startTime + da.Config.timeLength < timeNow) //已经干完了
-                    return true;
-                // Anything this test catches was already removed by the timeLength test, as
-                // timeLength + cd is at least timeLength for a non-negative cd.
+                var timeNow = TimeSystem.totalTime;
+                // Checked first so a finished action whose cd has passed becomes available again.
                 if (da.startTime + da.Config.timeLength + da.Config.cd < timeNow) //过了cd
+                    return false;
+                if (da.startTime + da.Config.timeLength < timeNow) //已经干完了
                     return true;
                 return false;
             });
