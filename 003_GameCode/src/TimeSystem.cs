@@ -231,12 +231,12 @@ namespace GameCode
         /// </summary>
         public void JumpTime(TimeSpan targetTime)
         {
-            // Exact-time events whose key falls within [start, end) run in time order once the
+            // Exact-time events whose key falls within (start, end) run in time order once the
             // time is set. The every-minute, every-hour and every-day buckets are skipped because
             // their keys are negative.
             int start = seconds, end = targetTime.ToSeconds();
             SetTime(targetTime);
-            InvokeTimeEventsRange(start, end);
+            InvokeTimeEventsRange(start + 1, end);
         }
         
         void InvokeTimeEventsRange(int start, int end)
