@@ -101,6 +101,7 @@ namespace GameCode
             }
             else
             {
+                _toyHandle = default;
                 SetToyPreset(preset,data);
             }
         }
