@@ -45,7 +45,7 @@ namespace GameCode.UI
                 {
                     // Sets the playback speed from the requested duration and the clip length
                     // unless clip is set, in which case the clip keeps its own speed.
-                    _animator.speed = (time.Value) / length;
+                    _animator.speed = length / (time.Value);
                 }
                 _lifeTime.lifeTime = time.Value * times;
             }
