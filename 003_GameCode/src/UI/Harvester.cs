@@ -89,9 +89,9 @@ namespace GameCode.UI
             {
                 HarvestTimesCounter = Mathf.Min(RoundTimes, HarvestTimesCounter + 1);
                 SetCurrHarvestNumberText(GetHarvestGains);
-                // The full flag is set after the first completed step, so with fullStop growth
-                // halts after one step.
-                _fulled = true;
+                // The full flag is set once all RoundTimes steps have completed, so with fullStop
+                // growth halts when full.
+                _fulled = HarvestTimesCounter >= RoundTimes;
             }
             RipeningUIEffect(_harvestTime.Percent);
         }
@@ -147,6 +147,7 @@ namespace GameCode.UI
             ClassSingleton<Telecaster>.instance.SendT(this);
             SetCurrHarvestNumberText(0f);
             HarvestTimesCounter = 0;
+            _fulled = false;
             LastHarvestGains = 0;
 
             ClassSingleton<PoolManager>.instance.SpawnFxs("bloom01", fxPoint.position);
