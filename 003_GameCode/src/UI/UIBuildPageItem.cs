@@ -145,6 +145,8 @@ public class UIBuildPageItem : MonoBehaviour
 		// when all are built, e.g. 3/3, it shows Maximum.
 		if (max > cur && UpdateStatus()) return;
 		
+		_updateStatusDisposer?.Dispose();
+		_updateStatusDisposer = null;
 		SetStatus(Maximum);
 	}
 
