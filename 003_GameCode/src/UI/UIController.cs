@@ -126,6 +126,7 @@ namespace GameCode.UI
                 tweenCompleted = false;
                 // Scale is reset before tweening so a reopen during a close still starts from the
                 // small size.
+                panel.DOKill();
                 panel.localScale = new Vector3(StartScale, StartScale, 1);
                 panel.DOScale(1, Duration).SetEase(Ease.OutBack).OnComplete(() =>
                 {
@@ -158,6 +159,16 @@ namespace GameCode.UI
                     onClosed?.Invoke();
                 });
                 return false;
+            }
+
+            /// <summary>
+            /// Ends a running close at once: its tweens jump to their end and its callback runs now.
+            /// </summary>
+            public void Finish()
+            {
+                if (tweenCompleted || !enable) return;
+                if (useFade && blocker) blocker.DOKill(true);
+                if (panel) panel.DOKill(true);
             }
 
             /// <summary>
@@ -380,15 +391,21 @@ namespace GameCode.UI
         public void SubscribeStatus(UIStatus stat, Action action)
         {
             var disposer = new UniRxDisposer();
+            var done = false;
             disposer.disposable = Metadata.status.Subscribe(status =>
             {
-                if (status == stat)
+                if (!done && status == stat)
                 {
+                    done = true;
                     action?.Invoke();
                     disposer.disposable?.Dispose();
                 }
 
             });
+            if (done)
+            {
+                disposer.disposable?.Dispose();
+            }
         }
     }
 }

@@ -164,6 +164,13 @@ namespace GameCode.UI
             {
                 // 先尝试获取
                 var metadata = FindUI(data.name);
+                // A reopen during the close animation ends that close first, so its callbacks run
+                // before the open; a destroying close takes the entry away and a new one is made.
+                if (metadata != null && metadata.status.Value == UIStatus.BeginClose && metadata.Alive)
+                {
+                    metadata.controller.anim.Finish();
+                    metadata = FindUI(data.name);
+                }
                 if (metadata != null)
                 {
                     // Reopening a cached UI restarts its status and openTime, which makes it the
