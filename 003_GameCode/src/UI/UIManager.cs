@@ -187,8 +187,16 @@ namespace GameCode.UI
                     Collection.Add(metadata);
                     // 获取界面控制器
                     var address = AssetHelper.UIController(data.Address);
-                    var go = await Session.WithSession(AssetManager.instance.InstantiateAsync(address));
-                    metadata.SetController(go.GetComponentInChildren<UIController>());
+                    try
+                    {
+                        var go = await Session.WithSession(AssetManager.instance.InstantiateAsync(address));
+                        metadata.SetController(go.GetComponentInChildren<UIController>());
+                    }
+                    catch
+                    {
+                        Collection.Remove(metadata);
+                        throw;
+                    }
                 }
 
                 // A close, suspend or destroy may have arrived during loading; OnSpawn applies it
@@ -391,7 +399,7 @@ namespace GameCode.UI
                     var c2 = u2.controller.canvas.sortingOrder;
                     // Higher sortingOrder comes first; ties go to the most recently opened. A
                     // comparison involving a dead entry returns 0.
-                    return c1 != c2 ? c2 - c1 : (int) (Mathf.Sign(u2.openTime - u1.openTime));
+                    return c1 != c2 ? c2 - c1 : (int) (Math.Sign(u2.openTime - u1.openTime));
                 }
 
                 return 0;
