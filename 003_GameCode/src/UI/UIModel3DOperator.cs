@@ -70,6 +70,10 @@ namespace GameCode.UI
 			// existing handle and just reshows.
 			if (_fullPath != path)
 			{
+				if (!pool && addressGameObject != null)
+				{
+					addressGameObject.Destroy();
+				}
 				addressGameObject = null;
 				_fullPath = path;
 			}
@@ -85,10 +89,20 @@ namespace GameCode.UI
 			if (addressGameObject == null)
 			{
 				string addressPath = ParseModelAddress(path);
-				addressGameObject = new AsyncAddressGameObject(addressPath);
-				addressGameObject.Instantiate(null).OnSuccess(delegate(GameObject o)
+				AsyncAddressGameObject handle = new AsyncAddressGameObject(addressPath);
+				addressGameObject = handle;
+				handle.Instantiate(null).OnSuccess(delegate(GameObject o)
 				{
-					OnOperatorModel(o, path);
+					if (handle == addressGameObject)
+					{
+						OnOperatorModel(o, path);
+					}
+					else if (handle)
+					{
+						// A stale model still held (a pooled one) is neither shown nor cached, so
+						// it is released here.
+						handle.Destroy();
+					}
 				});
 			}
 			else
@@ -116,6 +130,10 @@ namespace GameCode.UI
 			string path = AssetHelper.OperatorTexture(address);
 			ClassSingleton<AssetManager>.instance.GetAsync(path, delegate(Texture texture)
 			{
+				if (material == null || _fullPath != address)
+				{
+					return;
+				}
 				material.SetTexture("_MainTex", texture);
 				Show(true);
 				UpdateModel();
