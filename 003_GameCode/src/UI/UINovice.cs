@@ -221,8 +221,9 @@ namespace GameCode.UI
 
         public void HideHighlightArea()
         {
-            // This is set instantly without killing tweens, so a fade still running from
-            // SetBlockerColor can repaint the blocker afterwards.
+            // Any fade still running from SetBlockerColor is killed before the colour is set
+            // instantly, so it cannot repaint the blocker afterwards.
+            blocker.DOKill();
             blocker.color = Color.clear;
             ClearGuideMasks();
         }
@@ -347,11 +348,11 @@ namespace GameCode.UI
 
         public void StartDialogue()
         {
-            // A running slide tween is cut, and the flag cleared, so clicks are not blocked
-            // forever.
+            // A running slide tween is completed, running its cleanup, and the flag cleared, so
+            // clicks are not blocked forever.
             if (_dialogBoxTween)
             {
-                _dialogBox.DOKill();
+                _dialogBox.DOKill(true);
                 _dialogBoxTween = false;
             }
 
@@ -374,8 +375,8 @@ namespace GameCode.UI
         {
             SetBlockerColor(Color.clear, true);
             _dialogBoxTween = true;
-            // Panel and models are hidden only after the 0.3s slide-out. Killing the tween, as
-            // StartDialogue does, skips this cleanup.
+            // Panel and models are hidden only after the 0.3s slide-out. StartDialogue completes
+            // a running tween, so this cleanup still runs.
             _dialogBox.DOAnchorPosY(-456, 0.3f).onComplete += () =>
             {
                 _dialogBoxTween = false;
