@@ -141,6 +141,7 @@ namespace GameCode.UI
         
         public void SetLockedOperator(Config.ConfigOperator.Data config)
         {
+            Od = null;
             SetOperator(config);
             condition.text = config.unlockCondition;
             
@@ -195,6 +196,7 @@ namespace GameCode.UI
 
         public void SetUnknownOperator(Config.ConfigOperator.Data config)
         {
+            Od = null;
             SetOperator(config);
             condition.text = config.unlockCondition;
             _state.SetState("Dark");
