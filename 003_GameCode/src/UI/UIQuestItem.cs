@@ -28,10 +28,12 @@ namespace GameCode.UI
 
         public void InitItem(QuestData data)
         {
-            // The same data is not set up again, so a reused row keeps its progress bar; status is
+            // The same data is not set up again, but its progress bar is still refreshed; status is
             // refreshed separately in UpdateItem.
             if (Data == data)
             {
+                (float, float) current = QuestSystem.GetProgress(data.Config);
+                SetQuestProgress(current.Item1, current.Item2);
                 return;
             }
 
