@@ -80,7 +80,7 @@ namespace TMPro
             for (var i = 0; i < characterCount; i++)
             {
                 var vertexIndex = i * 4;
-                characterInfo[i] = new TMP_CharacterInfo { materialReferenceIndex = 0, vertexIndex = vertexIndex };
+                characterInfo[i] = new TMP_CharacterInfo { materialReferenceIndex = 0, vertexIndex = vertexIndex, isVisible = !char.IsWhiteSpace(characters[i]) };
                 var x = i * width;
                 var vertices = meshInfo[0].vertices;
                 vertices[vertexIndex] = new Vector3(x, 0, 0);
@@ -95,6 +95,7 @@ namespace TMPro
     {
         public int materialReferenceIndex;
         public int vertexIndex;
+        public bool isVisible;
     }
 
     public struct TMP_MeshInfo

@@ -60,6 +60,10 @@ namespace GameCode.UI
 			for (int i = 0; i < characterCount; i++)
 			{
 				TMP_CharacterInfo tMP_CharacterInfo = textInfo.characterInfo[i];
+				if (!tMP_CharacterInfo.isVisible)
+				{
+					continue;
+				}
 				int vertexIndex = tMP_CharacterInfo.vertexIndex;
 				int materialReferenceIndex = tMP_CharacterInfo.materialReferenceIndex;
 				Vector3[] vertices = textInfo.meshInfo[materialReferenceIndex].vertices;
