@@ -423,7 +423,7 @@ namespace GameCode.UI
                             // 现在和close时已经暗下来了，故用下面的条件
                             if (openTs.Hours <= (time.Hours + _hourAmount))
                             {
-                                if (closeTs.Hours >= (time.Hours))
+                                if (closeTs.Hours + (closeTs < openTs ? 24 : 0) >= (time.Hours))
                                 {
                                     var rl = GetOrAddRoomLine(config, j, time);
                                     var i = _configRooms.IndexOf(config);
