@@ -69,6 +69,13 @@ namespace GameCode
                 }
             }
             
+            foreach (var l in waitLines)
+            {
+                var me = l.FindMe(guest);
+                if (me != null)
+                    return me;
+            }
+
             // Sorting reorders the serialized array in place, shortest line first, so new guests
             // spread across lines. Expand is false, so the result is null when every line is full.
             waitLines.Sort(WaitLineSelector);
