@@ -217,18 +217,19 @@ namespace MiniGame
 		private void UpdateBalls ( float deltaTime )
 		{
 			//固体小球
-			foreach ( MiniGameBall g in _inGameBalls ) g.OnUpdate ( deltaTime );
+			foreach ( MiniGameBall g in _inGameBalls.ToArray ( ) ) g.OnUpdate ( deltaTime );
 		}
 
 		public void MagnetBalls ( MiniGameBall ball, float dist )
 		{
 			foreach ( var b in _inGameBalls )
 			{
-				if ( b.CanMagnet ( ) )
+				if ( b != ball && b.CanMagnet ( ) && Vector2.Distance ( ball.transform.position , b.transform.position ) <= dist )
 				{
 					if ( GetMergeResult ( ball , b ) != -1 )
 					{
 						TryMergeBalls ( ball , b );
+						break;
 					}
 				}
 			}
