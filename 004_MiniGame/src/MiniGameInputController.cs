@@ -29,14 +29,14 @@ namespace MiniGame
 		/// </summary>
 		public void OnPointerClick ( PointerEventData eventData )
 		{
-			if ( IsDragging ) return;
+			if ( _dragX > minDragX ) return;
 			IsClicked = true;
 			Vector2 pos  = ( eventData.position / Scale - Offset ) / ScreenSize;
 			Vector2 wpos = WorldSize * pos;
 			ClickWorldPos = wpos - WorldSize * .5f;
 		}
 
-		public void OnPointerDown ( PointerEventData eventData ) { }
+		public void OnPointerDown ( PointerEventData eventData ) { _dragX = 0; }
 
 		public void OnPointerUp ( PointerEventData eventData ) { }
 
@@ -59,7 +59,7 @@ namespace MiniGame
 
 		public void OnEndDrag ( PointerEventData eventData )
 		{
-			if ( IsDragging )
+			if ( _dragX > minDragX )
 			{
 				IsDragging     = false;
 				IsDragReleased = true;
