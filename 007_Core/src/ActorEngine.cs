@@ -98,6 +98,7 @@ namespace Core
                     // If this node itself was removed, its prev neighbour's next now points at the
                     // node that followed it, so the walk resumes there.
                     if (node.disposed && prev != null) next = prev.next;
+                    else if (!node.disposed) next = node.next;
                 }
                 else next = node.next;
 
@@ -128,6 +129,7 @@ namespace Core
                 {
                     i--;
                     if (node.disposed && prev != null) next = prev.next;
+                    else if (!node.disposed) next = node.next;
                 }
                 else next = node.next;
 
@@ -158,6 +160,7 @@ namespace Core
                 {
                     i--;
                     if (node.disposed && prev != null) next = prev.next;
+                    else if (!node.disposed) next = node.next;
                 }
                 else next = node.next;
 
@@ -287,8 +290,8 @@ namespace Core
         public IActorMaster AddController(IActorController controller, bool register = true)
         {
             var actor = controller.Actor ?? (controller.Actor = new ActorMaster());
-            actor.AddController(controller);
             if (register) RegisterActor(actor);
+            actor.AddController(controller);
             return actor;
         }
 
@@ -300,8 +303,9 @@ namespace Core
         {
             if (controller.Actor != null)
             {
-                UnRegisterActor(controller.Actor);
-                controller.Actor.RemoveController(controller);
+                var actor = controller.Actor;
+                actor.RemoveController(controller);
+                UnRegisterActor(actor);
             }
         }
 
