@@ -22,8 +22,8 @@ namespace Core
         public void Remove(T node)
         {
             if (!hasNext) return;
-            // Splices the matched node out by taking over its successor. The removed node keeps
-            // its own link.
+            // Splices the matched node out by taking over its successor. The removed node's own
+            // link is reset.
             if (ReferenceEquals(nextNode, node))
             {
                 if (nextNode.Link.hasNext)
@@ -33,6 +33,8 @@ namespace Core
                     hasNext = false;
                     nextNode = null;
                 }
+                node.Link.hasNext = false;
+                node.Link.nextNode = null;
             }
             else nextNode.Link.Remove(node);
         }
