@@ -11,6 +11,7 @@ namespace Core
         private IActorMaster _actor;
         [SerializeField] private bool scanControllers = true;
         [SerializeField] private bool unregisterOnDisable = true;
+        private bool _started;
 
         private void Awake()
         {
@@ -38,12 +39,18 @@ namespace Core
         private void Start()
         {
             ActorEngine.instance.RegisterActor(_actor);
+            _started = true;
+        }
+
+        private void OnEnable()
+        {
+            if (_started && unregisterOnDisable)
+                ActorEngine.instance.RegisterActor(_actor);
         }
 
         private void OnDisable()
         {
-            // The actor is not registered again when the object is re-enabled, because Start runs
-            // only once.
+            // The actor is registered again in OnEnable when the object is re-enabled after Start.
             if (unregisterOnDisable)
                 ActorEngine.instance.UnRegActorIfNot(_actor);
         }
