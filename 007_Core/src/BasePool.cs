@@ -41,7 +41,7 @@ namespace Core
             pool = new List<T>(capacity);
         }
 
-        protected BasePool() : this(0)
+        protected BasePool() : this(DefaultCapacity)
         {
             
         }
