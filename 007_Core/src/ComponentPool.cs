@@ -68,6 +68,8 @@ namespace Core
         protected override void PoolSpawnObject(T instance, int index)
         {
             var tr = instance.transform;
+            if (_stayWorldPos != null)
+                tr.SetParent(_parent, (bool)_stayWorldPos);
             if (_spawnPos != null)
                 tr.position = (Vector3)_spawnPos;
             if (_spawnRot != null)
