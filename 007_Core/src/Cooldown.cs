@@ -29,6 +29,7 @@ namespace Core
             length = cd.length;
             timer = cd.timer;
             speed = cd.speed;
+            useDelta = cd.useDelta;
             onReady = cd.onReady;
         }
 
