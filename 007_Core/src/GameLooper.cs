@@ -12,6 +12,7 @@ namespace Core
         private List<IGameLooper> m_UpdateList;
         private List<IGameLooper> m_LateUpdateList;
         private List<IGameLooper> m_FixedUpdateList;
+        private readonly List<IGameLooper> m_UpdateBuffer = new List<IGameLooper>(32);
         public bool active = true;
         public bool updating = true;
         /// <summary>
@@ -89,12 +90,13 @@ namespace Core
             var deltaTime = Time.deltaTime;
             // A zero delta, for example while timeScale is 0, skips the whole frame.
             if (deltaTime <= 0) return;
-            // Count is cached, so removing a looper during the loop can make the index run past
-            // the end of the list.
-            var count = m_UpdateList.Count;
+            // Iterates a copy of the list, so loopers may be added or removed during the loop.
+            m_UpdateBuffer.Clear();
+            m_UpdateBuffer.AddRange(m_UpdateList);
+            var count = m_UpdateBuffer.Count;
             for (int i = 0; i < count; i++)
             {
-                m_UpdateList[i].OnUpdate(deltaTime);
+                m_UpdateBuffer[i].OnUpdate(deltaTime);
             }
         }
 
@@ -104,10 +106,12 @@ namespace Core
             if (!fixedUpdating) return;
             var deltaTime = Time.fixedDeltaTime;
             if (deltaTime <= 0) return;
-            var count = m_FixedUpdateList.Count;
+            m_UpdateBuffer.Clear();
+            m_UpdateBuffer.AddRange(m_FixedUpdateList);
+            var count = m_UpdateBuffer.Count;
             for (int i = 0; i < count; i++)
             {
-                m_FixedUpdateList[i].OnFixedUpdate(deltaTime);
+                m_UpdateBuffer[i].OnFixedUpdate(deltaTime);
             }
         }
 
@@ -117,10 +121,12 @@ namespace Core
             if (!lateUpdating) return;
             var deltaTime = Time.deltaTime;
             if (deltaTime <= 0) return;
-            var count = m_LateUpdateList.Count;
+            m_UpdateBuffer.Clear();
+            m_UpdateBuffer.AddRange(m_LateUpdateList);
+            var count = m_UpdateBuffer.Count;
             for (int i = 0; i < count; i++)
             {
-                m_LateUpdateList[i].OnLateUpdate(deltaTime);
+                m_UpdateBuffer[i].OnLateUpdate(deltaTime);
             }
         }
     }
