@@ -83,11 +83,12 @@ namespace Core
 
         /// <summary>
         /// Keeps the PoolData entry, so later spawns reuse the same emptied pool. The key read is
-        /// the argument's PrefabId, which is set only on instances returned by PoolGet.
+        /// the argument's GameObject instance id, or its PrefabId when it is an instance returned by PoolGet.
         /// </summary>
         public void Clear(T prefab)
         {
-            if (m_Pool.TryGetValue(prefab.PrefabId, out var poolData))
+            if (m_Pool.TryGetValue(prefab.gameObject.GetInstanceID(), out var poolData)
+                || m_Pool.TryGetValue(prefab.PrefabId, out poolData))
             {
                 poolData.pool.DestroyAll();
             }
