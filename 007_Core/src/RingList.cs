@@ -56,7 +56,7 @@ namespace Core
             // ever returning to empty.
             T result = Get(indexer);
             int oldIndexer = indexer--;
-            indexer = Index(oldIndexer);
+            indexer = Index(indexer);
             return result;
         }
 
