@@ -94,7 +94,18 @@ namespace Core
                     continue;
                 }
 
+                EventAction<T> next = index + 1 < _events.Count ? _events[index + 1] : null;
                 e.Invoke(arg);
+                int at = _events.IndexOf(e);
+                if (at < 0)
+                {
+                    // The listener left the list during the call; resume at the entry that followed it.
+                    at = next != null ? _events.IndexOf(next) : -1;
+                    index = at >= 0 ? at - 1 : index - 1;
+                    continue;
+                }
+
+                index = at;
                 if (e.IsDead())
                 {
                     _events.RemoveAt(index--);
