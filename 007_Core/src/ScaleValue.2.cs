@@ -136,18 +136,18 @@ namespace Core
             byte maxLayer = 0;
             var total = default(T);
             float p = 1;
-            float start = 0f;
+            float start = -1f;
             var force = default(T);
             m_RealValue = m_BaseValue;
             for (var i = 0; i < m_ScaleList.Count; i++)
             {
                 var entry = m_ScaleList[i];
-                if (entry.wasted) continue;
+                if (entry.wasted || entry.layer < maxLayer) continue;
                 if (maxLayer < entry.layer)
                 {
                     total = default(T);
                     p     = 1;
-                    start = 0f;
+                    start = -1f;
                     force = default(T);
                     maxLayer = entry.layer;
                 }
@@ -160,8 +160,8 @@ namespace Core
                         p += entry.percent;
                         break;
                     case ScaleType.Force:
-                        // The most recently added Force entry on the top layer wins; start 0 means
-                        // no Force applied.
+                        // The most recently added Force entry on the top layer wins; a negative
+                        // start means no Force applied.
                         if (start < entry.start)
                         {
                             start = entry.start;
@@ -171,7 +171,7 @@ namespace Core
                 }
             }
 
-            if (start > 0f)
+            if (start >= 0f)
             {
                 m_RealValue = force;
             }
@@ -200,12 +200,11 @@ namespace Core
                     entry.wasted   = true;
                     if (entry.wastedRemove)
                     {
-                        // Removing shifts the list, so the scan restarts from the beginning;
-                        // entries already stepped in this pass get stepped again and lose another
-                        // charge.
+                        // Removing shifts the list, so the index steps back to visit the next
+                        // entry without stepping earlier entries again.
                         Remove(entry);
-                        UpdateScales();
-                        return;
+                        i--;
+                        count--;
                     }
                 }
             }
