@@ -307,13 +307,14 @@ namespace Core
             stateTimeLast += delta;
             //update entering groups
             {
-                var count = m_UpdateGroups.Count;
-                for (var i = 0; i < count; i++)
+                for (var i = 0; i < m_UpdateGroups.Count; i++)
                 {
                     m_UpdateGroups[i].Complete (delta);
                 }
             }
             //update state
+            if (current == null)
+                return;
             var cid = current.id;
             var complete = current.Complete (delta);
             if (current == null)
@@ -565,7 +566,7 @@ namespace Core
                 EnteringGroups ();
                 OnStateChange (state.id);
                 StateChanged?.Invoke (new StateChangeData { prev = lastState, curr = state });
-                if (state.updateNow)
+                if (state.updateNow && current == state)
                 {
                     current.OnUpdate (m_DeltaTime);
                 }
