@@ -71,7 +71,7 @@ namespace Core
         
         private void Awake()
         {
-            if(instance)
+            if(instance && instance != this)
             {
                 Destroy(gameObject);
                 return;
