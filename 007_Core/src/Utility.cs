@@ -69,10 +69,15 @@ namespace Core
         /// <summary> 给列表随机排序 </summary>
         public static IList<T> RandomSort<T>(this IList<T> list)
         {
-            // The comparer is random and not consistent, so the result is not a uniform shuffle,
-            // and a sort may reject it. Differences under 0.01 truncate to 0, which counts as
-            // equal.
-            list.Sort((x, y) => ((int)((UnityEngine.Random.value - UnityEngine.Random.value) * 100)));
+            // Shuffles in place by swapping each slot with a random slot at or before it, so every
+            // order is equally likely.
+            for (int i = list.Count - 1; i > 0; i--)
+            {
+                var j = UnityEngine.Random.Range(0, i + 1);
+                var tmp = list[i];
+                list[i] = list[j];
+                list[j] = tmp;
+            }
             return list;
         }
 
