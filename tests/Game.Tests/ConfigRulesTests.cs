@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using Config;
 using Xunit;
 
@@ -53,6 +55,24 @@ namespace Game.Tests
             Assert.Null(ConfigItem.FindOfId(999999, false));
             Assert.Throws<System.NullReferenceException>(() => ConfigItem.FindOfId(999999));
             Assert.All(ConfigQuest.FindOfHotel(1001, QuestCategory.Main), q => Assert.Equal(QuestCategory.Main, q.category));
+        }
+
+        [Fact]
+        public void Config_numbers_and_dates_read_the_same_on_a_device_of_another_locale()
+        {
+            using var game = TestGame.Start();
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // the point is a group separator there
+                Assert.Equal(0.1f, ConfigVariable.GetPetIqOdds());
+                CultureInfo.CurrentCulture = new CultureInfo("th-TH"); // a Buddhist-era calendar
+                Assert.Equal(2, ConfigActivity.GetWeekOf(new DateTime(2024, 1, 21), 2001)); // two weeks past the base Sunday
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
