@@ -255,5 +255,22 @@ namespace Game.Tests
             Assert.Equal(coins + 2 * 500 + 1000, Coins);
             Assert.Equal(2, CheckInData.Data.day);
         }
+
+        [Fact]
+        public void Job11_the_quest_screen_reopened_while_it_closes_finishes_the_close_and_stays_open()
+        {
+            using var game = TestGame.Start(run: true);
+            Screens();
+            QuestScreen();
+            UIController<UIQuest>.OpenUI(); // UIMain.OnClickQuest
+            game.Frames(30);
+            var closed = false;
+            UIController<UIQuest>.CloseUI(false, () => closed = true);
+            game.Frames(5); // the close animation takes 0.3 s
+            UIController<UIQuest>.OpenUI();
+            game.Frames(30);
+            Assert.True(closed);
+            Assert.True(UIController<UIQuest>.IsUIOpen);
+        }
     }
 }

@@ -4,6 +4,8 @@ using Core;
 using GameCode;
 using GameCode.Data;
 using GameCode.UI;
+using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -28,6 +30,19 @@ namespace Game.Tests
         public void Job01_the_game_runs_on_through_the_map_start()
         {
             using var game = TestGame.Start(run: true);
+        }
+
+        [Fact]
+        public void Job01_an_address_whose_load_failed_loads_when_it_is_asked_for_again()
+        {
+            using var game = TestGame.Start();
+            var loaded = 0;
+            ClassSingleton<AssetManager>.instance.GetAsync<GameObject>("InGameCamera", _ => loaded++);
+            game.Frames(2); // not in the repository: the load fails
+            Prefabs.Serve("InGameCamera", Player.CreatePrefab("InGameCamera"));
+            ClassSingleton<AssetManager>.instance.GetAsync<GameObject>("InGameCamera", _ => loaded++);
+            game.Frames(2);
+            Assert.Equal(1, loaded);
         }
     }
 }
