@@ -482,5 +482,23 @@ namespace Game.Tests
             var day = data.GetGuestRoomStatsIncome() + data.GetServeRoomStatsIncome() + data.GetParkingHourGain() * 24;
             Assert.InRange(data.CalcSponsorPrize(), day * 0.05f, day * 0.3f);
         }
+
+        [Fact]
+        public void A_guest_leaves_a_finished_room_action_alone_while_it_cools_down_and_may_take_it_up_again_after()
+        {
+            using var game = TestGame.Start(run: true);
+            var scheduler = new GameObject("SchedulerGuest").AddComponent<SchedulerGuest>();
+            var tv = ConfigAction.FindAction(ActionType.WatchTv);
+            var acts = new MyActions();
+            acts.StartAction(ActionType.WatchTv, TimeSystem.totalTime); // as the guest's status starts and stops it
+            acts.StopAction(ActionType.WatchTv);
+            ActionType Next() => scheduler.FindGuestRoomActionRandom(new List<ActionType> { ActionType.WatchTv }, acts).actionId;
+
+            Player.FrameStep = 1; // 120 game seconds a frame
+            game.Frames((int)tv.timeLength / 120 + 1);
+            Assert.Equal(ActionType.Idle, Next());
+            game.Frames((int)tv.cd / 120);
+            Assert.Equal(ActionType.WatchTv, Next());
+        }
     }
 }

@@ -168,5 +168,19 @@ namespace Game.Tests
                 Assert.Equal(0, HotelData.Data.GetCoin);
             }
         }
+
+        [Fact]
+        public void Job16_skipping_the_night_runs_each_timed_event_from_the_clocks_second_to_the_get_up_time_once()
+        {
+            using var game = TestGame.Start(run: true);
+            var clock = ClassSingleton<TimeSystem>.instance;
+            var runs = new int[2];
+            clock.AddTimeEvent(new TimeAction { timeId = 20000, action = () => runs[0]++ });
+            clock.AddTimeEvent(new TimeAction { timeId = 40000, action = () => runs[1]++ });
+            clock.SetTime(new TimeSpan(2, 0, 0)); // the clock reaches 2:00 and runs its event
+            Singleton<HotelManager>.instance.SkipNight();
+            Assert.Equal(Tools.ToSeconds(ConfigGame.Config.getUpTime), TimeSystem.seconds);
+            Assert.Equal(new[] { 1, 1 }, runs);
+        }
     }
 }
