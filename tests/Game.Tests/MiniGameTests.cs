@@ -198,5 +198,61 @@ namespace Game.Tests
             Assert.True(ball.IsDraggable);
             Assert.Empty(host.paid);
         }
+
+        [Fact]
+        public void An_idle_ball_merges_by_magnet_only_with_a_ball_of_its_level_within_its_magnet_distance()
+        {
+            World.Start();
+            var core = StartMiniGame(new Host());
+            core.mergeSpeed = 0;
+            var first = WaitForHangingBall();
+            Tap();
+            var second = WaitForHangingBall(first);
+            first.magnetDist = second.magnetDist = 1;
+            first.transform.position = new Vector3(-2, -3, 0);
+            second.transform.position = new Vector3(2, -3, 0);
+            first.SetIdle();
+            second.SetIdle();
+            Player.RunFrames(10);
+            Assert.True(first.gameObject.activeSelf && second.gameObject.activeSelf);
+            Assert.DoesNotContain(Live(), b => b.id == 1);
+
+            var exceptions = new List<string>();
+            void OnLog(string message, string stack, LogType type) { if (type == LogType.Exception) exceptions.Add(message); }
+            Application.logMessageReceived += OnLog;
+            try
+            {
+                second.transform.position = new Vector3(-1.2f, -3, 0);
+                Player.RunFrames(2);
+            }
+            finally { Application.logMessageReceived -= OnLog; }
+            Assert.Empty(exceptions);
+            Assert.Equal(new Vector3(-2, -3, 0), Live().Single(b => b.id == 1).transform.position);
+            Assert.False(first.gameObject.activeSelf || second.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void Dragging_the_hanging_ball_moves_it_and_letting_go_drops_it_where_it_was_dragged()
+        {
+            World.Start();
+            StartMiniGame(new Host());
+            var ball = WaitForHangingBall();
+            var input = Singleton<MiniGameInputController>.instance;
+            var pointer = new PointerEventData(EventSystem.current) { delta = new Vector2(50, 0) };
+            input.OnPointerDown(pointer);
+            input.OnBeginDrag(pointer);
+            input.OnDrag(pointer);
+            Player.RunFrames(1);
+            var x = ball.transform.position.x;
+            Assert.True(x > 0);
+
+            // The release: up, then the click that Unity sends after a drag on the same object, then the end of the drag.
+            input.OnPointerUp(pointer);
+            input.OnPointerClick(pointer);
+            input.OnEndDrag(pointer);
+            Player.RunFrames(1);
+            Assert.False(ball.IsDraggable);
+            Assert.Equal(x, ball.transform.position.x);
+        }
     }
 }
