@@ -46,5 +46,24 @@ namespace Game.Tests
             Assert.True(cooldown.Update());
             Assert.Equal(1, fired);
         }
+
+        [Fact]
+        public void An_actor_that_unregisters_a_later_actor_during_its_update_leaves_the_rest_updating()
+        {
+            World.Start();
+            var engine = new ActorEngine();
+            var first = new GameCode.CountdownController(0f);
+            var second = new GameCode.CountdownController(5f);
+            var third = new GameCode.CountdownController(5f);
+            engine.AddController(first);
+            engine.AddController(second);
+            engine.AddController(third);
+            first.TimeoutEvent += () => engine.RemoveController(second);
+
+            engine.OnUpdate(0.5f);
+
+            Assert.False(engine.IsRegistered(second));
+            Assert.Equal(0.1f, third.Percent, 3);
+        }
     }
 }
