@@ -739,7 +739,7 @@ namespace GameCode
             return tcs.Task;
         }
 
-        private static string[] GetTimeZone(SystemLanguage language)
+        private static string[] GetTimeServers(SystemLanguage language)
         {
             switch (language)
             {
@@ -796,7 +796,7 @@ namespace GameCode
         {
             var requests = new HashSet<ServerTimeRequestData>();
             var disposable = new CompositeDisposable();
-            foreach (var url in GetTimeZone(GameConst.TimeZone))
+            foreach (var url in GetTimeServers(GameConst.TimeServerLanguage))
             {
                 var request = new ServerTimeRequestData(url);
                 requests.Add(request);

@@ -10,6 +10,6 @@ namespace GameCode
     {
         public static readonly SystemLanguage Language = SystemLanguage.Afrikaans;
 
-        public static readonly SystemLanguage TimeZone = SystemLanguage.English;
+        public static readonly SystemLanguage TimeServerLanguage = SystemLanguage.English;
     }
 }
