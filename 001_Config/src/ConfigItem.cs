@@ -72,17 +72,17 @@ namespace Config
       /// </summary>
       public RoomType Id2RoomType()
       {
-        string text = this.id.ToString();
-        string s;
-        if (text.Length > 6)
+        string idText = this.id.ToString();
+        string roomTypeText;
+        if (idText.Length > 6)
         {
-          s = text.Substring(0, 2);
+          roomTypeText = idText.Substring(0, 2);
         }
         else
         {
-          s = text[0].ToString();
+          roomTypeText = idText[0].ToString();
         }
-        return (RoomType)int.Parse(s);
+        return (RoomType)int.Parse(roomTypeText);
       }
       public ConfigItem.Data Next()
       {
@@ -146,17 +146,17 @@ namespace Config
       /// </summary>
       public float CalcLevelUpCost(int targetLevel = -1)
       {
-        float num = 0f;
+        float cost = 0f;
         ConfigItem.Data data = this;
         targetLevel = ((targetLevel != -1) ? targetLevel : this.GetMaxLevel.level);
-        int num2 = 0;
-        while (data != null && data.level < targetLevel && num2 < 1000)
+        int steps = 0;
+        while (data != null && data.level < targetLevel && steps < 1000)
         {
-          num += data.levelUpCost;
+          cost += data.levelUpCost;
           data = data.Next();
-          num2++;
+          steps++;
         }
-        return num;
+        return cost;
       }
       private ConfigItem.Data _maxLevel;
       /// <summary>
@@ -169,13 +169,13 @@ namespace Config
         {
           return this;
         }
-        int num = 999;
+        int hopsLeft = 999;
         ConfigItem.Data data = ConfigItem.FindOfId(this.nextLevelId, false);
         while (data != null && data.HasNextLevel && data != this)
         {
           data = ConfigItem.FindOfId(data.nextLevelId, false);
-          num--;
-          if (num <= 0)
+          hopsLeft--;
+          if (hopsLeft <= 0)
           {
             Debug.LogError(string.Format("检查道具配置表等级:{0}", this.id));
             return data;

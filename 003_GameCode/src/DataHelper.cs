@@ -70,19 +70,19 @@ namespace GameCode
             switch (rt)
             {
                 case PlayerItemType.Coin:
-                    bool b1 = Data.HotelData.Data.EnoughMoney(value);
+                    bool enoughMoney = Data.HotelData.Data.EnoughMoney(value);
                     // The single & evaluates both sides. This throws only when funds are short and
                     // throwException is set.
-                    if (!b1 & throwException)
+                    if (!enoughMoney & throwException)
                         throw LocalizationManager.NewException("NoMoreGold");
-                    return b1;
+                    return enoughMoney;
                 case PlayerItemType.Gems:
                     // Gem counts are integers, so a fractional price is truncated here. For
                     // example, 2.9 is checked as 2.
-                    bool b2 = Data.PlayerData.Data.EnoughGems((int)value);
-                    if (!b2 & throwException)
+                    bool enoughGems = Data.PlayerData.Data.EnoughGems((int)value);
+                    if (!enoughGems & throwException)
                         throw LocalizationManager.NewException("NoMoreGems");
-                    return b2;
+                    return enoughGems;
                 default:
                     return false;
             }

@@ -38,7 +38,7 @@ namespace GameCode
         {
             this.isDone = (Func<bool>) (() =>
             {
-                bool flag = true;
+                bool allCompleted = true;
                 using (List<Task>.Enumerator enumerator = this._tasks.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
@@ -52,11 +52,11 @@ namespace GameCode
                         }
 
                         if (!current.IsCompleted)
-                            flag = false;
+                            allCompleted = false;
                     }
                 }
 
-                return flag;
+                return allCompleted;
             });
         }
 

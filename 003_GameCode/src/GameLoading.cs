@@ -108,10 +108,10 @@ namespace GameCode
                         float realProgValue = this._currLoadingTask.GetRealProgValue();
                         // The current task fills the span from its start value to start +
                         // taskStep. Example: start 2, step 3, real progress 0.5 gives 3.5.
-                        float num = UnityEngine.Mathf.Lerp(this._currTaskStartValue, this._currTaskStartValue + this._currLoadingTask.taskStep, realProgValue);
+                        float taskValue = UnityEngine.Mathf.Lerp(this._currTaskStartValue, this._currTaskStartValue + this._currLoadingTask.taskStep, realProgValue);
                         // Max keeps the bar from moving backwards when a work's reported progress
                         // drops.
-                        this._currLoadingValue = UnityEngine.Mathf.Max(this._currLoadingValue, num);
+                        this._currLoadingValue = UnityEngine.Mathf.Max(this._currLoadingValue, taskValue);
                         // Dividing by the total turns step units into 0..1. With steps 2 and 3, a
                         // value of 3.5 shows 0.7.
                         this.SetProgressBar(this._currLoadingValue / this._totalStepLength);
@@ -136,15 +136,15 @@ namespace GameCode
         /// </summary>
         private float CalcCurrTaskStepStartValue()
         {
-            float num = 0.0f;
+            float stepSum = 0.0f;
             for (int index = 0; index < this._loadingTasks.Count; ++index)
             {
-                num += this._loadingTasks[index].taskStep;
+                stepSum += this._loadingTasks[index].taskStep;
                 if (index == this._currLoadingTaskIndex)
                     break;
             }
 
-            return num;
+            return stepSum;
         }
 
         private void CorrectLoadingProgress()

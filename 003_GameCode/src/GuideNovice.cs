@@ -128,16 +128,16 @@ namespace GameCode
                 // 600 seconds, long enough that the meal does not finish while the tutorial is
                 // still explaining.
                 var time = 600f;
-                var controller1 = _checkedInGuest.GetComponent<GuestController>();
-                controller1.SetItemActionTime(time);
-                var order = Room<RoomDining>.Instance.FindOrder(controller1);
+                var controller = _checkedInGuest.GetComponent<GuestController>();
+                controller.SetItemActionTime(time);
+                var order = Room<RoomDining>.Instance.FindOrder(controller);
                 if (order != null)
                 {
                     order.timeLength = time;
                 }
                 else
                 {
-                    Dbg.ErrorO(this, $"OrderNotFound: {controller1}");
+                    Dbg.ErrorO(this, $"OrderNotFound: {controller}");
                 }
             };
             bt.FindTask<Invoke>("OnSuccess").action = () => { BehaviorTree.SetVariableValue("Eat", true); };

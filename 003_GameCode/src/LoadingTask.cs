@@ -101,10 +101,10 @@ namespace GameCode
         /// </summary>
         public float GetRealProgValue()
         {
-            float num = 0.0f;
+            float progressSum = 0.0f;
             foreach (ILoadingWork work in this._works)
-                num += work.GetProgress();
-            return num / (float) this._works.Count;
+                progressSum += work.GetProgress();
+            return progressSum / (float) this._works.Count;
         }
 
         public void AddWork(ILoadingWork work) => this._works.Add(work);

@@ -38,15 +38,15 @@ namespace GameCode.Data
             {
                 var key = (TKey)obj;
                 var typeName = key + "Data";
-                System.Type t2 = types.FirstOrDefault(rt => rt.Name.Equals(typeName, StringComparison.OrdinalIgnoreCase));
-                if (t2 == null)
+                System.Type dataType = types.FirstOrDefault(rt => rt.Name.Equals(typeName, StringComparison.OrdinalIgnoreCase));
+                if (dataType == null)
                 {
-                    t2 = rdt;
+                    dataType = rdt;
                 }
 
                 // Keys are the enum's int values, so enums with other underlying types will fail
                 // on this cast.
-                _types[(int)obj] = t2;
+                _types[(int)obj] = dataType;
             }
         }
 

@@ -76,21 +76,21 @@ namespace GameCode.SDK
 
         private void UserUnlockRoom(RoomData rd)
         {
-            bool flag1 = false;
-            bool flag2 = false;
+            bool linkTriggered = false;
+            bool ratingTriggered = false;
             if (TriggerUserLink())
             {
-                flag1 = true;
+                linkTriggered = true;
                 UITool.UIMainOnlyAction(OpenUISdkAuthProvider);
             }
 
             if (TriggerUserRating())
             {
-                flag2 = true;
+                ratingTriggered = true;
                 UIMain.Instance.ShowRateButton(true);
             }
 
-            if (flag1 && flag2)
+            if (linkTriggered && ratingTriggered)
             {
                 Telecaster.instance.UnRegisterOnNextFrame(Msg.RoomUnlock, "User");
             }

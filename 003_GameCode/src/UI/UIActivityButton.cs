@@ -73,35 +73,35 @@ namespace GameCode.UI
         /// </summary>
         private void SetFoldButtonStatus(string status, bool immediate = false)
         {
-            RectTransform component1 = this.GetComponent<RectTransform>();
-            Image component2 = this.fold.GetComponent<Image>();
+            RectTransform panel = this.GetComponent<RectTransform>();
+            Image foldImage = this.fold.GetComponent<Image>();
             RectTransform rectTransform = this.hotelIcon.rectTransform;
             switch (status)
             {
                 case "Fold":
-                    component2.transform.localScale = new Vector3(-1f, 1f, 1f);
+                    foldImage.transform.localScale = new Vector3(-1f, 1f, 1f);
                     if (immediate)
                     {
-                        component1.anchoredPosition = new Vector2(-component1.sizeDelta.x,
-                            component1.anchoredPosition.y);
+                        panel.anchoredPosition = new Vector2(-panel.sizeDelta.x,
+                            panel.anchoredPosition.y);
                         rectTransform.anchoredPosition = new Vector2(40f, rectTransform.anchoredPosition.y);
                         break;
                     }
 
-                    double num1 = (double) -component1.sizeDelta.x / 2.0;
-                    component1.DOAnchorPosX((float) num1, 0.2f);
+                    double foldedX = (double) -panel.sizeDelta.x / 2.0;
+                    panel.DOAnchorPosX((float) foldedX, 0.2f);
                     rectTransform.DOAnchorPosX(40f, 0.2f);
                     break;
                 case "Unfold":
-                    component2.transform.localScale = new Vector3(1f, 1f, 1f);
+                    foldImage.transform.localScale = new Vector3(1f, 1f, 1f);
                     if (immediate)
                     {
-                        component1.anchoredPosition = new Vector2(0.0f, component1.anchoredPosition.y);
+                        panel.anchoredPosition = new Vector2(0.0f, panel.anchoredPosition.y);
                         rectTransform.anchoredPosition = new Vector2(-80f, rectTransform.anchoredPosition.y);
                         break;
                     }
 
-                    component1.DOAnchorPosX(0.0f, 0.2f);
+                    panel.DOAnchorPosX(0.0f, 0.2f);
                     rectTransform.DOAnchorPosX(-80f, 0.2f);
                     break;
             }

@@ -65,10 +65,10 @@ namespace GameCode.UI
         private void SetCurrEarnProgress(float earn, bool tween = false)
         {
             // Example: earn 750 with MaxGoal 1000 gives 0.75.
-            float num1 = (float) ((double) earn / this.Config.MaxGoal);
+            float targetFillAmount = (float) ((double) earn / this.Config.MaxGoal);
             if (!tween)
             {
-                this.progress.fillAmount = num1;
+                this.progress.fillAmount = targetFillAmount;
             }
             else
             {
@@ -76,19 +76,19 @@ namespace GameCode.UI
                 float prevFillAmount = this.progress.fillAmount;
                 // Each tween frame checks whether the fill crossed a goal since the last frame,
                 // and if so spawns a bloom effect on that star.
-                DOFillAmount(this.progress, num1, 1f).onUpdate = new TweenCallback(() =>
+                DOFillAmount(this.progress, targetFillAmount, 1f).onUpdate = new TweenCallback(() =>
                 {
-                    float num2 = this.progress.fillAmount;
+                    float fillAmount = this.progress.fillAmount;
                     for (int index = 1; index <= 3; ++index)
                     {
                         Config.ConfigActivity.Data config = this.Config;
                         if (config != null)
                         {
-                            float num3 = (float) (config.GetGoalOfIndex(index).Item1 / dmax);
+                            float goalFillAmount = (float) (config.GetGoalOfIndex(index).Item1 / dmax);
                             // The fill must be below the goal on the previous frame and at or
                             // above it now, so this fires once per upward crossing and never while
                             // falling.
-                            if ((double) prevFillAmount < (double) num3 && (double) num2 >= (double) num3)
+                            if ((double) prevFillAmount < (double) goalFillAmount && (double) fillAmount >= (double) goalFillAmount)
                             {
                                 RectTransform activeOfIndex = this.goalStars.pool.GetActiveOfIndex(index - 1);
                                 Transform transform = ClassSingleton<PoolManager>.instance
@@ -100,7 +100,7 @@ namespace GameCode.UI
                         }
                     }
 
-                    prevFillAmount = num2;
+                    prevFillAmount = fillAmount;
                 });
             }
 

@@ -145,28 +145,28 @@ namespace GameCode.UI
             _state.SetState(Single);
         }
 
-        private void AsSingle(Action a1)
+        private void AsSingle(Action onOk)
         {
-            OnOk = a1;
+            OnOk = onOk;
             AsSingle();
         }
 
-        private void AsSingle(string msg, Action a1)
+        private void AsSingle(string msg, Action onOk)
         {
-            AsSingle(a1);
+            AsSingle(onOk);
             SetMessage(msg);
         }
 
-        private void AsDouble(string msg, Action a1, Action a2 = null)
+        private void AsDouble(string msg, Action onOk, Action onNo = null)
         {
             SetMessage(msg);
-            AsDouble(a1, a2);
+            AsDouble(onOk, onNo);
         }
 
-        private void AsDouble(Action a1, Action a2 = null)
+        private void AsDouble(Action onOk, Action onNo = null)
         {
-            OnOk = a1;
-            OnNo = a2;
+            OnOk = onOk;
+            OnNo = onNo;
             AsDouble();
         }
 
@@ -198,45 +198,45 @@ namespace GameCode.UI
             });
         }
 
-        public static void ShowAsDouble(string msg, Action a1 = null, Action a2 = null)
+        public static void ShowAsDouble(string msg, Action onOk = null, Action onNo = null)
         {
             OpenUI(message =>
             {
                 message.AsNormal();
-                message.AsDouble(msg, a1, a2);
+                message.AsDouble(msg, onOk, onNo);
             });
         }
 
-        public static void ShowAsDouble(LocalizedString ls, Action a1 = null, Action a2 = null)
+        public static void ShowAsDouble(LocalizedString ls, Action onOk = null, Action onNo = null)
         {
             OpenUI(message =>
             {
                 message.AsNormal();
-                UITool.OnLocalizedText(ls, msg => { message.AsDouble(msg, a1, a2); });
+                UITool.OnLocalizedText(ls, msg => { message.AsDouble(msg, onOk, onNo); });
             });
         }
 
-        public static void ShowAsDouble(Action<UIMessage> onOpen, Action a1 = null, Action a2 = null)
+        public static void ShowAsDouble(Action<UIMessage> onOpen, Action onOk = null, Action onNo = null)
         {
             OpenUI(message =>
             {
                 message.AsNormal();
-                message.AsDouble(a1, a2);
+                message.AsDouble(onOk, onNo);
                 onOpen?.Invoke(message);
             });
         }
 
-        public static void ShowAsSingle(Action<UIMessage> onOpen, Action a1 = null)
+        public static void ShowAsSingle(Action<UIMessage> onOpen, Action onOk = null)
         {
             OpenUI(message =>
             {
                 message.AsNormal();
-                message.AsSingle(a1);
+                message.AsSingle(onOk);
                 onOpen?.Invoke(message);
             });
         }
 
-        public static void ShowAsSingle(string tableName, string key, Action a1 = null,
+        public static void ShowAsSingle(string tableName, string key, Action onOk = null,
             Action<UIMessage> onOpen = null)
         {
             ShowAsSingle(ui =>
@@ -245,10 +245,10 @@ namespace GameCode.UI
                 ui.AsNormal();
                 // The message arrives asynchronously after the dialog is already showing.
                 UITool.GetLocalizedText(tableName, key).OnSuccess(ui.SetMessage);
-            }, a1);
+            }, onOk);
         }
 
-        public static void ShowAsDouble(string tableName, string key, Action a1 = null, Action a2 = null,
+        public static void ShowAsDouble(string tableName, string key, Action onOk = null, Action onNo = null,
             Action<UIMessage> onOpen = null)
         {
             ShowAsDouble(ui =>
@@ -256,7 +256,7 @@ namespace GameCode.UI
                 onOpen?.Invoke(ui);
                 ui.AsNormal();
                 UITool.GetLocalizedText(tableName, key).OnSuccess(ui.SetMessage);
-            }, a1, a2);
+            }, onOk, onNo);
         }
 
         public static void ShowAsDouble(string tableName, string key, Action<UIMessage> onOpen = null)

@@ -64,9 +64,9 @@ namespace GameCode.UI
             videoButton.onClick.AddListener(OnClickVideo);
             gemsButton.onClick.AddListener(OnClickGems);
             // Config variable 3 holds the gem price in slot 1 and the multiplier in slot 2.
-            var v3 = Config.ConfigVariable.FindOfId(3);
-            _gemsNum = v3.AsInt(1);
-            _gemsTimes = v3.AsInt(2);
+            var offlineGems = Config.ConfigVariable.FindOfId(3);
+            _gemsNum = offlineGems.AsInt(1);
+            _gemsTimes = offlineGems.AsInt(2);
             hireButton.onClick.AddListener(OnClickHire);
         }
 
@@ -144,10 +144,10 @@ namespace GameCode.UI
 
         private void OnGemsChange(uint gems)
         {
-            var v3 = Config.ConfigVariable.FindOfId(3);
+            var offlineGems = Config.ConfigVariable.FindOfId(3);
             // This re-reads variable 3 on every gems change instead of using the cached _gemsNum,
             // although both give the same price.
-            gemsButton.GetComponent<UIStateHelper>().SetState(PlayerData.Data.EnoughGems(v3.AsInt(1))?"Ok":"No");
+            gemsButton.GetComponent<UIStateHelper>().SetState(PlayerData.Data.EnoughGems(offlineGems.AsInt(1))?"Ok":"No");
             gemsButton.transform.Find("Num").GetComponent<Text>().text = _gemsNum.ToString();
             gemsButton.transform.Find("X").GetComponent<Text>().text = "X" + _gemsTimes.ToString();
         }
