@@ -36,28 +36,24 @@ namespace GameCode
         /// </summary>
         public void AsTask()
         {
-            this.isDone = (Func<bool>) (() =>
+            this.isDone = () =>
             {
                 bool allCompleted = true;
-                using (List<Task>.Enumerator enumerator = this._tasks.GetEnumerator())
+                foreach (Task current in this._tasks)
                 {
-                    while (enumerator.MoveNext())
+                    if (current.IsFaulted)
                     {
-                        Task current = enumerator.Current;
-                        if (current.IsFaulted)
-                        {
-                            AggregateException exception = current.Exception;
-                            if (exception?.InnerException != null)
-                                throw exception.InnerException;
-                        }
-
-                        if (!current.IsCompleted)
-                            allCompleted = false;
+                        AggregateException exception = current.Exception;
+                        if (exception?.InnerException != null)
+                            throw exception.InnerException;
                     }
+
+                    if (!current.IsCompleted)
+                        allCompleted = false;
                 }
 
                 return allCompleted;
-            });
+            };
         }
 
         public void AddTask(Task task)
@@ -69,7 +65,7 @@ namespace GameCode
             Utility.Union(this._tasks, task);
         }
 
-        public void AsDone() => this.isDone = (Func<bool>) (() => true);
+        public void AsDone() => this.isDone = () => true;
 
         public float GetProgress()
         {

@@ -35,7 +35,7 @@ namespace GameCode
         /// False when no instance exists, so it can be polled before the loading prefab is
         /// instantiated.
         /// </summary>
-        public static bool IsActive => (bool) (UnityEngine.Object) GameCode.GameLoading.instance && GameCode.GameLoading.instance.Status == LoadingStatus.Loading;
+        public static bool IsActive => (bool) GameCode.GameLoading.instance && GameCode.GameLoading.instance.Status == LoadingStatus.Loading;
 
         /// <summary>
         /// Reuses the live instance if there is one. Otherwise it instantiates the "GameLoading"
@@ -44,35 +44,29 @@ namespace GameCode
         /// </summary>
         public static void StartLoading(Action<GameCode.GameLoading> action)
         {
-            if ((bool) (UnityEngine.Object) GameCode.GameLoading.instance)
+            if ((bool) GameCode.GameLoading.instance)
             {
-                Action<GameCode.GameLoading> action1 = action;
-                if (action1 == null)
-                    return;
-                action1(GameCode.GameLoading.instance);
+                action?.Invoke(GameCode.GameLoading.instance);
             }
             else
-                UnityEngine.AddressableAssets.Addressables.InstantiateAsync((object) "GameLoading").Completed +=
-                    (Action<AsyncOperationHandle<GameObject>>) (handle =>
+                UnityEngine.AddressableAssets.Addressables.InstantiateAsync("GameLoading").Completed +=
+                    handle =>
                     {
                         if (handle.Status == UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationStatus.Succeeded)
                         {
-                            Action<GameCode.GameLoading> action2 = action;
-                            if (action2 == null)
-                                return;
                             // The action gets the singleton instance, not the handle's result, so
                             // the prefab must carry this component for instance to be set.
-                            action2(GameCode.GameLoading.instance);
+                            action?.Invoke(GameCode.GameLoading.instance);
                         }
                         else
                         {
-                            Core.Dbg.Error((object)"载入加载场景失败,稍后重试");
+                            Core.Dbg.Error("载入加载场景失败,稍后重试");
                             // After the 3 s timer completes, the whole StartLoading call repeats,
                             // including the instance check.
                             UniRx.Observable.Timer(TimeSpan.FromSeconds(3.0)).DoOnCompleted(
-                                (Action) (() => GameCode.GameLoading.StartLoading(action))).Subscribe();
+                                () => GameCode.GameLoading.StartLoading(action)).Subscribe();
                         }
-                    });
+                    };
         }
 
         private void SetProgressBar(float value) => this.loadingProgress.fillAmount = value;
@@ -92,7 +86,7 @@ namespace GameCode
         {
             if (this._currLoadingTask == null)
             {
-                Core.Dbg.ErrorT((object) this, (object) "载入错误,任务为空");
+                Core.Dbg.ErrorT(this, "载入错误,任务为空");
             }
             else
             {
@@ -165,13 +159,13 @@ namespace GameCode
 
         private GameCode.LoadingTask GetTaskOfIndex(int index)
         {
-            return index >= 0 && index < this._loadingTasks.Count ? this._loadingTasks[index] : (GameCode.LoadingTask) null;
+            return index >= 0 && index < this._loadingTasks.Count ? this._loadingTasks[index] : null;
         }
 
         private GameCode.LoadingTask GetTaskOfName(string taskName)
         {
             return this._loadingTasks.FirstOrDefault<GameCode.LoadingTask>(
-                (Func<GameCode.LoadingTask, bool>) (lt => string.Equals(lt.taskName, taskName)));
+                lt => string.Equals(lt.taskName, taskName));
         }
 
         private void NextLoadingTask()
@@ -209,7 +203,7 @@ namespace GameCode
             this._currLoadingValue = 0.0f;
             this._currLoadingTaskIndex = -1;
             this._totalStepLength = 0.0f;
-            this._currLoadingTask = (GameCode.LoadingTask) null;
+            this._currLoadingTask = null;
         }
 
         private void AddTask(GameCode.LoadingTask task)
@@ -270,27 +264,19 @@ namespace GameCode
         {
             this.ResetLoading();
             if (this.destroyWhenComplete)
-                UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObject);
-            Action complete = this.Complete;
-            if (complete != null)
-                complete();
-            this.Complete = (Action) null;
+                UnityEngine.Object.Destroy(this.gameObject);
+            this.Complete?.Invoke();
+            this.Complete = null;
         }
 
         public void OnTaskDone(GameCode.LoadingTask lt)
         {
-            Action<GameCode.LoadingTask> taskDone = this.TaskDone;
-            if (taskDone == null)
-                return;
-            taskDone(lt);
+            this.TaskDone?.Invoke(lt);
         }
 
         public void OnTaskStart(GameCode.LoadingTask lt)
         {
-            Action<GameCode.LoadingTask> taskStart = this.TaskStart;
-            if (taskStart == null)
-                return;
-            taskStart(lt);
+            this.TaskStart?.Invoke(lt);
         }
     }
 }

@@ -65,9 +65,9 @@ namespace GameCode
 		
 		public void ListenToToyAction() {
 			// Each call adds another handler, so calling this twice registers two listeners.
-			ClassSingleton<ToySystem>.instance.onPlace.Add((Action<ToyData>)(_ => {
+			ClassSingleton<ToySystem>.instance.onPlace.Add(_ => {
 				BehaviorTree.SetVariableValue("ToyPlaced", true);
-			}), 1);
+			}, 1);
 		}
 
 		public override void OnBegin() {

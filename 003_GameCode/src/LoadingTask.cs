@@ -19,7 +19,7 @@ namespace GameCode
         public ILoadingTaskListener listener;
         public bool error;
 
-        public bool Ignore => this._works.TrueForAll((Predicate<ILoadingWork>) (w => w.Ignore));
+        public bool Ignore => this._works.TrueForAll(w => w.Ignore);
 
         public LoadingTask(string name, float step)
         {
@@ -33,12 +33,12 @@ namespace GameCode
         /// </summary>
         public AsyncOperationHandle<string> OnNameText(Text text)
         {
-            return UITool.SetLocalizedString(text, "BuiltInTable", this.taskName, (Func<string, string>) (source =>
+            return UITool.SetLocalizedString(text, "BuiltInTable", this.taskName, source =>
             {
                 if (this.error)
                     throw new Exception();
                 return source;
-            }));
+            });
         }
 
         public void OnUpdate(float deltaTime)
@@ -51,10 +51,7 @@ namespace GameCode
             this.error = false;
             foreach (ILoadingWork loadingWork in this._works)
                 loadingWork.Start();
-            ILoadingTaskListener listener = this.listener;
-            if (listener == null)
-                return;
-            listener.OnTaskStart(this);
+            this.listener?.OnTaskStart(this);
         }
 
         /// <summary>
@@ -83,16 +80,11 @@ namespace GameCode
 
             // Complete runs on every work, ignored and timed-out ones included. It runs once,
             // since isCompleted short-circuits later calls.
-            using (List<ILoadingWork>.Enumerator enumerator = this._works.GetEnumerator())
-            {
-                while (enumerator.MoveNext())
-                    enumerator.Current.Complete();
-            }
+            foreach (ILoadingWork work in this._works)
+                work.Complete();
 
             this.isCompleted = true;
-            ILoadingTaskListener listener = this.listener;
-            if (listener != null)
-                listener.OnTaskDone(this);
+            this.listener?.OnTaskDone(this);
             return true;
         }
 
@@ -104,7 +96,7 @@ namespace GameCode
             float progressSum = 0.0f;
             foreach (ILoadingWork work in this._works)
                 progressSum += work.GetProgress();
-            return progressSum / (float) this._works.Count;
+            return progressSum / this._works.Count;
         }
 
         public void AddWork(ILoadingWork work) => this._works.Add(work);
@@ -116,8 +108,8 @@ namespace GameCode
         public void AddWork<T>(Action<T> lw) where T : BaseLoadingWork, ILoadingWork, new()
         {
             T work = new T();
-            work.start = new Action(() => { lw?.Invoke(work); });
-            this.AddWork((ILoadingWork) work);
+            work.start = () => { lw?.Invoke(work); };
+            this.AddWork(work);
         }
     }
 }

@@ -34,8 +34,8 @@ namespace GameCode.UI
         {
             this._timeSecond = new ReactiveSecond();
             this._state = this.GetComponent<UIStateHelper>();
-            this.button.onClick.AddListener(new UnityAction(this.OnClickButton));
-            this.fold.onClick.AddListener(new UnityAction(this.OnClickFold));
+            this.button.onClick.AddListener(this.OnClickButton);
+            this.fold.onClick.AddListener(this.OnClickFold);
         }
 
         /// <summary>
@@ -47,11 +47,11 @@ namespace GameCode.UI
             this.UpdateHotelIcon();
             // Always opens unfolded, without animation.
             this.SetFoldButtonStatus("Unfold", true);
-            this._timeSecond.second.Subscribe<int>(new Action<int>(this.OnTimeChange))
-                .AddTo<IDisposable>(this.gameObject);
+            this._timeSecond.second.Subscribe(this.OnTimeChange)
+                .AddTo(this.gameObject);
             ClassSingleton<ActivityManager>.instance.ActivityUpdate
-                .Subscribe<ActivityManager>(new System.Action<ActivityManager>(this.OnActivityUpdate))
-                .AddTo<IDisposable>(this.gameObject);
+                .Subscribe(this.OnActivityUpdate)
+                .AddTo(this.gameObject);
         }
 
         private void OnClickFold()
@@ -161,21 +161,19 @@ namespace GameCode.UI
             if (enterMapId == Data.HotelData.HotelId)
                 return;
             UIMessage.ShowAsDouble(
-                (Action<UIMessage>) (message =>
+                message =>
                 {
                     UITool.GetLocalizedText("UIMain", "Activity/Enter",
-                        (Action<string>) (s => message.SetMessage(s)));
+                        s => message.SetMessage(s));
                     UITool.OnLocalizedText(this.enter,
-                        (Action<string>) (s => message.SetOkButtonTitle(s)));
-                }), (Action) (() => Singleton<Game>.instance.StartHotelRightNow(enterMapId, true)), (Action) null);
+                        s => message.SetOkButtonTitle(s));
+                }, () => Singleton<Game>.instance.StartHotelRightNow(enterMapId, true), null);
         }
 
         private void OnActivityUpdate(ActivityManager activity)
         {
             // Disposes the previous watcher first so only one countdown drives the label.
-            IDisposable activityTimeWatcher = this._activityTimeWatcher;
-            if (activityTimeWatcher != null)
-                activityTimeWatcher.Dispose();
+            this._activityTimeWatcher?.Dispose();
             if (activity.HasActivity)
             {
                 if (activity.CurrActivity.Value.IsCurrHotel())
@@ -185,7 +183,7 @@ namespace GameCode.UI
                 UITool.SetLocalizedString(this.title, "UIMain", "Activity/Current");
                 UITool.SetLocalizedString(this.timeLabel, "UIMain", "Activity/TimeLeft");
                 this._activityTimeWatcher = activity.CurrActivity.Value.timeLeft.second
-                    .Subscribe<int>(new Action<int>(this.SetTimeSecond));
+                    .Subscribe(this.SetTimeSecond);
             }
             else if (activity.HasNextActivity)
             {
@@ -202,7 +200,7 @@ namespace GameCode.UI
                 {
                     UITool.SetLocalizedString(this.timeLabel, "UIMain", "Activity/TimeOpen");
                     this._activityTimeWatcher = activity.NextActivity.Value.time.second
-                        .Subscribe<int>(new Action<int>(this.SetTimeSecond));
+                        .Subscribe(this.SetTimeSecond);
                 }
 
                 // The next activity cannot be entered yet.

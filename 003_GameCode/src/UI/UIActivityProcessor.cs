@@ -35,7 +35,7 @@ namespace GameCode.UI
             this.gameObject.SetActive(true);
             this.CreateGoalStars();
             Data.HotelData.Data.activityData.totalEarn
-                .Subscribe<double>(new Action<double>(this.OnTotalEarnChange)).AddTo<IDisposable>((Component) this);
+                .Subscribe(this.OnTotalEarnChange).AddTo(this);
             this._started = true;
         }
 
@@ -52,20 +52,20 @@ namespace GameCode.UI
         public static TweenerCore<float, float, FloatOptions> DOFillAmount(
             SlicedFilledImage target, float endValue, float duration)
         {
-            if ((double) endValue > 1.0)
+            if (endValue > 1.0)
                 endValue = 1f;
-            else if ((double) endValue < 0.0)
+            else if (endValue < 0.0)
                 endValue = 0.0f;
             TweenerCore<float, float, FloatOptions> tweenerCore =
                 DOTween.To(() => target.fillAmount, x => target.fillAmount = x, endValue, duration);
-            tweenerCore.SetTarget((object) target);
+            tweenerCore.SetTarget(target);
             return tweenerCore;
         }
 
         private void SetCurrEarnProgress(float earn, bool tween = false)
         {
             // Example: earn 750 with MaxGoal 1000 gives 0.75.
-            float targetFillAmount = (float) ((double) earn / this.Config.MaxGoal);
+            float targetFillAmount = (float) (earn / this.Config.MaxGoal);
             if (!tween)
             {
                 this.progress.fillAmount = targetFillAmount;
@@ -76,7 +76,7 @@ namespace GameCode.UI
                 float prevFillAmount = this.progress.fillAmount;
                 // Each tween frame checks whether the fill crossed a goal since the last frame,
                 // and if so spawns a bloom effect on that star.
-                DOFillAmount(this.progress, targetFillAmount, 1f).onUpdate = new TweenCallback(() =>
+                DOFillAmount(this.progress, targetFillAmount, 1f).onUpdate = () =>
                 {
                     float fillAmount = this.progress.fillAmount;
                     for (int index = 1; index <= 3; ++index)
@@ -88,11 +88,11 @@ namespace GameCode.UI
                             // The fill must be below the goal on the previous frame and at or
                             // above it now, so this fires once per upward crossing and never while
                             // falling.
-                            if ((double) prevFillAmount < (double) goalFillAmount && (double) fillAmount >= (double) goalFillAmount)
+                            if (prevFillAmount < goalFillAmount && fillAmount >= goalFillAmount)
                             {
                                 RectTransform activeOfIndex = this.goalStars.pool.GetActiveOfIndex(index - 1);
                                 Transform transform = ClassSingleton<PoolManager>.instance
-                                    .SpawnMany<Transform>("ui_bloom01", new Vector3?(Vector2.zero)).transform;
+                                    .SpawnMany<Transform>("ui_bloom01", Vector2.zero).transform;
                                 transform.SetParent(
                                     activeOfIndex.GetComponentInChildren<Image>().transform, false);
                                 transform.localPosition = Vector3.zero;
@@ -101,7 +101,7 @@ namespace GameCode.UI
                     }
 
                     prevFillAmount = fillAmount;
-                });
+                };
             }
 
             // Star sprites switch at once, before the tween reaches them.
@@ -111,7 +111,7 @@ namespace GameCode.UI
                 RectTransform activeOfIndex = this.goalStars.pool.GetActiveOfIndex(index - 1);
                 if (activeOfIndex != null)
                     activeOfIndex.GetComponentInChildren<Image>().sprite =
-                        (double) earn >= goalOfIndex.Item1 ? this.goldStar : this.blackStar;
+                        earn >= goalOfIndex.Item1 ? this.goldStar : this.blackStar;
             }
         }
 
@@ -133,17 +133,17 @@ namespace GameCode.UI
                 rectTransform.anchoredPosition = new Vector2(width * (float) (goal.Item1 / maxGoal), 0f);
                 // goal is declared inside the loop, so each star previews its own reward.
                 rectTransform.GetComponentInChildren<Button>().onClick
-                    .AddListener((UnityAction) (() => this.PreviewReward(goal.Item2)));
+                    .AddListener(() => this.PreviewReward(goal.Item2));
             }
         }
 
         private void PreviewReward(Config.PlayerItem rewardData)
         {
-            UIController<UIReward>.OpenUI((Action<UIReward>) (ctrl =>
+            UIController<UIReward>.OpenUI(ctrl =>
             {
-                UITool.GetLocalizedText("UIString", "TargetReward", (Action<string>) (s => ctrl.SetTitle(s)));
+                UITool.GetLocalizedText("UIString", "TargetReward", s => ctrl.SetTitle(s));
                 ctrl.SetReward(rewardData);
-            }));
+            });
         }
     }
 }

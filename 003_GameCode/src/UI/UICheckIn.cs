@@ -18,12 +18,12 @@ namespace GameCode.UI
 
         protected override void OnAwake()
         {
-            this.receive.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnClickReceive));
-            this.doubleReceive.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnClickDoubleReceive));
+            this.receive.onClick.AddListener(this.OnClickReceive);
+            this.doubleReceive.onClick.AddListener(this.OnClickDoubleReceive);
             // Fills the caption's placeholder with 2, the multiplier the ad reward passes to
             // OnChecked.
             UITool.SetLocalizedString(this.doubleReceive.GetComponentInChildren<Text>(), "UIString", "Video/Double",
-                (Func<string, string>) (s => string.Format(s, 2.ToString())));
+                s => string.Format(s, 2.ToString()));
         }
 
         protected override void OnFocus(bool focus) => UIController<UIMain>.Instance.BringPocket2Front(focus);
@@ -37,7 +37,7 @@ namespace GameCode.UI
         private void OnClickDoubleReceive()
         {
             // The doubled claim happens only in the ad callback.
-            UITool.ShowAd("daily_rewardx2", new Action(this.OnDoubleAdReward));
+            UITool.ShowAd("daily_rewardx2", this.OnDoubleAdReward);
         }
 
         private void OnDoubleAdReward()

@@ -185,7 +185,7 @@ namespace GameCode.UI
 			/// </summary>
 			public override void Change(MonoBehaviour component)
 			{
-				((UIStateHelper)(object)component).SetState(value);
+				((UIStateHelper)component).SetState(value);
 			}
 		}
 
@@ -250,7 +250,7 @@ namespace GameCode.UI
 			{
 				// The component must be a Graphic; the cast throws otherwise rather than yielding
 				// null.
-				Graphic graphic = (Graphic)(object)component;
+				Graphic graphic = (Graphic)component;
 				if (!(graphic == null))
 				{
 					graphic.color = color;
