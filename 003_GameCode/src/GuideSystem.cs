@@ -251,7 +251,7 @@ namespace GameCode
             SaveGuide(controller.guideId);
             SaveSystem.Instance.SaveDirtyGameData();
             SdkLoader.Adapter.OnGuideCompleted(controller.guideId);
-            Telecaster.Instance.SendT(80001, controller);
+            Telecaster.Instance.SendT(Msg.GuideCompleted, controller);
             OnTutorial.OnNext(controller.guideId);
         }
     }

@@ -81,7 +81,7 @@ namespace GameCode {
                 case QuestType.Item:
                     // Every listener is registered against config, so CompleteQuest can remove all
                     // of them with UnRegisterAllByTarget(config).
-                    ClassSingleton<Telecaster>.instance.Register<ItemData>(100, item => {
+                    ClassSingleton<Telecaster>.instance.Register<ItemData>(Msg.RoomItemLevelUp, item => {
                         // The filter runs when the event arrives, so a Main quest only
                         // advances while it is the current step.
                         if (QuestFilter(config))
@@ -95,13 +95,13 @@ namespace GameCode {
                     }, config);
                     break;
                 case QuestType.Room:
-                    ClassSingleton<Telecaster>.instance.Register<RoomData>(101, rd => {
+                    ClassSingleton<Telecaster>.instance.Register<RoomData>(Msg.RoomUnlock, rd => {
                         if (QuestFilter(config))
                             OnBuildRoomQuest(rd, config);
                     }, config);
                     break;
                 case QuestType.Employee:
-                    ClassSingleton<Telecaster>.instance.Register<EmployeeData>(10011, rd => {
+                    ClassSingleton<Telecaster>.instance.Register<EmployeeData>(Msg.HireEmployee, rd => {
                         if (QuestFilter(config))
                             OnHireEmployeeQuest(rd, config);
                     }, config);
@@ -113,7 +113,7 @@ namespace GameCode {
                     }, config);
                     break;
                 case QuestType.CompleteListQuest:
-                    ClassSingleton<Telecaster>.instance.Register<QuestData>(80002, quest => {
+                    ClassSingleton<Telecaster>.instance.Register<QuestData>(Msg.QuestCompleted, quest => {
                         // Only completions of Free-category quests advance a list quest.
                         if (QuestFilter(config) && quest.Config.category == QuestCategory.Free)
                             OnCompleteListQuest(config);
@@ -470,7 +470,7 @@ namespace GameCode {
                 quest.Save(true);
                 // The broadcast lets list quests recount, and unregistering afterwards stops this
                 // quest's listeners.
-                ClassSingleton<Telecaster>.instance.SendT(80002, quest);
+                ClassSingleton<Telecaster>.instance.SendT(Msg.QuestCompleted, quest);
                 ClassSingleton<Telecaster>.instance.UnRegisterAllByTarget(config);
                 if(config.category == QuestCategory.Main) {
                     ClassSingleton<SdkLoader>.instance.LogEvent("Complete_Quest_" + config.id);

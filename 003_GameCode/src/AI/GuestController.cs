@@ -880,7 +880,7 @@ namespace GameCode.AI
             // again.
             harvester.OnHarvest += h =>
             {
-                MsgHelper.Send(70001, data =>
+                MsgHelper.Send(Msg.SpringHarvest, data =>
                 {
                     HotelManager.instance.AddMoneyWithPop(h.LastHarvestGains, gameObject);
                 });
@@ -896,7 +896,7 @@ namespace GameCode.AI
             };
             act.onComplete += () =>
             {
-                MsgHelper.Send(70001, data =>
+                MsgHelper.Send(Msg.SpringHarvest, data =>
                 {
                     HotelManager.instance.AddMoneyWithPop(harvester.TotalGains, gameObject);
                 });

@@ -183,7 +183,7 @@ namespace GameCode.Data {
             AddPlayerCost(price);
             CostMoney(price, false);
             room.SaveRoom(true, true);
-            Telecaster.instance.SendT(101, room);
+            Telecaster.instance.SendT(Msg.RoomUnlock, room);
         }
 
         public ConfigHotel.Data Config { get; private set; }
@@ -704,7 +704,7 @@ namespace GameCode.Data {
             CostMoney(config.price);
             UpdateGuestTraffic();
             this.Save();
-            Telecaster.instance.SendT(10101, adData);
+            Telecaster.instance.SendT(Msg.StartAd, adData);
         }
 
         public bool TryStopAd(int adId, out ConfigAd.Data config) {
@@ -944,7 +944,7 @@ namespace GameCode.Data {
         public void HireNewEmployee(RoomData room, EmployeeData employee) {
             CostMoney(employee.Config.hireCost);
             room.AddEmployee(employee);
-            Telecaster.instance.SendT(10011, employee);
+            Telecaster.instance.SendT(Msg.HireEmployee, employee);
         }
 
         public bool TryFireEmployee(RoomData roomData, out EmployeeData data) {
@@ -1021,7 +1021,7 @@ namespace GameCode.Data {
 
         public void UpdateGuestTraffic() {
             guestTraffic = CalcGuestTraffic();
-            Telecaster.instance.Send(12, this);
+            Telecaster.instance.Send(Msg.GuestTraffic, this);
         }
 
         #endregion

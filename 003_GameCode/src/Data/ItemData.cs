@@ -120,7 +120,7 @@ namespace GameCode.Data
             var prevConfig = Config;
             OnLevelUp(next);
             HotelData.Data.RecalculatePowerStatus();
-            ClassSingleton<Telecaster>.instance.SendT(102, this);
+            ClassSingleton<Telecaster>.instance.SendT(Msg.RoomItemRent, this);
             this.Save();
 
             SubscribeRent(prevConfig);

@@ -39,7 +39,7 @@ namespace GameCode.UI
             // Each change is saved immediately and reported as telemetry event 501 with the key
             // and the new value.
             PlayerPrefs.Save();
-            Telecaster.instance.SendT(501,
+            Telecaster.instance.SendT(Msg.Setting,
                 new GameSettingChangeData {name = option, isOn = on});
         }
     }
