@@ -46,7 +46,7 @@ namespace GameCode
         {
             // Grants the gem amount stored in config variable 12, defaulting to 1, so the training
             // step can be afforded.
-            PlayerData.Data.AddGems(ConfigVariable.FindOfId(12, true).AsInt(1), true);
+            PlayerData.Data.AddGems(ConfigVariable.FindOfId(ConfigVariable.SkipTrainingTimeGems, true).AsInt(1), true);
         }
 
         public Vector2 FindOperatorDeployButtonPos()

@@ -198,7 +198,7 @@ namespace Game.Tests
                 game.Switch(1001, () => { TimeTests.BuildParking(); Screen<UIOffline>(); });
                 var main = OpenMain(game);
                 Assert.Equal(1, RedDotSystem.instance.GetOrCreateTree("Quest").nodes["UIMain/QuestButton"].number);
-                PlayerData.Data.AddGems(ConfigVariable.FindOfId(3).AsInt(1));
+                PlayerData.Data.AddGems(ConfigVariable.FindOfId(ConfigVariable.OfflineGemsProfit).AsInt(1));
                 UIController<UIOffline>.Instance.gemsButton.onClick.Invoke();
                 Assert.True(Player.RunUntil(() => GuideSystem.CurrentIs("Guide_Operator"), 60));
                 // Past its first dialogue, the player opens the staff list from the main screen and taps her (the

@@ -1098,7 +1098,7 @@ namespace GameCode.Data {
 
             // The percentage config value is turned into a fraction, so 50 becomes a 0.5
             // multiplier on both gain and cost.
-            var rate = ConfigVariable.FindOfId(3).AsFloat(4) / 100;
+            var rate = ConfigVariable.FindOfId(ConfigVariable.OfflineGemsProfit).AsFloat(4) / 100;
             var offlineTimeScale = TimeSystem.instance.TimeScaleOriginal;
             // Game days scale with the original time scale: 2 real days at scale 3 count as 6 game
             // days for gain and cost.

@@ -64,7 +64,7 @@ namespace GameCode.UI
             videoButton.onClick.AddListener(OnClickVideo);
             gemsButton.onClick.AddListener(OnClickGems);
             // Config variable 3 holds the gem price in slot 1 and the multiplier in slot 2.
-            var offlineGems = Config.ConfigVariable.FindOfId(3);
+            var offlineGems = Config.ConfigVariable.FindOfId(Config.ConfigVariable.OfflineGemsProfit);
             _gemsNum = offlineGems.AsInt(1);
             _gemsTimes = offlineGems.AsInt(2);
             hireButton.onClick.AddListener(OnClickHire);
@@ -144,7 +144,7 @@ namespace GameCode.UI
 
         private void OnGemsChange(uint gems)
         {
-            var offlineGems = Config.ConfigVariable.FindOfId(3);
+            var offlineGems = Config.ConfigVariable.FindOfId(Config.ConfigVariable.OfflineGemsProfit);
             // This re-reads variable 3 on every gems change instead of using the cached _gemsNum,
             // although both give the same price.
             gemsButton.GetComponent<UIStateHelper>().SetState(PlayerData.Data.EnoughGems(offlineGems.AsInt(1))?"Ok":"No");
