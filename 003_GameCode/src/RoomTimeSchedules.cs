@@ -19,7 +19,7 @@ namespace GameCode
 
         protected override int GetEndTime()
         {
-            if (LastTimeIndex) return 235959;
+            if (LastTimeIndex) return TimeSystem.EndTimeOfDay;
             return Room.Config.GetOpenTime(TimeIndex + 1);
         }
 
