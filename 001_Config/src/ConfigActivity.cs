@@ -170,7 +170,7 @@ namespace Config
         /// <returns>首个目标额大于金钱数的目标索引,不存在返回-1</returns>
         public int GetCurrGoalIndex(double totalEarn)
         {
-            for (var i = 1; i <= 3; i++)
+            for (var i = 1; i <= MaxGoalCount; i++)
             {
                 if (GetGoalOfIndex(i).Item1 > totalEarn)
                 {

@@ -79,7 +79,7 @@ namespace GameCode.UI
                 DOFillAmount(this.progress, targetFillAmount, 1f).onUpdate = () =>
                 {
                     float fillAmount = this.progress.fillAmount;
-                    for (int index = 1; index <= 3; ++index)
+                    for (int index = 1; index <= global::Config.ConfigActivity.MaxGoalCount; ++index)
                     {
                         Config.ConfigActivity.Data config = this.Config;
                         if (config != null)
@@ -105,7 +105,7 @@ namespace GameCode.UI
             }
 
             // Star sprites switch at once, before the tween reaches them.
-            for (int index = 1; index <= 3; ++index)
+            for (int index = 1; index <= global::Config.ConfigActivity.MaxGoalCount; ++index)
             {
                 (double Item1, Config.PlayerItem Item2) goalOfIndex = this.Config.GetGoalOfIndex(index);
                 RectTransform activeOfIndex = this.goalStars.pool.GetActiveOfIndex(index - 1);
@@ -121,10 +121,10 @@ namespace GameCode.UI
         /// </summary>
         private void CreateGoalStars()
         {
-            this.goalStars.Init(3);
+            this.goalStars.Init(global::Config.ConfigActivity.MaxGoalCount);
             double maxGoal = this.Config.MaxGoal;
             float width = ((RectTransform) this.goalStars.layout).rect.width;
-            for (int index = 1; index <= 3; ++index)
+            for (int index = 1; index <= global::Config.ConfigActivity.MaxGoalCount; ++index)
             {
                 var goal = this.Config.GetGoalOfIndex(index);
                 RectTransform rectTransform = this.goalStars.SpawnItem();
