@@ -318,7 +318,7 @@ namespace GameCode.Data {
             int currStar = 0;
             foreach (var d in maps) {
                 // Every map counts 5 possible stars whether it has save data or not.
-                allStar += 5;
+                allStar += ConfigMap.MaxStarLevel;
                 // Maps without save data add 0 current stars; the current hotel is read from
                 // memory, not disk.
                 if (HasHotelData(d.id)) {

@@ -77,7 +77,7 @@ namespace GameCode.SDK
             // 5, not only once.
             HotelData.Data.stars.Subscribe(star =>
             {
-                if (star >= 5)
+                if (star >= ConfigMap.MaxStarLevel)
                 {
                     ZaldetroAnalytics.FinishLevel(HotelData.HotelId.ToString());
                 }

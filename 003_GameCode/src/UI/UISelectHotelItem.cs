@@ -120,7 +120,7 @@ namespace GameCode.UI
             if (Unlocked)
             {
                 currentMoney.text = GameCode.Data.HotelData.GetMoneyOfHotel(Config.id).ToCurrencyStringK();
-                ShowGotStars(Stars, 5);
+                ShowGotStars(Stars, ConfigMap.MaxStarLevel);
                 _state.SetState("Unlocked");
                 myPosition.SetActive(isCurrent);
                 startHotel.gameObject.SetActive(!isCurrent);
