@@ -37,18 +37,18 @@ namespace GameCode
         {
             if (this.Ignore)
                 return 1f;
-            int num1 = 0;
-            float num2 = 0.0f;
+            int validCount = 0;
+            float progressSum = 0.0f;
             foreach (AsyncOperationHandle handle in this._handles)
             {
                 if (handle.IsValid())
                 {
-                    ++num1;
-                    num2 += handle.PercentComplete;
+                    ++validCount;
+                    progressSum += handle.PercentComplete;
                 }
             }
 
-            return num1 == 0 ? 1f : num2 / (float) num1;
+            return validCount == 0 ? 1f : progressSum / validCount;
         }
 
         public void InitAsyncOperationHandle(
