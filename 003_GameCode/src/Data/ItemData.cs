@@ -184,7 +184,7 @@ namespace GameCode.Data
                 HotelData.Data.AddPlayerCost(onceLevelCost);
             }
 
-            ClassSingleton<Telecaster>.instance.SendT(100, this);
+            ClassSingleton<Telecaster>.instance.SendT(Msg.RoomItemLevelUp, this);
 
             this.Save();
         }
