@@ -218,7 +218,7 @@ namespace GameCode
         public void InsertTask<T>(int index, string taskName, float taskStep, Action<T> work) where T : GameCode.BaseLoadingWork, ILoadingWork, new()
         {
             if (this.GetTaskOfName(taskName) != null)
-                Core.Dbg.ErrorT((object) this, (object) ("加载任务重复:" + taskName));
+                Core.Dbg.ErrorT(this, "加载任务重复:" + taskName);
             else
             {
                 this._loadingTasks.Insert(index, this.CreateTask<T>(taskName, taskStep, work));
@@ -229,7 +229,7 @@ namespace GameCode
         private GameCode.LoadingTask CreateTask<T>(string taskName, float taskStep, Action<T> work) where T : GameCode.BaseLoadingWork, ILoadingWork, new()
         {
             GameCode.LoadingTask task = new GameCode.LoadingTask(taskName, taskStep) {
-                listener = (ILoadingTaskListener) this
+                listener = this
             };
             task.AddWork<T>(work);
             return task;
