@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Job 2, saving and reloading progress, and the rules of the save layer (003_GameCode/src/Data/Save*.cs).</summary>
+    /// <summary>Job 2, saving and reloading progress, and the rules of the save layer (GameCode/Data/Save*.cs).</summary>
     public class SaveTests
     {
         [Fact]
