@@ -15,11 +15,6 @@ namespace GameCode
     public class AchievementSystem : ClassGameSystem<AchievementSystem>
     {
         private CompositeDisposable _achievementDisposable;
-        private IDisposable _hotelStarDispose;
-        private IDisposable _hotelEarnDispose;
-        private IDisposable _hotelBrokeDispose;
-        private IDisposable _managerGetsDisposable;
-        private IDisposable _totalGemsDispose;
 
         public void StartSystem()
         {
@@ -71,7 +66,7 @@ namespace GameCode
             // Checked once right away, because SubscribeSilent is relied on not to fire for the
             // current value.
             if (Done()) return;
-            _hotelStarDispose = starDispose = HotelData.Data.stars.SubscribeSilent(i => Done()).AddTo(_achievementDisposable);
+            starDispose = HotelData.Data.stars.SubscribeSilent(i => Done()).AddTo(_achievementDisposable);
         }
         
         private void HotelEarnAchievement(ConfigAchievement.Data config)
@@ -93,13 +88,13 @@ namespace GameCode
             }
 
             if (Done()) return;
-            _hotelEarnDispose = earnDispose = HotelData.Data.Coin.RCoin.SubscribeSilent(i => Done()).AddTo(_achievementDisposable);
+            earnDispose = HotelData.Data.Coin.RCoin.SubscribeSilent(i => Done()).AddTo(_achievementDisposable);
         }
         
         private void HotelBrokeAchievement(ConfigAchievement.Data config)
         {
             IDisposable brokeDispose = null;
-            _hotelBrokeDispose = brokeDispose = HotelData.Data.Coin.RCoin.SubscribeSilent( c =>
+            brokeDispose = HotelData.Data.Coin.RCoin.SubscribeSilent( c =>
             {
                 // Fires on the first coin change that lands at or below zero; a balance already at
                 // zero when registered is not counted.
@@ -149,7 +144,7 @@ namespace GameCode
             }
 
             if (TryToAdd()) return;
-            _managerGetsDisposable = managerDispose = PlayerData.Data.Operators.ObserveAdd().Subscribe(add =>
+            managerDispose = PlayerData.Data.Operators.ObserveAdd().Subscribe(add =>
             {
                 TryToAdd();
             }).AddTo(_achievementDisposable);
@@ -172,7 +167,7 @@ namespace GameCode
             }
 
             if (TryToAdd()) return;
-            _totalGemsDispose = gemsDispose = PlayerData.Data.Gems.RGems.SubscribeSilent(u => TryToAdd()).AddTo(_achievementDisposable);
+            gemsDispose = PlayerData.Data.Gems.RGems.SubscribeSilent(u => TryToAdd()).AddTo(_achievementDisposable);
         }
 
         private void AnyPayAchievement(ConfigAchievement.Data config)
