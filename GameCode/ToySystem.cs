@@ -263,6 +263,8 @@ namespace GameCode
                 onPlace.Call(preset.ToyData);
                 return true;
             }
+            if (IsEditState(ToyMapEditState.Place))
+                preset.ToyData.AddQuantity(1);
             return false;
         }
 

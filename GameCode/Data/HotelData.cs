@@ -112,12 +112,12 @@ namespace GameCode.Data {
         }
 
         /// <summary>
-        /// Has unlocked room
+        /// Has locked room
         /// </summary>
         /// <returns></returns>
         public bool HasRoomUnBuilt() {
             foreach (var room in AllRooms) {
-                if (room.unlocked) {
+                if (!room.unlocked) {
                     return true;
                 }
             }
@@ -302,7 +302,7 @@ namespace GameCode.Data {
         }
 
         public IDisposable SubscribePowerChange(Action onChange) {
-            return Observable.Concat(
+            return Observable.Merge(
                 totalPowerCost,
                 totalPowerSupply
             ).Subscribe(i => onChange?.Invoke());
@@ -1050,7 +1050,7 @@ namespace GameCode.Data {
         double CalcOfflineGain(double time, float rate) {
             var room  = GetGuestRoomStatsIncome();
             var serve = GetServeRoomStatsIncome();
-            var parking = GetParkingHourGain();
+            var parking = GetParkingHourGain() * 24;
             return (room + serve + parking) * time * rate;
         }
 

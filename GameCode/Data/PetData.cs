@@ -272,6 +272,7 @@ namespace GameCode.Data
             }
             else
             {
+                if (stamina < MaxStamina) StartHomeBeats();
                 DoPlanningJourney();
             }
         }
@@ -652,9 +653,8 @@ namespace GameCode.Data
 
         private void OnStaminaChange(float oldValue, float newValue)
         {
-            // Any stamina above zero can start planning a trip, including partial recovery while
-            // at home.
-            if (newValue > 0)
+            // Any stamina above zero at home can start planning a trip, including partial recovery.
+            if (newValue > 0 && !InJourney)
             {
                 DoPlanningJourney();
             }

@@ -104,6 +104,29 @@ namespace Game.Tests
             Assert.True(PetData.Find(id).InJourney);
         }
 
+        [Fact]
+        public void A_pet_plans_its_next_trip_only_once_home_and_recovers_there_after_a_restart()
+        {
+            string folder;
+            int id;
+            using (var first = TestGame.Start(run: true))
+            {
+                folder = first.SaveFolder;
+                var pet = ReadyPet();
+                id = pet.Id;
+                Later(first, 121);
+                Later(first, 1);
+                Assert.True(pet.InJourney);
+                Assert.Equal(0L, pet.time1);
+                Later(first, 120);
+                Assert.Equal((false, 0f), (pet.InJourney, pet.stamina));
+                Player.SendApplicationPause(true);
+            }
+            using var game = TestGame.Start(folder, run: true, built: TimeTests.BuildParking);
+            Later(game, 10);
+            Assert.True(PetData.Find(id).stamina > 0);
+        }
+
         // ---- job 19: jigsaw ----
 
         [Fact]
@@ -322,6 +345,15 @@ namespace Game.Tests
                 Object.FindObjectOfType<ToyPlacer>().ok.onClick.Invoke();
                 Assert.Equal(1, PlayerData.Data.ToyCount(pot.id));
                 Assert.Equal(100u, AstarPath.active.data.gridGraph.GetNearest(new Vector3(1.5f, 0.5f)).node.Penalty);
+
+                // A place that reaches the system as the next pot is dragged onto the taken cell keeps the pot in the bag.
+                box.FindBagSlot(pot).place.onClick.Invoke();
+                game.Frames(2);
+                var next = Object.FindObjectsOfType<ToyPreset>().Single(t => t != toy);
+                next.OnDrag(new PointerEventData(null) { position = camera.WorldToScreenPoint(new Vector3(1.5f, 0.5f)) });
+                Assert.False(ToySystem.instance.PlaceToy(next));
+                Assert.Equal(1, PlayerData.Data.ToyCount(pot.id));
+                Object.FindObjectOfType<ToyPlacer>().no.onClick.Invoke();
                 Player.SendApplicationFocus(false); // within 10 s of the whole save: the entries marked dirty only
             }
             using var again = TestGame.Start(folder);

@@ -118,6 +118,10 @@ namespace Game.Tests
             Assert.Equal(power + 5 + 2, data.totalPowerCost.Value); // the room and its massage chair
             Assert.Equal(1, data.Stars);
             Assert.False(ui.IsOpen);
+            // The main screen watches for a room to build while one is still locked.
+            Assert.True(data.HasRoomUnBuilt());
+            foreach (var locked in data.AllRooms) locked.unlocked = true;
+            Assert.False(data.HasRoomUnBuilt());
         }
 
         [Fact]
@@ -179,15 +183,17 @@ namespace Game.Tests
             game.Frames(2);
             var bubble = power.GetComponentsInChildren<PointerClick>().Single(c => !c.GetComponent<RoomItem>());
             var heard = 0;
+            var heardPower = 0;
             using var buildButtons = data.SubscribeMoneyAndPowerChange(() => heard++);
-            heard = 0;
+            using var powerWatch = data.SubscribePowerChange(() => heardPower++);
+            heard = heardPower = 0;
             var tap = new PointerEventData(EventSystem.current);
             bubble.OnPointerDown(tap);
             bubble.OnPointerClick(tap);
             game.Frames(2);
             UIController<UIMessage>.Instance.transform.Find("videoButton").GetComponent<Button>().onClick.Invoke();
             Assert.Equal(20 + ConfigVariable.GetVideoRentPower(), data.totalPowerSupply.Value);
-            Assert.True(heard > 0);
+            Assert.True(heard > 0 && heardPower > 0);
 
             rent.onClick.Invoke();
             Assert.Equal(1, safe.ItemData.level);

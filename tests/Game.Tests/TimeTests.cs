@@ -16,11 +16,19 @@ namespace Game.Tests
     /// <summary>Jobs 14 (offline earnings), 15 (double time), 17 (the game clock, day and night) and 36 (bankruptcy charity).</summary>
     public class TimeTests
     {
-        /// <summary>The parking lot's slots, which the scene's parking room sets up when the map is built (the offline earnings count them).</summary>
-        internal static void BuildParking() => ((ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom)).InitParkingSlots();
+        /// <summary>
+        /// The parking lot's slots, which the scene's parking room sets up when the map is built, each holding the
+        /// saved car of its place (the offline earnings count them).
+        /// </summary>
+        internal static void BuildParking()
+        {
+            var parking = (ParkingRoomData)HotelData.Data.FindRoomOfType(RoomType.ParkingRoom);
+            parking.InitParkingSlots();
+            foreach (var slot in parking.ParkingSlots) slot.carData = HotelData.Guest.FindCarOfLocateId(slot.index);
+        }
 
         /// <summary>
-        /// A first start that checks a guest in (income while away), then leaves the hotel for the given time (the
+        /// A first start that checks a guest in with the car parked at place 1 (income while away), then leaves the hotel for the given time (the
         /// save's leaving time moved back), then the next start, run on to the offline screen.
         /// </summary>
         private static TestGame ReturnAfter(TimeSpan away, uint gems = 0)
@@ -29,7 +37,9 @@ namespace Game.Tests
             using (var first = TestGame.Start(run: true))
             {
                 folder = first.SaveFolder;
-                HotelData.Guest.CheckIn(HotelData.Guest.SpawnGuest(1));
+                var car = HotelData.Guest.SpawnCarDrivingGuests(1);
+                car.locateId = 1;
+                HotelData.Guest.CheckIn(car.GroupData);
                 PlayerData.Data.AddGems((int)gems);
                 Player.SendApplicationPause(true);
             }
@@ -51,6 +61,11 @@ namespace Game.Tests
             var coins = HotelData.Data.GetCoin;
             Assert.True(UIController<UIOffline>.IsUIOpen);
             Assert.True(offline.totalGain > 0 && offline.totalCost > 0);
+            // Gain and cost count the same days: their ratio is the day's income (parking's hourly gain for 24 hours) to its costs.
+            var data = HotelData.Data;
+            Assert.True(data.GetParkingHourGain() > 0);
+            Assert.Equal((data.GetGuestRoomStatsIncome() + data.GetServeRoomStatsIncome() + data.GetParkingHourGain() * 24) / (data.GetTotalSalary() + data.GetTotalAdCost()),
+                offline.originTotalGain / offline.totalCost, 3);
 
             UIController<UIOffline>.Instance.gemsButton.onClick.Invoke();
             game.Frames(30); // the close animation
